@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class HelicopterControl : MonoBehaviour
+{
+    private HelicopterController helicoterController;
+
+    protected void Awake()
+    {
+        helicoterController = GetComponent<HelicopterController>();
+    }
+
+
+    /// <summary>
+    /// The right stick drives throttle and yaw; the vertical axes are negated so pushing forward
+    /// pitches down and climbs.
+    /// </summary>
+    public void Update()
+    {
+        float PitchInput = -Input.GetAxis("Vertical");
+        float RollInput = Input.GetAxis("Horizontal");
+        float ThrottleInput = -Input.GetAxis("Right Vertical");
+        float YawInput = Input.GetAxis("Right Horizontal");
+
+        // Move takes (roll, pitch, yaw, throttle), so this order passes yaw into the roll slot and
+        // roll into the yaw slot.
+        helicoterController.Move(YawInput, PitchInput, RollInput, ThrottleInput);
+    }
+}

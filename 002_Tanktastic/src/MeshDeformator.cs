@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class MeshDeformator: MonoBehaviour
+{
+    public MeshFilter cube;
+    public SkinnedMeshRenderer tank;
+    public Transform turret;
+
+    public void Start()
+    {
+        
+    }
+
+    public void Update()
+    {
+       
+    }
+
+    public void OnGUI()
+    {
+        if (GUI.Button(new Rect(10, 70, 100, 50), "Find Poses"))
+        {
+            var cs = tank.sharedMesh;
+
+            var poses = cs.bindposes.ToList();
+
+            foreach (var pose in poses)
+            {
+                // The inverse bind pose maps the bone's origin into mesh space, giving its
+                // bind-time position.
+                Debug.Log(pose.inverse.MultiplyPoint(Vector3.zero));
+                
+            }
+
+        }
+
+        if (GUI.Button(new Rect(10, 10, 100, 50), "Deform"))
+        {
+            var cs = tank.sharedMesh;
+
+            var boneWeights = cs.boneWeights.ToList();
+
+            var verts = cs.vertices.ToList();
+
+            var uv = cs.uv.ToList();
+            var uv1 = cs.uv1.ToList();
+            var uv2 = cs.uv2.ToList();
+
+            var tris = cs.triangles.ToList();
+
+            var csp = cube.mesh;
+
+
+            var boneWeightsP = csp.boneWeights.ToList();
+
+            var vertsP = csp.vertices.ToList();
+
+            var uvP = csp.uv.ToList();
+            var uv1P = csp.uv1.ToList();
+            var uv2P = csp.uv2.ToList();
+
+            var trisP = csp.triangles.ToList();
+
+            // Offset before the vertices are appended, so cube index 0 points at the first
+            // appended vertex; with 500 tank vertices it becomes 500.
+            tris.AddRange(trisP.Select(triangle => triangle + verts.Count));
+            uv2.AddRange(uv2P);
+            uv1.AddRange(uv1P);
+            uv.AddRange(uvP);
+
+            verts.AddRange(vertsP.Select(vert => vert + new Vector3(0, 5, 0)));
+            // Each cube vertex follows only bone 1, at full weight.
+            boneWeights.AddRange(vertsP.Select(vert => new BoneWeight
+            {
+                boneIndex0 = 1,
+                weight0 = 1
+            }));
+
+            // Vertices are assigned first so the appended triangle indices and bone weights match
+            // the new vertex count.
+            cs.vertices = verts.ToArray();
+            cs.boneWeights = boneWeights.ToArray();
+            cs.triangles = tris.ToArray();
+
+
+            cs.uv = uv.ToArray();
+            cs.uv1 = uv1.ToArray();
+            cs.uv2 = uv2.ToArray();
+
+            tank.sharedMesh = cs;
+
+            Destroy(cube.gameObject);
+        }
+    }
+}

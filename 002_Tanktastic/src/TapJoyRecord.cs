@@ -1,0 +1,39 @@
+using UnityEngine;
+using Jboy;
+
+public class TapJoyRecord
+{
+    public string userId;
+    public short coins; // Coins total (mostly for testing).
+
+    public TapJoyRecord()
+    {
+    }
+
+    public TapJoyRecord(string userId_, short coins_)
+    {
+      userId = userId_;
+      coins = coins_;
+    }
+
+    public static object JsonDeserializer(JsonReader reader)
+    {
+        TapJoyRecord mocl = new TapJoyRecord();
+
+        return mocl;
+    }
+
+    /// <summary>
+    /// Coins are written before userId. As a short, coins can only hold values up to 32767.
+    /// </summary>
+    public static void JsonSerializer(global::Jboy.JsonWriter writer, object o)
+    {
+        TapJoyRecord mocl = (TapJoyRecord)o;
+        writer.WriteObjectStart();
+        writer.WritePropertyName("coins");
+        writer.WriteNumber(mocl.coins);
+        writer.WritePropertyName("userId");
+        writer.WriteString(mocl.userId);
+        writer.WriteObjectEnd();
+    }
+}
