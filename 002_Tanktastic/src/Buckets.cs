@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Tanktastic;
-using GameData.Vehicles;
-using GameData;
+using static GameData.Vehicles;
+using static GameData;
 
 /// Holds the database buckets and version data.
 public class Buckets {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RAIN.Core;
-using RAIN.Minds;
 
 public class ConstructFullMapSidePanel : MonoBehaviour {
 	

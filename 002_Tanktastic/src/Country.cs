@@ -1,5 +1,5 @@
-using GameData;
-using GameData.Vehicles;
+using static GameData;
+using static GameData.Vehicles;
 
 /// <summary>
 /// A country code and name that are set only by the constructor and cannot change afterward.

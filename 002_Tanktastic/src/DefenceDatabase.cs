@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameData.Vehicles;
+using static GameData.Vehicles;
 
 [System.Serializable]
 public class DefenceDatabase : ScriptableObject

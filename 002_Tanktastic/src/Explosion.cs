@@ -1,7 +1,7 @@
 using UnityEngine;
 using uLink;
 
-public class Explosion : MonoBehaviour
+public class Explosion : UnityEngine.MonoBehaviour
 {
     public float lifeTime;
     public AudioClip[] clips;

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using GameData;
-using GameData.Vehicles;
+using static GameData;
+using static GameData.Vehicles;
 
 /// <summary>
 /// Maps ISO country codes to a region, and each region or country to its free starter tank.

@@ -100,7 +100,7 @@ public class Garage : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Escape) || InputManager.GetKeyDown(Preferences.menu))
+        if (Input.GetKeyDown(KeyCode.Escape) || InputManager.GetKeyDown((KeyCode)Preferences.menu))
         {
             if (nowShowing != Garage.MenuItem.Settings && nowShowing != Garage.MenuItem.Tutorial)
             {
@@ -108,7 +108,7 @@ public class Garage : MonoBehaviour
             }
         }
 
-        if (InputManager.GetKeyDown(Preferences.select))
+        if (InputManager.GetKeyDown((KeyCode)Preferences.select))
         {
             if (nowShowing != Garage.MenuItem.Settings && nowShowing != Garage.MenuItem.Tutorial)
             {
@@ -254,7 +254,7 @@ public class Garage : MonoBehaviour
 
     public IEnumerator AddTankToPreview(Tanktastic.Unit unit)
     {
-        if (unit == null || unit.species == GameData.Vehicles.VehicleID.unknown)
+        if (unit == null || unit.species == GameData.Vehicles.Species.Default)
         {
             yield break;
         }

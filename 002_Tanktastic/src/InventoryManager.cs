@@ -1,4 +1,4 @@
-using GameData.Vehicles;
+using static GameData.Vehicles;
 using MongoDB.Bson;
 using System;
 using System.Collections;

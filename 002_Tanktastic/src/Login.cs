@@ -6,7 +6,6 @@ using System.Linq;
 using uLink;
 using MongoDB.Bson;
 using uLobby;
-using MongoDB.Driver;
 
 /**
  * Class with a lot of interactions with our backend and and main game logic behind login and registration process.

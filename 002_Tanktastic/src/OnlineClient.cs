@@ -1,11 +1,10 @@
 using System;
-using GameData;
-using GameData.Vehicles;
+using static GameData;
+using static GameData.Vehicles;
 using System.Collections.Generic;
 using Tanktastic;
 using System.Linq;
 using GALLETIX;
-using GALLETIX.Browser;
 using uLink;
 using uLobby;
 using UnityEngine;

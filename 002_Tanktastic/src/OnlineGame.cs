@@ -9,7 +9,7 @@ using UnityEngine;
 /// Drives the room browser and the create-room form: shows and hides the panels, cycles round time
 /// and goal, fills the map list for the chosen mode and player count, and filters the room list.
 /// </summary>
-public class OnlineGame : MonoBehaviour
+public class OnlineGame : UnityEngine.MonoBehaviour
 {
     public UIToggle chkAutoTeamBalance;
     public UIToggle chkPassword;

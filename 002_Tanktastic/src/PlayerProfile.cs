@@ -8,7 +8,7 @@ using Tanktastic;
 /// Shows the profile screen, the rank list, the password change form and the daily, weekly and
 /// monthly leaderboards.
 /// </summary>
-public class PlayerProfile : MonoBehaviour
+public class PlayerProfile : UnityEngine.MonoBehaviour
 {
     public UISprite imgRank;
     public UILabel lblNickname;

@@ -1,6 +1,4 @@
 using Jboy;
-using Jboy.Core;
-using MongoDB.Driver.Builders;
 using UnityEngine;
 
 public class SceneObjects : MonoBehaviour {

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameData.Vehicles;
+using static GameData.Vehicles;
 
 /// <summary>
 /// Drives the garage stat bars: each stat has a base slider for the current level and a "Mid"
@@ -165,7 +165,7 @@ public class TankParameters : MonoBehaviour
 		float health 		= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.Health, unitDatabase.health, _dEffects);
 		float armor 		= UpgradesInfo.ComputeAverageDefence(unitDatabase.aveDefence, _dEffects);
 		float damage 		= UpgradesInfo.GetModificatedDamage(
-							unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.Type.AP), _dEffects);
+							unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.AP), _dEffects, 0, 0, 0);
 		float speed 		= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.MaxSpeed, unitDatabase.maxSpeed, _dEffects);
 		float recharge 		= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.FiringRate, unitDatabase.primaryWeapon.firingRate, _dEffects);
 		float turretRotation= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.TurretRotationSpeed, unitDatabase.turretRotationSpeed, _dEffects);
@@ -305,7 +305,7 @@ public class TankParameters : MonoBehaviour
 		{
 			modHealth 		= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.Health, unitDatabase.health, _dEffects);
 			modArmor 		= UpgradesInfo.ComputeAverageDefence(unitDatabase.aveDefence, _dEffects);
-			modDamage 		= UpgradesInfo.GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.Type.AP), _dEffects);
+			modDamage 		= UpgradesInfo.GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.AP), _dEffects, 0, 0, 0);
 			modSpeed 		= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.MaxSpeed, unitDatabase.maxSpeed, _dEffects);
 			modReloading 	= UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.FiringRate, unitDatabase.primaryWeapon.firingRate, _dEffects);
 			modTurretRotation = UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.TurretRotationSpeed, unitDatabase.turretRotationSpeed, _dEffects);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using GameData.Vehicles;
+using static GameData.Vehicles;
 using UnityEngine;
 
 /// <summary>

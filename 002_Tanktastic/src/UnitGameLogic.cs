@@ -1,6 +1,7 @@
 using System.Collections;
 using uLink;
 using UnityEngine;
+using static GameData.Vehicles;
 
 /// <summary>
 /// Shared base for owner, proxy and server variants of a networked unit; asOwner, asProxy and
@@ -94,9 +95,9 @@ public abstract class UnitGameLogic : uLink.MonoBehaviour
 	public enum UnitState : byte
 	{
 		/// <summary>
-		/// Value 2 is skipped; the numbers are sent as bytes and must stay fixed.
+		/// The numbers are sent as bytes and must stay fixed.
 		/// </summary>
-		Dead, Alive, Invisible = 3, JustSpawned, Break
+		Dead, Alive, Sleep, Invisible = 3, JustSpawned, Break
 	}
 
 	public enum ChassisSound : byte
@@ -196,7 +197,7 @@ public abstract class UnitGameLogic : uLink.MonoBehaviour
 		{
 			// Outside deathmatch, no nickname if either the local player or this unit's player is
 			// on NOTWAR.
-			if (Player.GetLocal().online.currentTeam == Online.TEAM.NOTWAR || player.online.currentTeam == Online.TEAM.NOTWAR)
+			if (Player.GetLocal().online.currentTeam == 0 || player.online.currentTeam == 0)
 			{
 				return;
 			}

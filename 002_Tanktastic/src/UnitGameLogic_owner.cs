@@ -145,7 +145,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
                 return;
 
             // Relative speed is converted from m/s to km/h (times 3.6) before it is sent.
-            SendRPC(RPCs.CollisionEnter, RPCMode.Server, collision.relativeVelocity.magnitude * 3.6f, hitUnitGameLogic.player.online.networkPlayer.id);
+            SendRPC(RPCs.Ram, RPCMode.Server, collision.relativeVelocity.magnitude * 3.6f, hitUnitGameLogic.player.online.networkPlayer.id);
         }
     }
 

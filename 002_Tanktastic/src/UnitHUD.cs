@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
-using GameData.Vehicles;
+using static GameData.Vehicles;
 using UnityEngine;
 
 public class UnitHUD : MonoBehaviour
@@ -1119,7 +1119,7 @@ public class UnitHUD : MonoBehaviour
 			btShootSmoke.gameObject.SetActive(true);
         }
         // NVS available
-        if (OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.timeMode != TimeMode.Day)
+        if (OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.timeMode != GameData.TimeMode.DayTime)
         {
 			if (UpgradesInfo.GetSpecBool (UpgradesInfo.IndependentSpecs.TISUnlocked, _dEffects)) {
 				_availableTIS = true;
@@ -1212,14 +1212,14 @@ public class UnitHUD : MonoBehaviour
     {
         // Nothing runs until the local unit exists; FindPlayer is retried every frame until then.
         if (_player == null && !FindPlayer()) return;
-        if (InputManager.GetKeyDown(Preferences.camera) && _hudModes.Count > 1) SwitchHUDState();
-        if (InputManager.GetKeyDown(Preferences.smoke) && btShootSmoke.gameObject.activeSelf) OnSmokeClick();
-        if (InputManager.GetKeyUp(Preferences.nightVision) && btNightVision.gameObject.activeSelf) OnNightVisionClick();
-		if (InputManager.GetKeyDown(Preferences.changeWeapon) && _listWeapons.Count > 1 && panelWeapons.activeSelf)ChangeCurrentWeapon();
+        if (InputManager.GetKeyDown((KeyCode)Preferences.camera) && _hudModes.Count > 1) SwitchHUDState();
+        if (InputManager.GetKeyDown((KeyCode)Preferences.smoke) && btShootSmoke.gameObject.activeSelf) OnSmokeClick();
+        if (InputManager.GetKeyUp((KeyCode)Preferences.nightVision) && btNightVision.gameObject.activeSelf) OnNightVisionClick();
+		if (InputManager.GetKeyDown((KeyCode)Preferences.changeWeapon) && _listWeapons.Count > 1 && panelWeapons.activeSelf)ChangeCurrentWeapon();
 
 		if (_availableRadio) {
-			if (InputManager.GetKeyDown(Preferences.radio)) ULinkNetworkUSpeakSender.Switch(true);
-			else if (InputManager.GetKeyUp(Preferences.radio)) ULinkNetworkUSpeakSender.Switch(false);
+			if (InputManager.GetKeyDown((KeyCode)Preferences.radio)) ULinkNetworkUSpeakSender.Switch(true);
+			else if (InputManager.GetKeyUp((KeyCode)Preferences.radio)) ULinkNetworkUSpeakSender.Switch(false);
 		}
 		
 		Vector3 pos;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Module damage is kept as static expiry times, shared by every instance. A module counts as
 /// damaged while its time lies in the future.
 /// </summary>
-public class UnitIntegrity : MonoBehaviour
+public class UnitIntegrity : UnityEngine.MonoBehaviour
 {
     public enum ModuleType : byte
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Jboy;
-using Tanktastic.Unit;
+using static Tanktastic.Unit;
 using UnityEngine;
 
 [System.Serializable]

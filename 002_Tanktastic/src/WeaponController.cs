@@ -448,7 +448,7 @@ public class WeaponController : MonoBehaviour
                 return;
             }
 
-            if(UnitHUD.Instance.lockingState == UnitHUD.LockingState.Default)
+            if(UnitHUD.Instance.lockingState == UnitHUD.LockingState.NoTarget)
             {
                 HaveNotTargetEvent.Invoke();
                 return;

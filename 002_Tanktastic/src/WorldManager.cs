@@ -14,7 +14,7 @@ using BitStream = uLink.BitStream;
 /// Client-side holder of the clan world map. One hidden, persistent instance receives lobby RPCs;
 /// all state and request tracking are static so callers never need the instance.
 /// </summary>
-public class WorldManager : MonoBehaviour
+public class WorldManager : UnityEngine.MonoBehaviour
 {
     public const int MAXIMUM_FORTIFICATION_LEVEL = 9,
                      MAXIMUM_INFRASTRUCTURE_LEVEL = 9,

@@ -4,7 +4,6 @@ using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using MongoDB.Bson.Serialization.Attributes;
-using MongoDB.Driver;
 using uLink;
 
 namespace Tanktastic

@@ -1,0 +1,8 @@
+// The game's own tag component (missing from the first commit): holds the clan id on a clan-list row's "Background".
+using MongoDB.Bson;
+using UnityEngine;
+
+public class ClansId : MonoBehaviour
+{
+	public ObjectId Id;
+}

@@ -1,0 +1,15 @@
+// The game's own id comparer (missing from the first commit): ObjectId keys for dictionaries, the counterpart of GuidComparer.
+using System.Collections.Generic;
+using MongoDB.Bson;
+
+namespace Tanktastic {
+	public class ObjectIdComparer : IEqualityComparer<ObjectId> {
+		public bool Equals(ObjectId a, ObjectId b) {
+			return a == b;
+		}
+
+		public int GetHashCode(ObjectId id) {
+			return id.GetHashCode();
+		}
+	}
+}

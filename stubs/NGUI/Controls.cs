@@ -1,0 +1,128 @@
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values and run their EventDelegate lists; no input is read.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIButton : MonoBehaviour {
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public string normalSprite;
+	bool mOn = true;
+
+	// As NGUI, the button's state is its collider's; without one it is kept here.
+	public bool isEnabled {
+		get {
+			if (!enabled) return false;
+			Collider2D c2 = GetComponent<Collider2D>();
+			if (c2 != null) return c2.enabled;
+			Collider c = GetComponent<Collider>();
+			if (c != null) return c.enabled;
+			return mOn;
+		}
+		set {
+			mOn = value;
+			Collider2D c2 = GetComponent<Collider2D>();
+			if (c2 != null) { c2.enabled = value; return; }
+			Collider c = GetComponent<Collider>();
+			if (c != null) c.enabled = value;
+		}
+	}
+}
+
+public class UIEventTrigger : MonoBehaviour {
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+}
+
+public class UIInput : MonoBehaviour {
+	string mValue = "";
+
+	public string value {
+		get { return mValue; }
+		set { mValue = value ?? ""; }
+	}
+}
+
+public class UIToggle : MonoBehaviour {
+	public static UIToggle current;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	bool mValue;
+
+	public bool value {
+		get { return mValue; }
+		set {
+			if (mValue == value) return;
+			mValue = value;
+			current = this;
+			EventDelegate.Execute(onChange);
+			current = null;
+		}
+	}
+}
+
+public class UISlider : MonoBehaviour {
+	public static UISlider current;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	// The game's slider foregrounds are sprites (it casts them to UISprite).
+	[SerializeField] UISprite mFG;
+	float mValue = 1f;
+
+	public UIWidget foregroundWidget {
+		get { return mFG; }
+		set { mFG = value as UISprite; }
+	}
+
+	public float value {
+		get { return mValue; }
+		set {
+			value = Mathf.Clamp01(value);
+			if (mValue == value) return;
+			mValue = value;
+			current = this;
+			EventDelegate.Execute(onChange);
+			current = null;
+		}
+	}
+
+	public float sliderValue {
+		get { return value; }
+		set { this.value = value; }
+	}
+}
+
+public class UIPopupList : MonoBehaviour {
+	public static UIPopupList current;
+	public List<string> items = new List<string>();
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	string mSelected;
+
+	public string value {
+		get { return mSelected; }
+		set {
+			if (mSelected == value) return;
+			mSelected = value;
+			current = this;
+			EventDelegate.Execute(onChange);
+			current = null;
+		}
+	}
+}
+
+public class UITextList : MonoBehaviour {
+	public UILabel textLabel;
+	public int paragraphHistory = 100;
+	List<string> mLines = new List<string>();
+
+	public void Add(string text) {
+		mLines.Add(text);
+		if (mLines.Count > paragraphHistory) mLines.RemoveAt(0);
+		Show();
+	}
+
+	public void Clear() {
+		mLines.Clear();
+		Show();
+	}
+
+	void Show() {
+		if (textLabel == null) textLabel = GetComponent<UILabel>();
+		if (textLabel != null) textLabel.text = string.Join("\n", mLines);
+	}
+}

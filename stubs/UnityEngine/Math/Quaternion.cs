@@ -1,0 +1,165 @@
+// Stand-in for Unity's Quaternion: rotations with Unity's conventions (Euler order Z, X, Y; left-handed).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Quaternion : IEquatable<Quaternion>
+	{
+		public float x, y, z, w;
+
+		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+
+		public Vector3 eulerAngles {
+			get {
+				float sx = 2f * (w * x - y * z);
+				float ax, ay, az;
+				if (Math.Abs(sx) > 0.99999f) {
+					ax = Math.Sign(sx) * 90f;
+					ay = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z)) * Mathf.Rad2Deg;
+					az = 0f;
+				} else {
+					ax = (float)Math.Asin(sx) * Mathf.Rad2Deg;
+					ay = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y)) * Mathf.Rad2Deg;
+					az = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z)) * Mathf.Rad2Deg;
+				}
+				return new Vector3(Wrap(ax), Wrap(ay), Wrap(az));
+			}
+			set { this = Euler(value); }
+		}
+
+		static float Wrap(float a) {
+			a %= 360f;
+			if (a < 0f) a += 360f;
+			return a >= 360f ? 0f : a;
+		}
+
+		public static Quaternion Euler(float x, float y, float z) {
+			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+		}
+		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
+
+		public static Quaternion AngleAxis(float angle, Vector3 axis) {
+			axis = axis.normalized;
+			float h = angle * Mathf.Deg2Rad * 0.5f, s = (float)Math.Sin(h);
+			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
+		}
+
+		public void ToAngleAxis(out float angle, out Vector3 axis) {
+			Quaternion q = Normalize(this);
+			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
+			angle = 2f * (float)Math.Acos(Math.Min(q.w, 1f)) * Mathf.Rad2Deg;
+			float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
+			axis = s < 1e-5f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
+		}
+
+		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
+		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) {
+			if (forward.sqrMagnitude < 1e-12f) return identity;
+			Vector3 f = forward.normalized;
+			Vector3 r = Vector3.Cross(upwards, f);
+			if (r.sqrMagnitude < 1e-12f) return FromToRotation(Vector3.forward, f);
+			r = r.normalized;
+			Vector3 u = Vector3.Cross(f, r);
+			float m00 = r.x, m01 = u.x, m02 = f.x, m10 = r.y, m11 = u.y, m12 = f.y, m20 = r.z, m21 = u.z, m22 = f.z;
+			float t = m00 + m11 + m22;
+			Quaternion q;
+			if (t > 0f) {
+				float s = (float)Math.Sqrt(t + 1f) * 2f;
+				q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+			} else if (m00 > m11 && m00 > m22) {
+				float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
+				q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+			} else if (m11 > m22) {
+				float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
+				q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+			} else {
+				float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
+				q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
+			}
+			return Normalize(q);
+		}
+
+		public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
+			Vector3 axis = Vector3.Cross(from, to);
+			float angle = Vector3.Angle(from, to);
+			if (axis.sqrMagnitude < 1e-12f) {
+				if (Vector3.Dot(from, to) >= 0f) return identity;
+				axis = Vector3.Cross(from, Vector3.right);
+				if (axis.sqrMagnitude < 1e-12f) axis = Vector3.Cross(from, Vector3.up);
+			}
+			return AngleAxis(angle, axis);
+		}
+
+		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+
+		public static float Angle(Quaternion a, Quaternion b) {
+			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
+			return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
+		}
+
+		public static Quaternion Inverse(Quaternion q) {
+			float n = Dot(q, q);
+			return n < 1e-12f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+		}
+
+		static Quaternion Normalize(Quaternion q) {
+			float m = (float)Math.Sqrt(Dot(q, q));
+			return m < 1e-12f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+		}
+
+		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
+			t = Mathf.Clamp01(t);
+			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+		}
+
+		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t) {
+			float d = Dot(a, b);
+			if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
+			if (d > 0.9995f)
+				return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+			double th = Math.Acos(d), s = Math.Sin(th);
+			float wa = (float)(Math.Sin((1 - t) * th) / s), wb = (float)(Math.Sin(t * th) / s);
+			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
+		}
+
+		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
+			float angle = Angle(from, to);
+			if (angle == 0f) return to;
+			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
+		}
+
+		public static Quaternion operator *(Quaternion a, Quaternion b) {
+			return new Quaternion(
+				a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+				a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+				a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+		}
+
+		public static Vector3 operator *(Quaternion q, Vector3 v) {
+			float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
+			float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2, xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
+			float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
+			return new Vector3(
+				(1f - (yy + zz)) * v.x + (xy - wz) * v.y + (xz + wy) * v.z,
+				(xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
+				(xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
+		}
+
+		public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
+		public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
+
+		public bool Equals(Quaternion o) { return x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w); }
+		public override bool Equals(object o) { return o is Quaternion && Equals((Quaternion)o); }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+		public override string ToString() {
+			CultureInfo c = CultureInfo.InvariantCulture;
+			return "(" + x.ToString("F1", c) + ", " + y.ToString("F1", c) + ", " + z.ToString("F1", c) + ", " + w.ToString("F1", c) + ")";
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game as the host does: a fresh engine, the scene table, scene 0 and one frame.
+public static class Start
+{
+	public static void Scene0() {
+		Engine.Reset();
+		uLink.Network.Reset();
+		uLobby.Lobby.Reset();
+		PlayerPrefs.UseFile(Path.Combine(Path.GetTempPath(), "game-tests-prefs.json"));
+		PlayerPrefs.DeleteAll();
+		Scenes.Register();
+		Application.LoadLevel(0);
+		Engine.Step();
+	}
+}
+
+public class StartTests
+{
+	[Fact]
+	public void HostLoadsLoginSceneAndRunsFrames() {
+		Start.Scene0();
+		Engine.Run(1);
+		Assert.Equal("Login", Application.loadedLevelName);
+		Assert.NotNull(Object.FindObjectOfType<Login>());
+		Assert.NotNull(OnlineClient.Instance);
+		Assert.NotNull(Object.FindObjectOfType<InputManager>());
+		Assert.NotNull(MessageInfo.Instance);
+		Assert.Equal("game-version 1.21", GameObject.Find("Scripts").GetComponent<Login>().LabelVersion.text);
+		Assert.Empty(Engine.errors);
+	}
+}
