@@ -9,6 +9,10 @@ public static class Program
 {
 	public static int Main(string[] args) {
 		Scenes.Register();
+		Servers.LobbyServer lobby = Servers.LobbyServer.Install();
+		// `--lobby-version N` makes the lobby report another game version, so "update-game" can be tried.
+		int at = Array.IndexOf(args, "--lobby-version");
+		if (at >= 0 && at + 1 < args.Length) lobby.version = ushort.Parse(args[at + 1]);
 		Application.LoadLevel(0);
 		Engine.Step();
 		string line;

@@ -11,6 +11,7 @@ public static class Start
 		Engine.Reset();
 		uLink.Network.Reset();
 		uLobby.Lobby.Reset();
+		Servers.LobbyServer.Install();
 		PlayerPrefs.UseFile(Path.Combine(Path.GetTempPath(), "game-tests-prefs.json"));
 		PlayerPrefs.DeleteAll();
 		Scenes.Register();

@@ -99,6 +99,7 @@ public class InventoryManager : MonoBehaviour
 
         switch (type)
         {
+            case LobbyPeerType.OutgoingConnection:
             case LobbyPeerType.MasterClient:
                 units = new List<Unit>();
 

@@ -70,13 +70,19 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return true; } }
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static SystemLanguage systemLanguage { get; set; } = MachineLanguage();
+		// The machine's interface language, as Unity reads the system's.
+		static SystemLanguage MachineLanguage() {
+			System.Globalization.CultureInfo c = System.Globalization.CultureInfo.CurrentUICulture;
+			while (!c.Parent.Equals(System.Globalization.CultureInfo.InvariantCulture)) c = c.Parent;
+			return Enum.TryParse(c.EnglishName, out SystemLanguage l) ? l : SystemLanguage.Unknown;
+		}
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static string persistentDataPath { get { return Directory.GetCurrentDirectory(); } }
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
-		internal static void Reset() { quitRequested = false; loadedLevel = -1; loadedLevelName = ""; systemLanguage = SystemLanguage.English; targetFrameRate = -1; }
+		internal static void Reset() { quitRequested = false; loadedLevel = -1; loadedLevelName = ""; systemLanguage = MachineLanguage(); targetFrameRate = -1; }
 
 		public static void LoadLevel(int index) { SceneTable.Request(index); }
 		public static void LoadLevel(string name) { SceneTable.Request(name); }

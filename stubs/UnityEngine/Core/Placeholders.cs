@@ -19,9 +19,14 @@ namespace UnityEngine
 			return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t)
 				&& t != typeof(string) && !(t.Namespace ?? "").StartsWith("System");
 		}
+		// Unity serializes lists and arrays only of the element types it serializes; others stay null.
 		static bool IsListOf(Type t, out Type element) {
 			element = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
-			return element != null;
+			return element != null && Serialized(element);
+		}
+		static bool Serialized(Type et) {
+			return et.IsPrimitive || et.IsEnum || et == typeof(string) || typeof(Object).IsAssignableFrom(et) || IsPlainSerializable(et)
+				|| (et.IsValueType && et.Namespace == "UnityEngine");
 		}
 
 		internal static void Fill(Component c) { FillFields(c, c.go, c.go.depth); }
@@ -35,7 +40,7 @@ namespace UnityEngine
 					object v = f.GetValue(target);
 					if (typeof(Object).IsAssignableFrom(ft)) {
 						if (v == null) f.SetValue(target, Make(ft, f.Name, owner, depth));
-					} else if (ft.IsArray && ft.GetArrayRank() == 1) {
+					} else if (ft.IsArray && ft.GetArrayRank() == 1 && Serialized(ft.GetElementType())) {
 						Type et = ft.GetElementType();
 						if (v == null) f.SetValue(target, v = Array.CreateInstance(et, 0));
 						FillList((IList)v, et, f.Name, owner, depth);

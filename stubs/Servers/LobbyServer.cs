@@ -1,0 +1,216 @@
+// Stand-in for the game's lobby server (accounts, inventory sync, news): the real server is not rebuilt; this plain in-process one only lets the client run.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using GALLETIX;
+using MongoDB.Bson;
+using Tanktastic;
+using uLink;
+using uLobby;
+using UnityEngine;
+using static GameData.Vehicles;
+
+namespace Servers
+{
+	// Partial: the other request families (chat, friends, rooms, clans, commerce, world) live in files of their own.
+	public partial class LobbyServer : ILobbyServer
+	{
+		public static LobbyServer Instance { get; private set; }
+
+		// What OnRequestVersion announces on connect; the client expects 35.
+		public ushort version = 35;
+		// The country a new account gets (the real server took it from the client's address).
+		public string country = "--";
+		public string newsFile = Path.Combine(AppContext.BaseDirectory, "news.json");
+
+		public readonly List<Profile> accounts = new List<Profile>();
+		public readonly Dictionary<ObjectId, Unit> units = new Dictionary<ObjectId, Unit>();
+		public readonly List<Administrator> admins = new List<Administrator>();
+		// The account each connected peer is logged in to.
+		public readonly Dictionary<LobbyPeer, Profile> sessions = new Dictionary<LobbyPeer, Profile>();
+
+		// A fresh stand-in with empty state, set as the lobby's far end.
+		public static LobbyServer Install()
+		{
+			Schemes.Initialize();
+			Instance = new LobbyServer();
+			Lobby.server = Instance;
+			return Instance;
+		}
+
+		public DateTime Now {
+			get { return DateTime.UtcNow; }
+		}
+
+		public void OnConnected(LobbyPeer client)
+		{
+			Lobby.SendToClient("OnRequestVersion", version, (ushort)0, 0u, 0u, 0u);
+			Lobby.SendToClient("SetServerTime", Now);
+		}
+
+		public void OnRPC(LobbyPeer sender, string name, BitStream args)
+		{
+			if (!Dispatch.Invoke(this, name, args, sender))
+				Debug.Log("Lobby stand-in: no answer for " + name);
+		}
+
+		// By username or e-mail, as the login screen sends either.
+		public Profile Find(string uid)
+		{
+			uid = uid.Trim();
+			return accounts.Find(p => string.Equals(p.username, uid, StringComparison.OrdinalIgnoreCase) || string.Equals(p.email, uid, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public Profile Session(LobbyPeer peer)
+		{
+			Profile profile;
+			sessions.TryGetValue(peer, out profile);
+			return profile;
+		}
+
+		public static byte Rank(uint experience)
+		{
+			byte rank = 0;
+			while (rank + 1 < Player.ranks.Length && Player.ranks[rank + 1] <= experience)
+				rank++;
+			return rank;
+		}
+
+		void LM_LoadNews(string language)
+		{
+			List<News> news = new List<News>();
+			using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(newsFile))) {
+				JsonElement list;
+				if (document.RootElement.TryGetProperty(language, out list) || document.RootElement.TryGetProperty("English", out list))
+					foreach (JsonElement item in list.EnumerateArray())
+						news.Add(new News(item.GetProperty("title").GetString(), item.GetProperty("content").GetString(), item.GetProperty("date").GetDateTime()));
+			}
+			Lobby.SendToClient("LoadNews", news.ToArray(), false);
+		}
+
+		void AM_Register(string username, string password, string email, string deviceId)
+		{
+			if (Find(username) != null || Find(email) != null) {
+				Lobby.SendToClient("AM_RegisterFailed", username, AccountError.NameAlreadyRegistered);
+				return;
+			}
+			Profile profile = new Profile(username, email);
+			profile.Id = ObjectId.GenerateNewId();
+			profile.Authenticators.Add(new Profile.Authenticator(Profile.Authenticator.Kind.Password, username, password));
+			profile.country = country;
+			profile.devices.Add(deviceId);
+			profile.rank = Rank(profile.experience);
+			Unit unit = new Unit(GameRegion.GetFreeUnit(country));
+			unit.Id = ObjectId.GenerateNewId();
+			units.Add(unit.Id, unit);
+			profile.units.Add(unit.Id);
+			profile.currentUnit = unit.Id;
+			accounts.Add(profile);
+			Lobby.SendToClient("AM_RegisterSucceded", profile);
+		}
+
+		void AM_LogIn(string uid, string key, Profile.Authenticator.Kind kind, string deviceId, LobbyPeer sender)
+		{
+			Profile profile = Find(uid);
+			Profile.Authenticator auth = profile == null ? null : profile.Authenticators.Find(a => a.kind == kind);
+			if (auth == null)
+				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.NameNotRegistered, Now);
+			else if (auth.key != key)
+				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.InvalidPassword, Now);
+			else if (profile.Banned(Now))
+				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.Blocked, profile.banned);
+			else {
+				if (!profile.devices.Contains(deviceId))
+					profile.devices.Add(deviceId);
+				profile.updated = Now;
+				sessions[sender] = profile;
+				Lobby.SendToClient("AM_LogInSucceded", profile);
+				Lobby.SendToClient("CM_SetAdmins", admins.ToArray(), false);
+			}
+		}
+
+		void AM_LogOut(LobbyPeer sender)
+		{
+			Profile profile = Session(sender);
+			if (profile == null)
+				return;
+			sessions.Remove(sender);
+			Lobby.SendToClient("AM_LoggedOut", profile);
+		}
+
+		void AM_RecoverPassword(string uid)
+		{
+			Lobby.SendToClient("AM_OnRecoverPassword", Find(uid) != null);
+		}
+
+		void AM_ChangePassword(string password, LobbyPeer sender)
+		{
+			Profile profile = Session(sender);
+			Profile.Authenticator auth = profile == null ? null : profile.Authenticators.Find(a => a.kind == Profile.Authenticator.Kind.Password);
+			bool ok = auth != null && Utils.isPasswordValid(password);
+			if (ok)
+				auth.key = password;
+			Lobby.SendToClient("AM_OnChangePassword", ok);
+		}
+
+		void AM_GetAccount(ObjectId id, Guid guid)
+		{
+			Profile profile = accounts.Find(p => p.Id == id);
+			if (profile != null)
+				Lobby.SendToClient("AM_ResultOne", guid, AccountManager.Operation.Result.Success, profile);
+			else
+				Lobby.SendToClient("AM_ResultOne", guid, AccountManager.Operation.Result.Unknown, new Profile(string.Empty, string.Empty));
+		}
+
+		void AM_GetAccounts(ObjectId[] ids, Guid guid)
+		{
+			Profile[] found = ids.Select(id => accounts.Find(p => p.Id == id)).Where(p => p != null).ToArray();
+			Lobby.SendToClient("AM_ResultMany", guid, AccountManager.Operation.Result.Success, found);
+		}
+
+		void AM_GetAccoutsSorted(ushort offset, byte count, Sort sort, Guid guid)
+		{
+			Func<Profile, long> key;
+			switch (sort) {
+				case Sort.DailyRating: key = p => p.dailyrating; break;
+				case Sort.WeekRating: key = p => p.weeklyrating; break;
+				case Sort.MonthRating: key = p => p.monthlyrating; break;
+				default: key = p => p.created.Ticks; break;
+			}
+			Profile[] page = accounts.OrderByDescending(key).Skip(offset).Take(count).ToArray();
+			Lobby.SendToClient("AM_ResultMany", guid, AccountManager.Operation.Result.Success, page);
+		}
+
+		// From the game-server side: the account's new totals; a higher rank pays its gold award.
+		public void AM_UpdateProfile(ObjectId id, uint experience, uint silver)
+		{
+			Profile profile = accounts.Find(p => p.Id == id);
+			if (profile == null)
+				return;
+			profile.experience = experience;
+			profile.silver = silver;
+			byte rank = Rank(experience);
+			bool online = sessions.ContainsValue(profile);
+			for (byte next = (byte)(profile.rank + 1); next <= rank; next++) {
+				profile.gold += Player.goldAwards[next];
+				if (online)
+					Lobby.SendToClient("NNM_NotifyNewRank", next);
+			}
+			profile.rank = Math.Max(profile.rank, rank);
+			if (online)
+				Lobby.SendToClient("AM_Sync", profile);
+		}
+
+		void IVM_TrySync(LobbyPeer sender)
+		{
+			Profile profile = Session(sender);
+			Unit[] owned = profile == null ? new Unit[0] : profile.units.Where(units.ContainsKey).Select(id => units[id]).ToArray();
+			if (owned.Length == 0)
+				Lobby.SendToClient("IVM_SyncEmpty");
+			else
+				Lobby.SendToClient("IVM_SyncMany", owned, false);
+		}
+	}
+}
