@@ -243,7 +243,7 @@ public abstract class Ammo : MonoBehaviour {
                 float yt = Trajectory.yt(VELOCITY, angle, flightTime / (PLUNGING_ACCURACY - 1) * i);
                 Vector3 forward = rotation * Vector3.forward;
                 forward.y = 0;
-                parabolka[i] = position + xt * (forward);
+                parabolka[i] = position + xt * forward.normalized;
                 parabolka[i].y += yt;
             }
 
@@ -317,7 +317,7 @@ public abstract class Ammo : MonoBehaviour {
         float yt = Trajectory.yt(VELOCITY, ang, time - flStart);
         Vector3 forward = stRot * Vector3.forward;
         forward.y = 0;
-        Vector3 cMove = stPos + xt * forward;
+        Vector3 cMove = stPos + xt * forward.normalized;
         cMove.y += yt;
         return cMove;
     }

@@ -1362,7 +1362,7 @@ public class UnitHUD : MonoBehaviour
 					// Flattens the barrel's forward to the horizontal, so x is ground distance
 					// along the heading and y the height gain.
 					eulerAnglesCopy.y = 0;
-					artPoints[i] = _weaponController.transform.position + x * eulerAnglesCopy;
+					artPoints[i] = _weaponController.transform.position + x * eulerAnglesCopy.normalized;
 		            artPoints[i].y += y;
 		        }
 
