@@ -1,5 +1,6 @@
 // The scene table: each scene's root objects with their components, as the engine's scenes held them.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -25,9 +26,66 @@ public static class Scenes
 		Music();
 	}
 
+	// A battle map: the game scripts, the camera with its sight effects, the sky, and the HUD, whose shared
+	// widgets are the same objects in every script that holds them.
 	static void Map() {
-		SceneTable.Create("Scripts", typeof(Game), typeof(SceneObjects), typeof(MessageInfo));
-		SceneTable.Create("Main Camera", typeof(Camera), typeof(TOD_Camera)).tag = "MainCamera";
+		GameObject scripts = SceneTable.Create("Scripts", typeof(Game), typeof(SceneObjects), typeof(MessageInfo));
+		GameObject camera = SceneTable.Create("Main Camera", typeof(Camera), typeof(TOD_Camera), typeof(Zoom), typeof(NightVision), typeof(ThermalVision));
+		camera.tag = "MainCamera";
+		camera.GetComponent<Zoom>().enabled = false;
+		camera.GetComponent<NightVision>().enabled = false;
+		camera.GetComponent<ThermalVision>().enabled = false;
+		GameObject sky = SceneTable.Create("Sky", typeof(TOD_Sky), typeof(TOD_Time), typeof(TOD_Weather), typeof(CloudsSettings), typeof(ShadowsSettings));
+		sky.GetComponent<CloudsSettings>().weather = sky.GetComponent<TOD_Weather>();
+		sky.GetComponent<ShadowsSettings>().sky = sky.GetComponent<TOD_Sky>();
+		SceneTable.Create("DestructionManager", typeof(DestructionManager));
+		SceneTable.Create("SoundManager", typeof(SoundManager));
+
+		SceneObjects objects = scripts.GetComponent<SceneObjects>();
+		objects.game = scripts.GetComponent<Game>();
+		SceneTable.Create("UI Root", typeof(UIRoot));
+		UnitHUD hud = SceneTable.Create("UI Root/HUD", typeof(UnitHUD)).GetComponent<UnitHUD>();
+		GameMenu menu = SceneTable.Create("UI Root/Game Menu", typeof(GameMenu)).GetComponent<GameMenu>();
+		PlayersStatistics statistics = SceneTable.Create("UI Root/Players Statistics", typeof(PlayersStatistics)).GetComponent<PlayersStatistics>();
+		objects.playersStatistics = statistics;
+		menu.panelRoundResults = SceneTable.Create("UI Root/Round Results", typeof(RoundResults));
+		for (int team = 1; team <= 2; team++)
+			for (int i = 0; i < 8; i++)
+				Row("UI Root/Players Statistics/Item" + team + i, "Image - Background", "Image - Unit", "Image - Rank", "Label - Nickname", "Label - Frags", "Label - Deaths");
+		for (int i = 0; i < 5; i++)
+			Row("UI Root/Round Results/Winner " + i, "Label - Nickname", "Label - Prize", "Image - Rank");
+
+		Share("UI Root/Game Panel", "gamePanel", menu, objects);
+		Share("UI Root/Main Menu", "mainMenu", menu, objects);
+		foreach (string field in new[] { "minimap", "minimapPanel", "joystick", "touchpad", "btFirePrimary", "btFireSecondary",
+			"btChangeCameraMode", "btShootSmoke", "btNightVision", "btRadio", "imgNightVision" })
+			Share("UI Root/Game Panel/" + field, field, hud, objects);
+		Share("UI Root/Players Statistics/Button - Spawn", "btnSpawn", statistics, objects);
+		Share("UI Root/Players Statistics/Button - Spawn Chat", "btnSpawnChat", statistics, objects);
+		objects.btnSpawn.gameObject.AddComponent<Collider2D>();
+		objects.btnSpawnChat.gameObject.AddComponent<Collider2D>();
+		// The full map is an overlay that the player opens; it starts hidden.
+		objects.fullMapPanel = SceneTable.Create("UI Root/Full Map Panel");
+		objects.fullMap = SceneTable.Create("UI Root/Full Map");
+		objects.fullMapPanel.SetActive(false);
+		objects.fullMap.SetActive(false);
+	}
+
+	// Rows of a table that the code finds by name, each with its labels and sprites.
+	static void Row(string path, params string[] parts) {
+		foreach (string part in parts) SceneTable.Create(path + "/" + part, part.StartsWith("Label") ? typeof(UILabel) : typeof(UISprite));
+	}
+
+	// One scene object held in a field of that name (in any case) by several scripts, as a GameObject, a
+	// Transform or the component that the first holder's field names.
+	static void Share(string path, string field, params Component[] holders) {
+		const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
+		Type part = holders[0].GetType().GetField(field, flags).FieldType;
+		GameObject go = part == typeof(GameObject) || part == typeof(Transform) ? SceneTable.Create(path) : SceneTable.Create(path, part);
+		foreach (Component holder in holders) {
+			FieldInfo f = holder.GetType().GetField(field, flags);
+			f.SetValue(holder, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : (object)go.GetComponent(f.FieldType));
+		}
 	}
 
 	static void Music() {

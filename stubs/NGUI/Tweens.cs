@@ -15,6 +15,11 @@ public abstract class UITweener : MonoBehaviour {
 
 	protected abstract void Sample(float factor);
 
+	// A tween that a scene's widget holds for its button to play is saved disabled; a placeholder's is too.
+	protected void Awake() {
+		if (gameObject.placeholder) enabled = false;
+	}
+
 	public void Play() { Play(true); }
 	public void PlayForward() { Play(true); }
 	public void PlayReverse() { Play(false); }

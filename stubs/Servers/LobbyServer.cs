@@ -70,14 +70,6 @@ namespace Servers
 			return profile;
 		}
 
-		public static byte Rank(uint experience)
-		{
-			byte rank = 0;
-			while (rank + 1 < Player.ranks.Length && Player.ranks[rank + 1] <= experience)
-				rank++;
-			return rank;
-		}
-
 		void LM_LoadNews(string language)
 		{
 			List<News> news = new List<News>();
@@ -101,7 +93,6 @@ namespace Servers
 			profile.Authenticators.Add(new Profile.Authenticator(Profile.Authenticator.Kind.Password, username, password));
 			profile.country = country;
 			profile.devices.Add(deviceId);
-			profile.rank = Rank(profile.experience);
 			Unit unit = new Unit(GameRegion.GetFreeUnit(country));
 			unit.Id = ObjectId.GenerateNewId();
 			units.Add(unit.Id, unit);
@@ -181,26 +172,6 @@ namespace Servers
 			}
 			Profile[] page = accounts.OrderByDescending(key).Skip(offset).Take(count).ToArray();
 			Lobby.SendToClient("AM_ResultMany", guid, AccountManager.Operation.Result.Success, page);
-		}
-
-		// From the game-server side: the account's new totals; a higher rank pays its gold award.
-		public void AM_UpdateProfile(ObjectId id, uint experience, uint silver)
-		{
-			Profile profile = accounts.Find(p => p.Id == id);
-			if (profile == null)
-				return;
-			profile.experience = experience;
-			profile.silver = silver;
-			byte rank = Rank(experience);
-			bool online = sessions.ContainsValue(profile);
-			for (byte next = (byte)(profile.rank + 1); next <= rank; next++) {
-				profile.gold += Player.goldAwards[next];
-				if (online)
-					Lobby.SendToClient("NNM_NotifyNewRank", next);
-			}
-			profile.rank = Math.Max(profile.rank, rank);
-			if (online)
-				Lobby.SendToClient("AM_Sync", profile);
 		}
 
 		void IVM_TrySync(LobbyPeer sender)
