@@ -21,8 +21,6 @@ public abstract class UITweener : MonoBehaviour {
 	}
 
 	public void Play() { Play(true); }
-	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 
 	public void Play(bool forward) {
 		mDirection = forward ? 1f : -1f;

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public virtual string name { get { return objName; } set { objName = value; } }
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return id; }
 		public override int GetHashCode() { return id; }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }

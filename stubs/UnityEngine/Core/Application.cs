@@ -68,8 +68,6 @@ namespace UnityEngine
 		public static int loadedLevel { get; internal set; } = -1;
 		public static string loadedLevelName { get; internal set; } = "";
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static SystemLanguage systemLanguage { get; set; } = MachineLanguage();
 		// The machine's interface language, as Unity reads the system's.
 		static SystemLanguage MachineLanguage() {
@@ -78,9 +76,6 @@ namespace UnityEngine
 			return Enum.TryParse(c.EnglishName, out SystemLanguage l) ? l : SystemLanguage.Unknown;
 		}
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string persistentDataPath { get { return Directory.GetCurrentDirectory(); } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
 		internal static void Reset() { quitRequested = false; loadedLevel = -1; loadedLevelName = ""; systemLanguage = MachineLanguage(); targetFrameRate = -1; }
 

@@ -46,7 +46,6 @@ namespace UnityEngine
 				if (this is MonoBehaviour mb) Engine.EnabledChanged(mb);
 			}
 		}
-		public bool isActiveAndEnabled { get { return enabledFlag && go != null && go.activeInHierarchy; } }
 	}
 
 	public partial class MonoBehaviour

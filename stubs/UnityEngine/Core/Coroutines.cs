@@ -16,8 +16,6 @@ namespace UnityEngine
 		internal bool done;
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 	public class ResourceRequest : AsyncOperation {
 		internal Object loaded;

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { loaded = Load(path, type), done = true }; }
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 
 		static Object Create(string path, Type type) {
 			string name = path.Substring(path.LastIndexOf('/') + 1);

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 
 		internal static void BeginFrame() {
 			frameCount++;
@@ -61,7 +60,6 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
-		public static float dpi { get; set; } = 160f;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
@@ -100,7 +98,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) { Cleared(key).floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Cleared(key).strings[key] = value; Save(); }
 		public static bool HasKey(string key) { Store s = Values(); return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { Cleared(key); Save(); }
 		public static void DeleteAll() { store = new Store(); Save(); }
 		public static void Save() { File.WriteAllText(file, JsonSerializer.Serialize(Values())); }
 	}

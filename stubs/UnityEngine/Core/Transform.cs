@@ -55,8 +55,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string name) { return Find(name); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in Visible()) c.SetParent(null, true); }
 
 		public Vector3 position {
 			get { return parentT == null ? localPosition : parentT.TransformPoint(localPosition); }

@@ -29,15 +29,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
 
-		public static int GetMask(params string[] layerNames) {
-			int m = 0;
-			foreach (string n in layerNames) {
-				int l = NameToLayer(n);
-				if (l >= 0) m |= 1 << l;
-			}
-			return m;
-		}
 	}
 }

@@ -41,7 +41,6 @@ namespace UnityEngine
 			return m;
 		}
 		public static float Floor(float f) { return (float)Math.Floor(f); }
-		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
@@ -52,26 +51,13 @@ namespace UnityEngine
 		public static float Clamp01(float value) { return value < 0f ? 0f : value > 1f ? 1f : value; }
 
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-		public static float LerpAngle(float a, float b, float t) {
-			float d = Repeat(b - a, 360f);
-			if (d > 180f) d -= 360f;
-			return a + d * Clamp01(t);
-		}
-		public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
 		public static float MoveTowards(float current, float target, float maxDelta) {
 			return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-		}
-		public static float DeltaAngle(float current, float target) {
-			float d = Repeat(target - current, 360f);
-			return d > 180f ? d - 360f : d;
 		}
 		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 		public static float PingPong(float t, float length) {
 			t = Repeat(t, length * 2f);
 			return length - Math.Abs(t - length);
-		}
-		public static bool Approximately(float a, float b) {
-			return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 		}
 	}
 }

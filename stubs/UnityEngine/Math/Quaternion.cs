@@ -47,13 +47,6 @@ namespace UnityEngine
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
 		}
 
-		public void ToAngleAxis(out float angle, out Vector3 axis) {
-			Quaternion q = Normalize(this);
-			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			angle = 2f * (float)Math.Acos(Math.Min(q.w, 1f)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
-			axis = s < 1e-5f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-		}
 
 		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) {

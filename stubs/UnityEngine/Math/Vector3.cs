@@ -42,8 +42,6 @@ namespace UnityEngine
 			return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		}
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
-		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
 		public static float Angle(Vector3 from, Vector3 to) {
 			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
 			if (d < 1e-15f) return 0f;
@@ -72,11 +70,6 @@ namespace UnityEngine
 		public static Vector3 Project(Vector3 v, Vector3 onNormal) {
 			float s = Dot(onNormal, onNormal);
 			return s < 1e-15f ? zero : onNormal * Dot(v, onNormal) / s;
-		}
-		public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) { return v - Project(v, planeNormal); }
-		public static Vector3 Reflect(Vector3 dir, Vector3 normal) { return dir - 2f * Dot(normal, dir) * normal; }
-		public static Vector3 ClampMagnitude(Vector3 v, float maxLength) {
-			return v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
 		}
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }

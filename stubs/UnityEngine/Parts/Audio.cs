@@ -12,7 +12,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop, mute;
-		public bool playOnAwake = true;
 
 		public bool isPlaying { get; private set; }
 

@@ -45,7 +45,6 @@ namespace UnityEngine
 		public float radius = 0.5f;
 		public float suspensionDistance = 0.3f;
 		public JointSpring suspensionSpring;
-		public WheelFrictionCurve forwardFriction;
 		public WheelFrictionCurve sidewaysFriction;
 		public float motorTorque, brakeTorque, steerAngle;
 
@@ -62,7 +61,6 @@ namespace UnityEngine
 		public float drag;
 		public float angularDrag = 0.05f;
 		public bool isKinematic;
-		public bool useGravity = true;
 		public bool detectCollisions = true;
 		public RigidbodyInterpolation interpolation;
 

@@ -76,7 +76,6 @@ namespace UnityEngine
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureOffset { get { return Get("_MainTex_ST.offset", Vector2.zero); } set { props["_MainTex_ST.offset"] = value; } }
-		public Vector2 mainTextureScale { get { return Get("_MainTex_ST.scale", Vector2.one); } set { props["_MainTex_ST.scale"] = value; } }
 
 		public void SetColor(string propertyName, Color value) { props[propertyName] = value; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
@@ -162,12 +161,6 @@ namespace UnityEngine
 			for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
 		}
 
-		public void RecalculateBounds() {
-			if (vertices.Length == 0) { bounds = new Bounds(); return; }
-			Bounds b = new Bounds(vertices[0], Vector3.zero);
-			foreach (Vector3 v in vertices) b.Encapsulate(v);
-			bounds = b;
-		}
 	}
 
 	public struct LOD
@@ -204,6 +197,5 @@ namespace UnityEngine
 		public static int masterTextureLimit;
 
 		public static int GetQualityLevel() { return level; }
-		public static void SetQualityLevel(int index) { level = index; }
 	}
 }
