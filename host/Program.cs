@@ -120,9 +120,9 @@ public static class Commands
 		if (!(held is UnityEngine.Object)) { Put(field, c, Convert(value, TypeOf(field))); return; }
 		GameObject go = held as GameObject ?? ((Component)held).gameObject;
 		foreach (Component w in held is Component one ? new[] { one } : go.GetComponents<Component>()) {
-			PropertyInfo p = w.GetType().GetProperty("value", BindingFlags.Instance | BindingFlags.Public);
-			if (p == null || !p.CanWrite) continue;
-			p.SetValue(w, Convert(value, p.PropertyType));
+			MemberInfo m = Member(w.GetType(), "value");
+			if (m == null) continue;
+			Put(m, w, Convert(value, TypeOf(m)));
 			return;
 		}
 		throw new Exception(arg + " holds no widget with a value");

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values and run their EventDelegate lists; no input is read.
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons and triggers hold their onClick lists; no input is read.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,25 +41,10 @@ public class UIInput : MonoBehaviour {
 }
 
 public class UIToggle : MonoBehaviour {
-	public static UIToggle current;
-	public List<EventDelegate> onChange = new List<EventDelegate>();
-	bool mValue;
-
-	public bool value {
-		get { return mValue; }
-		set {
-			if (mValue == value) return;
-			mValue = value;
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
-	}
+	public bool value;
 }
 
 public class UISlider : MonoBehaviour {
-	public static UISlider current;
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 	// The game's slider foregrounds are sprites (it casts them to UISprite).
 	[SerializeField] UISprite mFG;
 	float mValue = 1f;
@@ -71,14 +56,7 @@ public class UISlider : MonoBehaviour {
 
 	public float value {
 		get { return mValue; }
-		set {
-			value = Mathf.Clamp01(value);
-			if (mValue == value) return;
-			mValue = value;
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
+		set { mValue = Mathf.Clamp01(value); }
 	}
 
 	public float sliderValue {
@@ -88,21 +66,8 @@ public class UISlider : MonoBehaviour {
 }
 
 public class UIPopupList : MonoBehaviour {
-	public static UIPopupList current;
 	public List<string> items = new List<string>();
-	public List<EventDelegate> onChange = new List<EventDelegate>();
-	string mSelected;
-
-	public string value {
-		get { return mSelected; }
-		set {
-			if (mSelected == value) return;
-			mSelected = value;
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
-	}
+	public string value;
 }
 
 public class UITextList : MonoBehaviour {
