@@ -48,7 +48,7 @@ public static class Commands
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {
-			Console.WriteLine("command failed: " + e.Message);
+			Console.WriteLine("command failed: " + e);
 			return false;
 		}
 	}
@@ -88,7 +88,7 @@ public static class Commands
 		Component c = Live(arg.Substring(0, dot));
 		MethodInfo m = Method(c.GetType(), arg.Substring(dot + 1)) ?? throw new Exception("no method " + arg);
 		object r;
-		try { r = m.Invoke(m.IsStatic ? null : c, null); } catch (TargetInvocationException e) { throw e.InnerException; }
+		try { r = m.Invoke(m.IsStatic ? null : c, null); } catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
 		if (r is IEnumerator e2 && c is MonoBehaviour mb) mb.StartCoroutine(e2);
 	}
 

@@ -3,7 +3,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Register() {
 		SceneTable.Register(0, "Login", Login);
@@ -24,7 +24,20 @@ public static class Scenes
 			typeof(TankParameters), typeof(Clans), typeof(MessageInfo));
 		SceneTable.Create("Main Camera", typeof(Camera), typeof(GarageRotateCamera)).tag = "MainCamera";
 		Music();
+		GarageMain();
+		GarageMenus();
+		GarageChat();
+		GarageClans();
+		GarageRooms();
 	}
+
+	// The garage's parts by screen, each in a file of its own.
+	static partial void GarageMain();
+	static partial void GarageMenus();
+	static partial void GarageChat();
+	static partial void GarageClans();
+	static partial void GarageRooms();
+	static partial void MapProps();
 
 	// A battle map: the game scripts, the camera with its sight effects, the sky, and the HUD, whose shared
 	// widgets are the same objects in every script that holds them.
@@ -69,6 +82,7 @@ public static class Scenes
 		objects.fullMap = SceneTable.Create("UI Root/Full Map");
 		objects.fullMapPanel.SetActive(false);
 		objects.fullMap.SetActive(false);
+		MapProps();
 	}
 
 	// Rows of a table that the code finds by name, each with its labels and sprites.

@@ -18,6 +18,23 @@ public static class Start
 		Application.LoadLevel(0);
 		Engine.Step();
 	}
+
+	// Registers a new account on the login screen, logs in, and waits until the garage is shown.
+	public static Garage Garage(string name = "tanker") {
+		Scene0();
+		Engine.Run(1);
+		Login login = Object.FindObjectOfType<Login>();
+		login.OnShowRegistrationPanelClick();
+		login.RegistrationEmailInput.value = name + "@example.com";
+		login.RegistrationUsernameInput.value = name;
+		login.RegistrationPasswordInput.value = "secret12";
+		login.RegistrationPasswordConfirmationInput.value = "secret12";
+		login.OnRegistrationClick();
+		Engine.Run(1);
+		login.OnLoginClick();
+		Engine.Run(3);
+		return global::Garage.Instance;
+	}
 }
 
 public class StartTests

@@ -36,6 +36,7 @@ namespace Servers
 		{
 			Schemes.Initialize();
 			Instance = new LobbyServer();
+			Instance.LoadData();
 			Lobby.server = Instance;
 			return Instance;
 		}
@@ -55,6 +56,13 @@ namespace Servers
 			if (!Dispatch.Invoke(this, name, args, sender))
 				Debug.Log("Lobby stand-in: no answer for " + name);
 		}
+
+		// Each request family's part: the stand-in's data file, and what a login or a logout starts.
+		partial void LoadData();
+		partial void NotificationsLogIn(LobbyPeer peer, Profile profile);
+		partial void FriendsLogIn(LobbyPeer peer, Profile profile);
+		partial void FriendsLogOut(LobbyPeer peer, Profile profile);
+		partial void ClansLogIn(LobbyPeer peer, Profile profile);
 
 		// By username or e-mail, as the login screen sends either.
 		public Profile Find(string uid)
@@ -117,8 +125,11 @@ namespace Servers
 					profile.devices.Add(deviceId);
 				profile.updated = Now;
 				sessions[sender] = profile;
-				Lobby.SendToClient("AM_LogInSucceded", profile);
-				Lobby.SendToClient("CM_SetAdmins", admins.ToArray(), false);
+				Lobby.SendTo(sender, "AM_LogInSucceded", profile);
+				Lobby.SendTo(sender, "CM_SetAdmins", admins.ToArray(), false);
+				NotificationsLogIn(sender, profile);
+				FriendsLogIn(sender, profile);
+				ClansLogIn(sender, profile);
 			}
 		}
 
@@ -128,7 +139,8 @@ namespace Servers
 			if (profile == null)
 				return;
 			sessions.Remove(sender);
-			Lobby.SendToClient("AM_LoggedOut", profile);
+			Lobby.SendTo(sender, "AM_LoggedOut", profile);
+			FriendsLogOut(sender, profile);
 		}
 
 		void AM_RecoverPassword(string uid)

@@ -13,6 +13,8 @@ namespace uLobby
 	public class LobbyPeer
 	{
 		public readonly int id;
+		// Another peer than this client (a second player that a test connects) gets what the lobby sends it here.
+		public Action<string, BitStream> receive;
 
 		public LobbyPeer(int id)
 		{
@@ -152,6 +154,20 @@ namespace uLobby
 						found |= Dispatch.Invoke(listener, name, stream, new LobbyMessageInfo(lobby));
 				if (!found)
 					Debug.LogError("uLobby: no listener for RPC " + name);
+			}, false);
+		}
+
+		// To one peer: this client gets it as SendToClient, another peer through its receive hook.
+		public static void SendTo(LobbyPeer peer, string name, params object[] args)
+		{
+			if (peer == client) {
+				SendToClient(name, args);
+				return;
+			}
+			BitStream stream = Pack(args);
+			Pump.Post(delegate {
+				if (peer.receive != null)
+					peer.receive(name, stream);
 			}, false);
 		}
 

@@ -21,6 +21,7 @@ namespace UnityEngine
 			objects.Clear(); built.Clear(); buildDepth = 0; destroys.Clear(); invokes.Clear(); errors.Clear();
 			Coroutines.Clear();
 			SceneTable.Reset();
+			PrefabTable.Reset();
 			Resources.Clear();
 			Time.Reset();
 			Input.Reset();

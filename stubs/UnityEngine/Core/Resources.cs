@@ -46,8 +46,8 @@ namespace UnityEngine
 				}
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type)) return null;
-			if (type == typeof(GameObject) || type == typeof(Object)) return Placeholders.Prefab(name);
-			if (typeof(Component).IsAssignableFrom(type)) return type.IsAbstract ? null : Placeholders.Prefab(name).GetComponent(type);
+			if (type == typeof(GameObject) || type == typeof(Object)) return PrefabTable.Compose(path) ?? Placeholders.Prefab(name);
+			if (typeof(Component).IsAssignableFrom(type)) return type.IsAbstract ? null : (PrefabTable.Compose(path) ?? Placeholders.Prefab(name)).GetComponent(type);
 			if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
 			Object o = (Object)Activator.CreateInstance(type, true);
 			o.name = name;
@@ -70,5 +70,42 @@ namespace UnityEngine
 			}
 			return best;
 		}
+	}
+
+	// The prefab table: the host registers how the prefabs under a folder of Resources are composed, as the
+	// engine's prefab assets held them. A path that no folder composes loads as a blank placeholder.
+	public static class PrefabTable
+	{
+		static readonly List<KeyValuePair<string, Func<string, GameObject>>> folders = new List<KeyValuePair<string, Func<string, GameObject>>>();
+
+		// compose gets the path under the folder (e.g. "T34@Proxy" for "Units/Proxy/") and returns the prefab, or null.
+		public static void Register(string folder, Func<string, GameObject> compose) {
+			folders.RemoveAll(f => f.Key == folder);
+			folders.Add(new KeyValuePair<string, Func<string, GameObject>>(folder, compose));
+		}
+
+		// Creates a part of a prefab at a path under root (missing parents are made too), or the root itself
+		// when root is null; the part is an asset, as Instantiate copies it into the scene.
+		public static GameObject Create(GameObject root, string path, params Type[] components) {
+			Transform parent = root == null ? null : root.transform;
+			string[] parts = path.Split('/');
+			for (int i = 0; i < parts.Length - 1; i++) {
+				Transform next = parent.Find(parts[i]);
+				if (next == null) { next = new GameObject(parts[i], true).transform; next.SetParent(parent, false); }
+				parent = next;
+			}
+			GameObject go = new GameObject(parts[parts.Length - 1], true);
+			if (parent != null) go.transform.SetParent(parent, false);
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+
+		internal static GameObject Compose(string path) {
+			foreach (var f in folders)
+				if (path.StartsWith(f.Key, StringComparison.Ordinal)) return f.Value(path.Substring(f.Key.Length));
+			return null;
+		}
+
+		internal static void Reset() { folders.Clear(); }
 	}
 }
