@@ -28,7 +28,7 @@ public static class Program
 }
 
 // The host's commands; each is followed by one frame, except `wait`, which runs its own frames.
-public static class Commands
+public static partial class Commands
 {
 	const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 

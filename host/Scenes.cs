@@ -24,6 +24,7 @@ public static partial class Scenes
 			typeof(TankParameters), typeof(Clans), typeof(MessageInfo));
 		SceneTable.Create("Main Camera", typeof(Camera), typeof(GarageRotateCamera)).tag = "MainCamera";
 		Music();
+		GarageStart();
 		GarageMain();
 		GarageMenus();
 		GarageChat();
@@ -32,6 +33,7 @@ public static partial class Scenes
 	}
 
 	// The garage's parts by screen, each in a file of its own.
+	static partial void GarageStart();
 	static partial void GarageMain();
 	static partial void GarageMenus();
 	static partial void GarageChat();

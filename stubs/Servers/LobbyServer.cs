@@ -27,6 +27,9 @@ namespace Servers
 
 		public readonly List<Profile> accounts = new List<Profile>();
 		public readonly Dictionary<ObjectId, Unit> units = new Dictionary<ObjectId, Unit>();
+		// From the stand-in's data file: the daily reward of each day of the series, and the gold of a share.
+		public int[] dailyRewards = new int[0];
+		public int shareBonus;
 		public readonly List<Administrator> admins = new List<Administrator>();
 		// The account each connected peer is logged in to.
 		public readonly Dictionary<LobbyPeer, Profile> sessions = new Dictionary<LobbyPeer, Profile>();
