@@ -43,6 +43,9 @@ public static partial class Commands
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
+				case "press": Press(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "move": Pointer(line.Substring(5)); return false;
+				case "release": Release(); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;

@@ -326,7 +326,7 @@ public class Garage : MonoBehaviour
         }
         else
         {
-            showWarningMessage(Localization.Get("password-changed-success"), 5);
+            showWarningMessage(Localization.Get("password-changed-error"), 5);
             Debug.Log("Error on changed password");
         }
     }

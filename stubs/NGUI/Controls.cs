@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons and triggers hold their onClick lists; no input is read.
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons and triggers hold their onClick (and onPress/onRelease) lists; no input is read.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -29,6 +29,8 @@ public class UIButton : MonoBehaviour {
 
 public class UIEventTrigger : MonoBehaviour {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
 }
 
 public class UIInput : MonoBehaviour {
