@@ -45,6 +45,10 @@ public static partial class Commands
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
+				case "spawn": Spawn(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "memory": Memory(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "show": Show(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {

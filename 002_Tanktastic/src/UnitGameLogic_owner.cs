@@ -290,6 +290,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
         health = initialData.ReadInt32();
         player.profile.country = Utils.GetCounty(info.networkView.owner.externalIP).getCode();
         Player.Add(player);
+        UnitMechanicsLogic.InitializeUnitMechanics(this);
 
         ushort maxTime = initialData.ReadUInt16();
         Game.Instance.timeLimit = maxTime;

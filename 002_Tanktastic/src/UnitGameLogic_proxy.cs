@@ -109,6 +109,7 @@ public class UnitGameLogic_proxy : UnitGameLogic
         player.profile.country = Utils.GetCounty(info.networkView.owner.externalIP).getCode();
 
         Player.Add(player);
+        UnitMechanicsLogic.InitializeUnitMechanics(this);
     }
 
     protected void uLink_OnSerializeNetworkView(uLink.BitStream stream, uLink.NetworkMessageInfo info)
