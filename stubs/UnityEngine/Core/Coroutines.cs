@@ -68,7 +68,7 @@ namespace UnityEngine
 			while (!c.done) {
 				IEnumerator top = c.stack.Peek();
 				bool more;
-				try { more = top.MoveNext(); } catch (Exception e) { Engine.errors.Add(e); Debug.LogException(e); more = false; c.stack.Clear(); }
+				try { more = top.MoveNext(); } catch (Exception e) { Engine.errors.Add(e); Debug.LogException(e); Finish(c); return; }
 				if (c.done) return;
 				if (!more) {
 					c.stack.Pop();
