@@ -39,7 +39,7 @@ public static partial class Commands
 		try {
 			switch (parts[0]) {
 				case "click":
-					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(arg);
+					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(line.Substring(5).Trim());
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;

@@ -523,7 +523,7 @@ public class Workshop : MonoBehaviour
 	{
 		// Names are shared with camouflage items, which are named "0" to "37", and with leftover
 		// items still pending Destroy. Find returns the first match.
-		Transform item = GameObject.Find(((byte)type).ToString()).transform;
+		Transform item = GameObject.Find(((byte)type).ToString())?.transform;
 		if (item == null) return;
 
 		item.Find("Label - Level").GetComponent<UILabel>().text = level.ToString();
@@ -814,7 +814,7 @@ public class Workshop : MonoBehaviour
 				case InventoryManager.Operation.Result.Success:
 					selectedCamouflage.Find("Img Buy").GetComponent<UISprite>().enabled = true;
 					// Analytics event
-					Analytics.PurchaseCamouflage(InventoryManager.currentUnit.species.ToString(), InventoryManager.currentUnit.camouflage.ToString());
+					Analytics.PurchaseCamouflage(InventoryManager.currentUnit.species.ToString(), camouflage.ToString());
 					break;
 				default:
 					_Garage.showWarningMessage(Localization.Get("error-try-again"), 3);

@@ -1,0 +1,52 @@
+// The garage scene's Research and Workshop parts: the panels that hold the parameter bars the code finds by name,
+// the lists' parents, and the list items that the code clones and finds by name.
+using System;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static readonly string[] Parameters = { "Health", "Armor", "Damage", "Speed", "Recharge", "TurretRotation" };
+
+	static partial void GarageMain() {
+		GameObject scripts = GameObject.Find("Scripts");
+		Research research = scripts.GetComponent<Research>();
+		research.panelResearch = SceneTable.Create("UI Root/Research", typeof(UIPanel));
+		research.TreeParrent = SceneTable.Create("UI Root/Research/Tree");
+		research.TreeItem = ListItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
+		ParameterBars("UI Root/Research/Parameters/", "Research");
+		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.
+		SceneTable.Create("UI Root/Tween - Research", typeof(TweenPosition)).GetComponent<TweenPosition>().enabled = false;
+		SceneTable.Create("UI Root/Tween - Arrow Research", typeof(TweenRotation)).GetComponent<TweenRotation>().enabled = false;
+
+		Workshop workshop = scripts.GetComponent<Workshop>();
+		workshop.panelWorkshop = SceneTable.Create("UI Root/Workshop", typeof(UIPanel));
+		workshop.clippedBottomPanel = SceneTable.Create("UI Root/Workshop/Bottom Panel", typeof(UIPanel), typeof(UIScrollView));
+		workshop.bottomPanelParent = SceneTable.Create("UI Root/Workshop/Bottom Panel/Items");
+		ParameterBars("UI Root/Workshop/Parameters/", "Workshop");
+		workshop.TanksItem = ListItem("TanksItem", typeof(UIEventTrigger), "Label - Name", "CEI/Label - Level", "Background Select");
+		PrefabTable.Create(workshop.TanksItem, "Button - Select", typeof(UIButton)).SetActive(false);
+		workshop.ModulItem = ListItem("ModulItem", typeof(UIEventTrigger), "Label - Name", "Image - Modul", "Label - Level", "Image - Level", "Background Select");
+		workshop.CamouflageItem = ListItem("CamouflageItem", typeof(UIButton), "Img Buy", "Background Select");
+		workshop.LabelItem = PrefabTable.Create(null, "LabelItem", typeof(UILabel));
+	}
+
+	// A list item prefab: a sprite that is clicked, with its labels and sprites; a selection mark starts hidden.
+	static GameObject ListItem(string name, Type click, params string[] parts) {
+		GameObject item = PrefabTable.Create(null, name, typeof(UISprite), click);
+		foreach (string part in parts) {
+			string last = part.Substring(part.LastIndexOf('/') + 1);
+			GameObject go = PrefabTable.Create(item, part, last.StartsWith("Label") || last == "Level" ? typeof(UILabel) : typeof(UISprite));
+			if (part == "Background Select") go.GetComponent<UISprite>().enabled = false;
+		}
+		return item;
+	}
+
+	// The bars of each parameter (a base bar and a "Mid" bar over it) and their labels, found by name.
+	static void ParameterBars(string path, string screen) {
+		foreach (string p in Parameters) {
+			SceneTable.Create(path + "Progress Bar - " + screen + p, typeof(UISlider));
+			SceneTable.Create(path + "Progress Bar - " + screen + p + "Mid", typeof(UISlider));
+			SceneTable.Create(path + "Label - " + screen + p, typeof(UILabel));
+		}
+	}
+}
