@@ -12,6 +12,9 @@ public static partial class Scenes
 		Research research = scripts.GetComponent<Research>();
 		research.panelResearch = SceneTable.Create("UI Root/Research", typeof(UIPanel));
 		research.TreeParrent = SceneTable.Create("UI Root/Research/Tree");
+		research.lblTanksName = Label("UI Root/Research/Label - Name");
+		research.lblPriceSilver = Label("UI Root/Research/Label - Price Silver");
+		research.lblPriceGold = Label("UI Root/Research/Label - Price Gold");
 		research.TreeItem = ListItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
 		ParameterBars("UI Root/Research/Parameters/", "Research");
 		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.
@@ -23,12 +26,24 @@ public static partial class Scenes
 		workshop.clippedBottomPanel = SceneTable.Create("UI Root/Workshop/Bottom Panel", typeof(UIPanel), typeof(UIScrollView));
 		workshop.bottomPanelParent = SceneTable.Create("UI Root/Workshop/Bottom Panel/Items");
 		ParameterBars("UI Root/Workshop/Parameters/", "Workshop");
+		workshop.lblTanksName = Label("UI Root/Workshop/Label - Name");
+		// A module's description and prices, and a camouflage's prices, each on its panel.
+		workshop.panelModuls = SceneTable.Create("UI Root/Workshop/Moduls");
+		workshop.panelUpgradesParrent = SceneTable.Create("UI Root/Workshop/Moduls/Upgrades");
+		workshop.lblSilverPriceModul = Label("UI Root/Workshop/Moduls/Label - Price Silver");
+		workshop.lblGoldPriceModul = Label("UI Root/Workshop/Moduls/Label - Price Gold");
+		workshop.panelCamouflages = SceneTable.Create("UI Root/Workshop/Camouflages");
+		workshop.lblSilverPriceCamouflage = Label("UI Root/Workshop/Camouflages/Label - Price Silver");
+		workshop.lblGoldPriceCamouflage = Label("UI Root/Workshop/Camouflages/Label - Price Gold");
+		workshop.panelCamouflages.SetActive(false);
 		workshop.TanksItem = ListItem("TanksItem", typeof(UIEventTrigger), "Label - Name", "CEI/Label - Level", "Background Select");
 		PrefabTable.Create(workshop.TanksItem, "Button - Select", typeof(UIButton)).SetActive(false);
 		workshop.ModulItem = ListItem("ModulItem", typeof(UIEventTrigger), "Label - Name", "Image - Modul", "Label - Level", "Image - Level", "Background Select");
 		workshop.CamouflageItem = ListItem("CamouflageItem", typeof(UIButton), "Img Buy", "Background Select");
 		workshop.LabelItem = PrefabTable.Create(null, "LabelItem", typeof(UILabel));
 	}
+
+	static UILabel Label(string path) { return SceneTable.Create(path, typeof(UILabel)).GetComponent<UILabel>(); }
 
 	// A list item prefab: a sprite that is clicked, with its labels and sprites; a selection mark starts hidden.
 	static GameObject ListItem(string name, Type click, params string[] parts) {
