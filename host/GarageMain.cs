@@ -5,18 +5,18 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	static readonly string[] Parameters = { "Health", "Armor", "Damage", "Speed", "Recharge", "TurretRotation" };
+	static readonly string[] MainParameters = { "Health", "Armor", "Damage", "Speed", "Recharge", "TurretRotation" };
 
 	static partial void GarageMain() {
 		GameObject scripts = GameObject.Find("Scripts");
 		Research research = scripts.GetComponent<Research>();
 		research.panelResearch = SceneTable.Create("UI Root/Research", typeof(UIPanel));
 		research.TreeParrent = SceneTable.Create("UI Root/Research/Tree");
-		research.lblTanksName = Label("UI Root/Research/Label - Name");
-		research.lblPriceSilver = Label("UI Root/Research/Label - Price Silver");
-		research.lblPriceGold = Label("UI Root/Research/Label - Price Gold");
-		research.TreeItem = ListItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
-		ParameterBars("UI Root/Research/Parameters/", "Research");
+		research.lblTanksName = MainLabel("UI Root/Research/Label - Name");
+		research.lblPriceSilver = MainLabel("UI Root/Research/Label - Price Silver");
+		research.lblPriceGold = MainLabel("UI Root/Research/Label - Price Gold");
+		research.TreeItem = MainItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
+		MainBars("UI Root/Research/MainParameters/", "Research");
 		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.
 		SceneTable.Create("UI Root/Tween - Research", typeof(TweenPosition)).GetComponent<TweenPosition>().enabled = false;
 		SceneTable.Create("UI Root/Tween - Arrow Research", typeof(TweenRotation)).GetComponent<TweenRotation>().enabled = false;
@@ -25,28 +25,28 @@ public static partial class Scenes
 		workshop.panelWorkshop = SceneTable.Create("UI Root/Workshop", typeof(UIPanel));
 		workshop.clippedBottomPanel = SceneTable.Create("UI Root/Workshop/Bottom Panel", typeof(UIPanel), typeof(UIScrollView));
 		workshop.bottomPanelParent = SceneTable.Create("UI Root/Workshop/Bottom Panel/Items");
-		ParameterBars("UI Root/Workshop/Parameters/", "Workshop");
-		workshop.lblTanksName = Label("UI Root/Workshop/Label - Name");
+		MainBars("UI Root/Workshop/MainParameters/", "Workshop");
+		workshop.lblTanksName = MainLabel("UI Root/Workshop/Label - Name");
 		// A module's description and prices, and a camouflage's prices, each on its panel.
 		workshop.panelModuls = SceneTable.Create("UI Root/Workshop/Moduls");
 		workshop.panelUpgradesParrent = SceneTable.Create("UI Root/Workshop/Moduls/Upgrades");
-		workshop.lblSilverPriceModul = Label("UI Root/Workshop/Moduls/Label - Price Silver");
-		workshop.lblGoldPriceModul = Label("UI Root/Workshop/Moduls/Label - Price Gold");
+		workshop.lblSilverPriceModul = MainLabel("UI Root/Workshop/Moduls/Label - Price Silver");
+		workshop.lblGoldPriceModul = MainLabel("UI Root/Workshop/Moduls/Label - Price Gold");
 		workshop.panelCamouflages = SceneTable.Create("UI Root/Workshop/Camouflages");
-		workshop.lblSilverPriceCamouflage = Label("UI Root/Workshop/Camouflages/Label - Price Silver");
-		workshop.lblGoldPriceCamouflage = Label("UI Root/Workshop/Camouflages/Label - Price Gold");
+		workshop.lblSilverPriceCamouflage = MainLabel("UI Root/Workshop/Camouflages/Label - Price Silver");
+		workshop.lblGoldPriceCamouflage = MainLabel("UI Root/Workshop/Camouflages/Label - Price Gold");
 		workshop.panelCamouflages.SetActive(false);
-		workshop.TanksItem = ListItem("TanksItem", typeof(UIEventTrigger), "Label - Name", "CEI/Label - Level", "Background Select");
+		workshop.TanksItem = MainItem("TanksItem", typeof(UIEventTrigger), "Label - Name", "CEI/Label - Level", "Background Select");
 		PrefabTable.Create(workshop.TanksItem, "Button - Select", typeof(UIButton)).SetActive(false);
-		workshop.ModulItem = ListItem("ModulItem", typeof(UIEventTrigger), "Label - Name", "Image - Modul", "Label - Level", "Image - Level", "Background Select");
-		workshop.CamouflageItem = ListItem("CamouflageItem", typeof(UIButton), "Img Buy", "Background Select");
+		workshop.ModulItem = MainItem("ModulItem", typeof(UIEventTrigger), "Label - Name", "Image - Modul", "Label - Level", "Image - Level", "Background Select");
+		workshop.CamouflageItem = MainItem("CamouflageItem", typeof(UIButton), "Img Buy", "Background Select");
 		workshop.LabelItem = PrefabTable.Create(null, "LabelItem", typeof(UILabel));
 	}
 
-	static UILabel Label(string path) { return SceneTable.Create(path, typeof(UILabel)).GetComponent<UILabel>(); }
+	static UILabel MainLabel(string path) { return SceneTable.Create(path, typeof(UILabel)).GetComponent<UILabel>(); }
 
 	// A list item prefab: a sprite that is clicked, with its labels and sprites; a selection mark starts hidden.
-	static GameObject ListItem(string name, Type click, params string[] parts) {
+	static GameObject MainItem(string name, Type click, params string[] parts) {
 		GameObject item = PrefabTable.Create(null, name, typeof(UISprite), click);
 		foreach (string part in parts) {
 			string last = part.Substring(part.LastIndexOf('/') + 1);
@@ -57,8 +57,8 @@ public static partial class Scenes
 	}
 
 	// The bars of each parameter (a base bar and a "Mid" bar over it) and their labels, found by name.
-	static void ParameterBars(string path, string screen) {
-		foreach (string p in Parameters) {
+	static void MainBars(string path, string screen) {
+		foreach (string p in MainParameters) {
 			SceneTable.Create(path + "Progress Bar - " + screen + p, typeof(UISlider));
 			SceneTable.Create(path + "Progress Bar - " + screen + p + "Mid", typeof(UISlider));
 			SceneTable.Create(path + "Label - " + screen + p, typeof(UILabel));

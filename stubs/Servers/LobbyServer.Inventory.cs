@@ -1,5 +1,6 @@
 // Stand-in for the lobby server's inventory requests (units, camouflages, modifications): prices and ranks come from the client's own UnitDatabase and UpgradesInfo data.
 using System;
+using System.Collections.Generic;
 using MongoDB.Bson;
 using Tanktastic;
 using uLobby;
@@ -17,7 +18,7 @@ namespace Servers
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Unknown);
 				return;
 			}
-			if (Owned(profile, species) != null) {
+			if (UnitOf(profile, species) != null) {
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.AlreadyHave);
 				return;
 			}
@@ -41,7 +42,7 @@ namespace Servers
 		void IVM_SelectUnit(ObjectId unitId, Guid guid, LobbyPeer sender)
 		{
 			Profile profile = Session(sender);
-			Unit unit = Own(profile, unitId);
+			Unit unit = UnitOf(profile, unitId);
 			if (unit == null) {
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Unknown);
 				return;
@@ -55,7 +56,7 @@ namespace Servers
 		void IVM_PurchaseCamouflage(ObjectId unitId, byte camouflage, Currency currency, Guid guid, LobbyPeer sender)
 		{
 			Profile profile = Session(sender);
-			Unit unit = Own(profile, unitId);
+			Unit unit = UnitOf(profile, unitId);
 			if (unit == null || camouflage >= Preferences.camouflagesMult.Length) {
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Unknown);
 				return;
@@ -79,7 +80,7 @@ namespace Servers
 
 		void IVM_SelectCamouflage(ObjectId unitId, byte camouflage, Guid guid, LobbyPeer sender)
 		{
-			Unit unit = Own(Session(sender), unitId);
+			Unit unit = UnitOf(Session(sender), unitId);
 			if (unit == null || !unit.camouflages.Contains(camouflage)) {
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Unknown);
 				return;
@@ -93,7 +94,7 @@ namespace Servers
 		void IVM_PurchaseModification(ObjectId unitId, UpgradesInfo.UpgradeType type, Currency currency, Guid guid, LobbyPeer sender)
 		{
 			Profile profile = Session(sender);
-			Unit unit = Own(profile, unitId);
+			Unit unit = UnitOf(profile, unitId);
 			if (unit == null || UpgradesInfo.GetLevelCount(unit.species, type) <= 0) {
 				Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Unknown);
 				return;
@@ -116,7 +117,8 @@ namespace Servers
 			Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Success);
 		}
 
-		Unit Owned(Profile profile, Species species)
+		// The account's unit of that species, or with that id; null when it has none.
+		Unit UnitOf(Profile profile, Species species)
 		{
 			foreach (ObjectId id in profile.units)
 				if (units.ContainsKey(id) && units[id].species == species)
@@ -124,7 +126,7 @@ namespace Servers
 			return null;
 		}
 
-		Unit Own(Profile profile, ObjectId unitId)
+		Unit UnitOf(Profile profile, ObjectId unitId)
 		{
 			return profile != null && profile.units.Contains(unitId) && units.ContainsKey(unitId) ? units[unitId] : null;
 		}
@@ -141,7 +143,7 @@ namespace Servers
 			return true;
 		}
 
-		static void SetLevel(System.Collections.Generic.List<Unit.Modification> list, UpgradesInfo.UpgradeType type, int level)
+		static void SetLevel(List<Unit.Modification> list, UpgradesInfo.UpgradeType type, int level)
 		{
 			Unit.Modification m = list.Find(e => e.type == type);
 			if (m == null)
