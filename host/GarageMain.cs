@@ -16,7 +16,7 @@ public static partial class Scenes
 		research.lblPriceSilver = MainLabel("UI Root/Research/Label - Price Silver");
 		research.lblPriceGold = MainLabel("UI Root/Research/Label - Price Gold");
 		research.TreeItem = MainItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
-		MainBars("UI Root/Research/MainParameters/", "Research");
+		MainBars("UI Root/Research/Parameters/", "Research");
 		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.
 		SceneTable.Create("UI Root/Tween - Research", typeof(TweenPosition)).GetComponent<TweenPosition>().enabled = false;
 		SceneTable.Create("UI Root/Tween - Arrow Research", typeof(TweenRotation)).GetComponent<TweenRotation>().enabled = false;
@@ -25,7 +25,7 @@ public static partial class Scenes
 		workshop.panelWorkshop = SceneTable.Create("UI Root/Workshop", typeof(UIPanel));
 		workshop.clippedBottomPanel = SceneTable.Create("UI Root/Workshop/Bottom Panel", typeof(UIPanel), typeof(UIScrollView));
 		workshop.bottomPanelParent = SceneTable.Create("UI Root/Workshop/Bottom Panel/Items");
-		MainBars("UI Root/Workshop/MainParameters/", "Workshop");
+		MainBars("UI Root/Workshop/Parameters/", "Workshop");
 		workshop.lblTanksName = MainLabel("UI Root/Workshop/Label - Name");
 		// A module's description and prices, and a camouflage's prices, each on its panel.
 		workshop.panelModuls = SceneTable.Create("UI Root/Workshop/Moduls");
