@@ -171,16 +171,17 @@ public class LoginTests
 	[Fact]
 	public void RegistrationErrorsShowTheirMessage() {
 		Login login = Connected();
+		int seeded = LobbyServer.Instance.accounts.Count;
 		Assert.Equal("reg-error-8", Register(login, "t@example.org", "Tanker", "secret1", "secret2"));
 		Assert.Equal("reg-error-8", Register(login, "t@example.org", "Tanker", "password", "password"));
 		Assert.Equal("network-error", Register(login, "t.example.org", "Tanker", "secret1", "secret1"));
 		Assert.Equal("reg-error-7", Register(login, "t@example.org", "T", "secret1", "secret1"));
 		Assert.Equal("reg-error-8", Register(login, "t@example.org", "Tanker", "12345", "12345"));
-		Assert.Empty(LobbyServer.Instance.accounts);
+		Assert.Equal(seeded, LobbyServer.Instance.accounts.Count);
 		Register(login, "t@example.org", "Tanker", "secret1", "secret1");
 		Assert.Equal("reg-error-6", Register(login, "t@example.org", "Other", "secret1", "secret1"));
 		Assert.Equal("reg-error-6", Register(login, "o@example.org", "TANKER", "secret1", "secret1"));
-		Assert.Single(LobbyServer.Instance.accounts);
+		Assert.Equal(seeded + 1, LobbyServer.Instance.accounts.Count);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -186,6 +186,9 @@ public class Garage : MonoBehaviour
                 {
                     OnNotification(notification);
                 }
+                Tanktastic.NotificationManager.OnDailyRewardNotification -= ShowDayliBonus;
+                Tanktastic.NotificationManager.OnNotification -= OnNotification;
+                Tanktastic.NotificationManager.OnNewRankNotification -= OnNewRankNotification;
                 Tanktastic.NotificationManager.OnDailyRewardNotification += ShowDayliBonus;
                 Tanktastic.NotificationManager.OnNotification += OnNotification;
                 Tanktastic.NotificationManager.OnNewRankNotification += OnNewRankNotification;

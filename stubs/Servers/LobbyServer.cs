@@ -44,8 +44,10 @@ namespace Servers
 			return Instance;
 		}
 
+		// The server's clock; a test may set it to another day.
+		public DateTime? clock;
 		public DateTime Now {
-			get { return DateTime.UtcNow; }
+			get { return clock ?? DateTime.UtcNow; }
 		}
 
 		public void OnConnected(LobbyPeer client)
