@@ -39,6 +39,7 @@ public class GarageStartTests
 		Assert.False(garage.panelTutorial.activeSelf);
 		Assert.Equal(1, PlayerPrefs.GetInt("tutorial.garage"));
 		Assert.Equal(Garage.MenuItem.MainMenu, garage.nowShowing);
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]
@@ -84,6 +85,29 @@ public class GarageStartTests
 		Assert.True(Application.quitRequested);
 		Engine.Step();
 		Assert.Empty(LobbyServer.Instance.sessions);
+	}
+
+	[Fact]
+	public void RatePanelOnTheSixthVisitAndTheNextDaysBonusAfterIt() {
+		Garage garage = Start.Garage();
+		PlayerPrefs.SetInt("googleplay.rate", 5);
+		garage.panelTutorial.GetComponent<Tutorial>().OnChatCloseClick();
+		garage.OnCloseDayliBonusCick();
+		Assert.True(garage.panelGooglePlayRate.activeSelf);
+		garage.OnGoogleRateNo();
+		Assert.False(garage.panelGooglePlayRate.activeSelf);
+		Assert.Equal(-1, PlayerPrefs.GetInt("googleplay.rate"));
+		// The garage takes its handlers along when left: the next day's login shows its daily bonus.
+		garage.DisconnectedFromLobby();
+		Engine.Run(1);
+		LobbyServer.Instance.clock = DateTime.UtcNow.AddDays(1);
+		Login login = UnityEngine.Object.FindObjectOfType<Login>();
+		login.LoginEmailInput.value = "tanker";
+		login.LoginPasswordInput.value = "secret12";
+		login.OnLoginClick();
+		Engine.Run(3);
+		Transform day2 = Garage.Instance.panelDayliBonus.transform.Find("Day 2");
+		Assert.True(day2.Find("Image - Selected").GetComponent<UISprite>().enabled);
 	}
 
 	[Fact]
