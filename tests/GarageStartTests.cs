@@ -7,8 +7,8 @@ using uLobby;
 using UnityEngine;
 using Xunit;
 
-// The garage's start panels with the lobby's notifications. The tests leave the last start panel open, so the
-// NotificationManager events stay unsubscribed for the next test's garage.
+// The garage's start panels with the lobby's notifications. The NotificationManager's events outlive a test's
+// engine: a test either leaves a start panel open (the events are then not yet subscribed) or leaves the garage.
 public class GarageStartTests
 {
 	// Another player logs in on a peer of its own; gives what the lobby sent it, by name.
@@ -67,6 +67,26 @@ public class GarageStartTests
 		Assert.Equal("rank1", garage.imgNewRank.spriteName);
 		Assert.Equal("+" + Player.goldAwards[1], garage.lblNewRank.text);
 		Assert.Equal(Player.goldAwards[1].ToString(), garage.lblUserGoldCoins.text);
+	}
+
+	// Nothing in the lobby stand-in sends NNM_Notify yet: the test puts a notification in the client's buffer.
+	[Fact]
+	public void BufferedNotificationsAreListedAndCloseByTheirButton() {
+		Garage garage = Start.Garage();
+		NotificationManager.notifications.Add(new Notification("", "Maintenance", "The lobby restarts at noon."));
+		garage.panelTutorial.GetComponent<Tutorial>().OnChatCloseClick();
+		garage.OnCloseDayliBonusCick();
+		NotificationManager.notifications.Clear();
+		Transform item = NotificationMessages.Instance.parent.transform.Find("Notification 0");
+		Assert.Equal("Maintenance", item.Find("Label - Title").GetComponent<UILabel>().text);
+		Assert.Equal("The lobby restarts at noon.", item.Find("Label - Content").GetComponent<UILabel>().text);
+		UICamera.selectedObject = item.Find("Button - Close").gameObject;
+		EventDelegate.Execute(item.Find("Button - Close").GetComponent<UIButton>().onClick);
+		Engine.Step();
+		Assert.Null(NotificationMessages.Instance.parent.transform.Find("Notification 0"));
+		// Leaving the garage unsubscribes its handlers, as the next test's garage needs.
+		garage.DisconnectedFromLobby();
+		Engine.Run(1);
 	}
 
 	[Fact]
