@@ -446,6 +446,7 @@ public class Garage : MonoBehaviour
 
     public void OnCoinsClick()
     {
+        panelShop.SetActive(true);
         imgPremium.enabled = false;
         imgCoins.enabled = true;
         panelPremiumAccount.SetActive(false);
