@@ -53,6 +53,7 @@ namespace UnityEngine
 				if (c is Transform || c.destroyed) continue;
 				Component d = dst.Attach(c.GetType());
 				d.serialized = c.serialized;
+				d.nulls = c.nulls;
 				if (c is Behaviour b) ((Behaviour)d).enabled = b.enabled;
 				map[c] = d;
 				pairs.Add(new KeyValuePair<Component, Component>(c, d));

@@ -8,6 +8,8 @@ namespace UnityEngine
 	{
 		internal GameObject go;
 		internal bool serialized, pendingBuild;
+		// Serialized fields that the asset holds empty (null), so no placeholder fills them.
+		internal System.Collections.Generic.HashSet<string> nulls;
 
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go.transform; } }

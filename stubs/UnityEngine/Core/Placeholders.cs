@@ -36,6 +36,7 @@ namespace UnityEngine
 			for (Type t = target.GetType(); !IsCore(t); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(Fields)) {
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+					if (target is Component held && held.nulls != null && held.nulls.Contains(f.Name)) continue;
 					Type ft = f.FieldType;
 					object v = f.GetValue(target);
 					if (typeof(Object).IsAssignableFrom(ft)) {

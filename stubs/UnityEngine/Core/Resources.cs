@@ -100,6 +100,15 @@ namespace UnityEngine
 			return go;
 		}
 
+		// Fields of a prefab component that the asset holds empty: set to null, and no placeholder fills them.
+		public static void KeepNull(Component component, params string[] fields) {
+			if (component.nulls == null) component.nulls = new HashSet<string>();
+			foreach (string field in fields) {
+				component.nulls.Add(field);
+				component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, null);
+			}
+		}
+
 		internal static GameObject Compose(string path) {
 			foreach (var f in folders)
 				if (path.StartsWith(f.Key, StringComparison.Ordinal)) return f.Value(path.Substring(f.Key.Length));
