@@ -9,6 +9,17 @@ public static class Prefabs
 	public static void Register() {
 		PrefabTable.Register("Units/Proxy/", rest => Unit(rest, "@Proxy", false));
 		PrefabTable.Register("Units/Owner/", rest => Unit(rest, "@Owner", true));
+		PrefabTable.Register("Ammo/", Ammo);
+	}
+
+	// The pooled projectile of each WeaponController.AmmoName: a shell, a rocket, or a guided missile with its beacon.
+	static GameObject Ammo(string name) {
+		if (!Enum.TryParse(name, out WeaponController.AmmoName ammo) || ammo == WeaponController.AmmoName.Default) return null;
+		if (name.StartsWith("Rocket")) return PrefabTable.Create(null, name, typeof(Rocket));
+		if (!name.StartsWith("Guided")) return PrefabTable.Create(null, name, typeof(Shell));
+		GameObject missile = PrefabTable.Create(null, name, typeof(GuidedMissile), typeof(SmoothLookAtConstraint));
+		PrefabTable.Create(missile, "beacon");
+		return missile;
 	}
 
 	// The owner variant drives (master chassis and weapons); the proxy shows another player's unit.

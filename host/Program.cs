@@ -45,6 +45,8 @@ public static partial class Commands
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
+				case "axis": Axis(line.Substring(4)); return false;
+				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {
