@@ -16,6 +16,23 @@ public static partial class Scenes
 		rooms.filterFullRoom = Widget<UIToggle>("UI Root/Online Game/Filter/Toggle - Full");
 		rooms.filterAvailableRoom = Widget<UIToggle>("UI Root/Online Game/Filter/Toggle - Available");
 		rooms.filterFullRoom.value = rooms.filterAvailableRoom.value = true;
+		// The scrolled list, whose rows Room0..Room9 ListOfRooms finds by name.
+		ListOfRooms list = rooms.GetComponent<ListOfRooms>();
+		rooms.clippedPanelRooms = SceneTable.Create("UI Root/Online Game/Rooms", typeof(UIPanel));
+		list.clippedPanel = rooms.clippedPanelRooms.transform;
+		list.RoomListParrent = SceneTable.Create("UI Root/Online Game/Rooms/List");
+		list.ButtonItem = PrefabTable.Create(null, "Room", typeof(UISprite), typeof(UIEventTrigger));
+		foreach (string label in new[] { "Label - Room Name", "Label - Players Count", "Label - Tanks Levels" })
+			PrefabTable.Create(list.ButtonItem, label, typeof(UILabel));
+		foreach (string image in new[] { "Image - Lock", "Image - Aviation", "Image - Time Of Day" })
+			PrefabTable.Create(list.ButtonItem, image, typeof(UISprite));
+		PrefabTable.Create(list.ButtonItem, "Image - Type", typeof(UISprite), typeof(UIStretch), typeof(UIAnchor));
+		// The aviation filter starts checked: rooms with and without aviation are listed.
+		rooms.filterAviation = Widget<UIToggle>("UI Root/Online Game/Filter/Toggle - Aviation");
+		rooms.filterAviation.value = true;
+		// A room's info panel asks the chat for the staff level (the chat screen's part, when that has not made it).
+		Garage garage = rooms.GetComponent<Garage>();
+		if (garage.panelChat == null) garage.panelChat = SceneTable.Create("UI Root/Chat", typeof(Chat));
 	}
 
 	static T Widget<T>(string path) where T : Component {

@@ -608,7 +608,7 @@ public class Game : MonoBehaviour {
 		// "1:60".
 		while ( timeNow > 1) {
 			min = Mathf.FloorToInt(timeNow / 60f);
-			sec = Mathf.RoundToInt(timeNow % 60f);
+			sec = Mathf.FloorToInt(timeNow % 60f);
 			lblTimeLeft.text = min.ToString() + ":" + (sec > 9 ? string.Empty : "0") + sec.ToString();
 			float secLast = Time.time;
 			yield return new WaitForSeconds(1);
@@ -1112,7 +1112,7 @@ public class Game : MonoBehaviour {
 		sceneObjects.fullMap.SetActive(enable);
 		fullMapPanel.gameObject.SetActive(enable);
 
-		if (!enable) {
+		if (!enable && Minimap.Instance != null) {
 			Minimap.Instance.RemoveMark (Player.GetLocal ().online.networkPlayer.id);
 		}
 	}

@@ -676,6 +676,7 @@ public class Garage : MonoBehaviour
         loadingPanel.gameObject.SetActive(true);
         loadingPanel.Close(delegate
         {
+            _ListOfRooms.selectedServerInstance = null;
             List<ServerInstance> lstServersForJoining = new List<ServerInstance>();
             foreach (uLobby.ServerInfo server in uLobby.ServerRegistry.GetServers())
             {

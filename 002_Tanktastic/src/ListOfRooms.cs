@@ -51,7 +51,7 @@ public class ListOfRooms : MonoBehaviour {
 		if (clippedPanel.localPosition.y > prevPanelPosition + 73 && _indexBottomRoom < _ServerInstancesList.Count) {
 			ChangePosition(numFirstRoom, true);
 		} // С верха на низ
-		if (clippedPanel.localPosition.y < prevPanelPosition + 73 && _indexBottomRoom - 10 > 0) {
+		if (clippedPanel.localPosition.y < prevPanelPosition && _indexBottomRoom - 10 > 0) {
 			ChangePosition(numLastRoom, false);
 		} // С низа на верх
 	}
@@ -251,7 +251,7 @@ public class ListOfRooms : MonoBehaviour {
 					ShowingRooms[key].transform.localPosition = new Vector3(0, -73 * i);
 				i++;
 				}
-				numLastRoom = i;
+				numLastRoom = i - 1;
 				numFirstRoom = 0;
 				
 				float newPos = 207;

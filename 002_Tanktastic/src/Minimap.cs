@@ -222,7 +222,7 @@ public class Minimap : MonoBehaviour
             
             
             if ((markItem.team == myTeam && myTeam != 0 && Vector3.Distance(markItem.position, position) < VISIBILITY_RADIUS * multiplier) ||
-                (_player != null && Vector3.Distance(_player.position, position) < VISIBILITY_RADIUS * multiplier))
+                (_player != null && Vector3.Distance(_player.position, position) < VISIBILITY_RADIUS * _player.GetComponent<UnitGameLogic>().radarUpgrade))
             {
                 return true;
             }
