@@ -33,8 +33,8 @@ public static class Prefabs
 			typeof(LODGroup), typeof(SkinnedMeshRenderer), chassis, typeof(ChassisAnimator), owner ? typeof(UnitGameLogic_owner) : typeof(UnitGameLogic_proxy));
 		root.tag = owner ? "Player" : "Unit";
 		root.GetComponent<Rigidbody>().mass = data.mass;
-		GameObject turret = PrefabTable.Create(root, "Turret", typeof(MeshCollider));
-		GameObject gun = PrefabTable.Create(root, "Turret/Gun");
+		GameObject turret = PrefabTable.Create(root, "Turret", typeof(MeshCollider), typeof(SmoothLookAtConstraint));
+		GameObject gun = PrefabTable.Create(root, "Turret/Gun", typeof(SmoothLookAtConstraint));
 		for (int i = 1; i <= 3; i++) PrefabTable.Create(root, "LOD" + i, typeof(MeshRenderer));
 
 		UnitData unit = root.GetComponent<UnitData>();
