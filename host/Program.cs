@@ -39,6 +39,7 @@ public static partial class Commands
 		try {
 			switch (parts[0]) {
 				case "click":
+					arg = line.Substring(parts[0].Length).Trim();
 					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(arg);
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
