@@ -115,4 +115,40 @@ public class BattleTests
 		Assert.Empty(LobbyServer.Instance.rooms[0].players);
 		Assert.Empty(Engine.errors);
 	}
+
+	[Fact]
+	public void SmokeWeaponCameraNightVisionMapsScoreboardAndMenuFollowTheirKeys() {
+		Garage garage = RoomTests.Rooms();
+		Tanktastic.Unit mine = LobbyServer.Instance.units[LobbyServer.Instance.Find("tanker").currentUnit];
+		foreach (UpgradesInfo.UpgradeType type in new[] { UpgradesInfo.UpgradeType.SmokeLauncher, UpgradesInfo.UpgradeType.NightVisionSight, UpgradesInfo.UpgradeType.HE })
+			mine.installedModifications.Add(new Tanktastic.Unit.Modification(type, 1));
+		garage.GetComponent<OnlineGame>().lstTimeOfDay.value = "night";
+		RoomTests.Create(garage, "deathmatch", "Night");
+		Engine.Run(2);
+		UnitGameLogic_owner unit = Object.FindObjectOfType<UnitGameLogic_owner>();
+		List<string> got = new List<string>();
+		RoomTests.Join(LobbyServer.Instance.rooms[0], RoomTests.Account("other"), 100, got);
+
+		Input.Press((KeyCode)Preferences.smoke);
+		Engine.Step();
+		Assert.Contains("R:ShootSmoke", got);
+		WeaponController.AmmoName ammo = unit.PrimaryWeapon.ammo;
+		Input.Press((KeyCode)Preferences.changeWeapon);
+		Engine.Step();
+		Assert.NotEqual(ammo, unit.PrimaryWeapon.ammo);
+		Input.Press((KeyCode)Preferences.camera);
+		Engine.Step();
+		Assert.Equal(GameData.Vehicles.CameraViewType.FPS, UnitHUD.CameraMode);
+		UnitHUD.Instance.OnNightVisionClick();
+		Assert.True(NightVision.Instance.enabled);
+		Input.Press((KeyCode)Preferences.map);
+		Engine.Step();
+		Assert.True(Game.Instance.fullMapPanel.activeSelf);
+		Input.Press((KeyCode)Preferences.map);
+		Engine.Step();
+		Assert.False(Game.Instance.fullMapPanel.activeSelf);
+		GameMenu.Instance.OnPlayersStatisticsClick();
+		Assert.True(Game.Instance.playersStatistics.gameObject.activeSelf);
+		Assert.Empty(Engine.errors);
+	}
 }
