@@ -52,6 +52,8 @@ public static partial class Commands
 				case "memory": Memory(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "show": Show(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "axis": Axis(line.Substring(4)); return false;
+				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {
