@@ -71,12 +71,6 @@ public class GarageTests
 	[Fact]
 	public void WorkshopBuysAModuleLevelAndACamouflageAndSelectsATank() {
 		Garage garage = Start.Garage();
-		// The preview's unit as the unit prefab holds it: its game logic and the renderers of its levels of detail.
-		PrefabTable.Register("Units/Proxy/", rest => {
-			GameObject unit = PrefabTable.Create(null, rest, typeof(UnitGameLogic_proxy), typeof(SkinnedMeshRenderer), typeof(LODGroup));
-			for (int i = 1; i <= 3; i++) PrefabTable.Create(unit, "LOD" + i, typeof(SkinnedMeshRenderer));
-			return unit;
-		});
 		Profile profile = Credit(20000, 100);
 		Result(done => InventoryManager.PurchaseUnit(Species.is3, Currency.Silver, done));
 		garage.timeRandomRoom = DateTime.MinValue;
