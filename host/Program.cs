@@ -155,14 +155,14 @@ public static partial class Commands
 		return null;
 	}
 
-	// screen: the active panels and the text of every active label.
+	// screen: the active panels and the text of every active label that shows one.
 	static void Dump() {
 		foreach (GameObject go in Engine.Objects()) {
 			if (!go.activeInHierarchy) continue;
 			foreach (Component c in go.GetComponents<Component>()) {
 				if (c is Behaviour b && !b.enabled) continue;
 				if (IsKind(c.GetType(), "UIPanel")) Console.WriteLine("panel " + PathOf(go));
-				else if (IsKind(c.GetType(), "UILabel")) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
+				else if (IsKind(c.GetType(), "UILabel") && !string.IsNullOrEmpty((string)Get(Member(c.GetType(), "text"), c))) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
 			}
 		}
 	}
