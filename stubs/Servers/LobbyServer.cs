@@ -123,6 +123,8 @@ namespace Servers
 				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.InvalidPassword, Now);
 			else if (profile.Banned(Now))
 				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.Blocked, profile.banned);
+			else if (blacklist.Contains(deviceId))
+				Lobby.SendToClient("AM_LogInFailed", uid, AccountError.Blocked, DateTime.MaxValue);
 			else {
 				if (!profile.devices.Contains(deviceId))
 					profile.devices.Add(deviceId);

@@ -1,0 +1,37 @@
+// The garage's chat and friends panels: the objects of Chat and FriendsPanel that a job reaches by name or shares.
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static partial void GarageChat() {
+		Garage garage = GameObject.Find("Scripts").GetComponent<Garage>();
+		garage.panelChat = SceneTable.Create("UI Root/Chat", typeof(Chat));
+		garage.panelFriends = SceneTable.Create("UI Root/Friends", typeof(FriendsPanel));
+		Chat chat = garage.panelChat.GetComponent<Chat>();
+
+		// The panel that a click on a message opens, with the staff's command panels that Chat shows by level.
+		chat.panelInfo = SceneTable.Create("UI Root/Chat/Info");
+		chat.lblUserID = SceneTable.Create("UI Root/Chat/Info/Label - User", typeof(UILabel)).GetComponent<UILabel>();
+		ChatButton("UI Root/Chat/Info/Button - Invite", chat.OnSendFriendInvitationClick);
+		ChatButton("UI Root/Chat/Info/Button - Close", chat.OnClosePanelInfoClick);
+		chat.panelCommandSubmoderator = SceneTable.Create("UI Root/Chat/Info/Submoderator");
+		chat.lblMute = SceneTable.Create("UI Root/Chat/Info/Submoderator/Label - Mute", typeof(UILabel)).GetComponent<UILabel>();
+		chat.lblMute.text = "0";
+		chat.slrMute = SceneTable.Create("UI Root/Chat/Info/Submoderator/Slider - Mute", typeof(UISlider)).GetComponent<UISlider>();
+		ChatButton("UI Root/Chat/Info/Submoderator/Button - Mute", chat.OnCommandMuteClick);
+		ChatButton("UI Root/Chat/Info/Submoderator/Button - Unmute", chat.OnCommandUnmuteClick);
+		chat.panelCommandModerator = SceneTable.Create("UI Root/Chat/Info/Moderator");
+		ChatButton("UI Root/Chat/Info/Moderator/Button - Kick", chat.OnCommandKickClick);
+		ChatButton("UI Root/Chat/Info/Moderator/Button - Ban", chat.OnCommandBanClick);
+		chat.panelCommandAdministrator = SceneTable.Create("UI Root/Chat/Info/Administrator");
+		ChatButton("UI Root/Chat/Info/Administrator/Button - Block Device", chat.OnCommandBlockDeviceClick);
+		chat.panelCommandSubmoderator.SetActive(false);
+		chat.panelCommandModerator.SetActive(false);
+		chat.panelCommandAdministrator.SetActive(false);
+		chat.panelInfo.SetActive(false);
+	}
+
+	static void ChatButton(string path, EventDelegate.Callback onClick) {
+		EventDelegate.Add(SceneTable.Create(path, typeof(UIButton)).GetComponent<UIButton>().onClick, onClick);
+	}
+}
