@@ -39,6 +39,7 @@ public static partial class Commands
 		try {
 			switch (parts[0]) {
 				case "click":
+					arg = line.Substring(parts[0].Length).Trim();
 					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(arg);
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
@@ -131,6 +132,7 @@ public static partial class Commands
 	static object Convert(string value, Type t) {
 		if (t == typeof(string)) return value;
 		if (t.IsEnum) return Enum.Parse(t, value, true);
+		if (!t.IsPrimitive && t.GetMethod("Parse", new[] { typeof(string) }) is MethodInfo parse) return parse.Invoke(null, new object[] { value });
 		return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
 	}
 

@@ -16,7 +16,7 @@ public class FriendsPanel : MonoBehaviour
 	void Awake()
 	{
 		FriendManager.OnFriendAdded += OnFriendChanged;
-		FriendManager.OnFriendRemoved += OnFriendChanged;
+		FriendManager.OnFriendRemoved += OnFriendRemoved;
 		FriendManager.OnFriendLoggedIn += OnFriendChanged;
 		FriendManager.OnFriendLoggedOut += OnFriendChanged;
 		FriendManager.OnInvitationReceived += OnInvitationChanged;
@@ -33,7 +33,7 @@ public class FriendsPanel : MonoBehaviour
 	void OnDestroy()
 	{
 		FriendManager.OnFriendAdded -= OnFriendChanged;
-		FriendManager.OnFriendRemoved -= OnFriendChanged;
+		FriendManager.OnFriendRemoved -= OnFriendRemoved;
 		FriendManager.OnFriendLoggedIn -= OnFriendChanged;
 		FriendManager.OnFriendLoggedOut -= OnFriendChanged;
 		FriendManager.OnInvitationReceived -= OnInvitationChanged;
@@ -58,6 +58,12 @@ public class FriendsPanel : MonoBehaviour
 	void OnFriendChanged(Account account)
 	{
 		Refresh();
+	}
+
+	// FriendManager raises this before it drops the friend, so the list is refreshed once it is gone.
+	void OnFriendRemoved(Account account)
+	{
+		Invoke("Refresh", 0f);
 	}
 
 	void OnInvitationChanged(FriendInvitation invitation)

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MongoDB.Bson;
+using Servers;
+using Tanktastic;
+using uLink;
+using uLobby;
+using UnityEngine;
+using Xunit;
+
+public class ChatFriendsTests
+{
+	// A second player: an account of the lobby stand-in logged in from peer 2, keeping what the lobby sends it.
+	class Other
+	{
+		public readonly LobbyPeer peer;
+		public readonly Profile profile;
+		public readonly List<KeyValuePair<string, BitStream>> got = new List<KeyValuePair<string, BitStream>>();
+
+		public Other(string name) {
+			peer = new LobbyPeer(2) { receive = (n, s) => got.Add(new KeyValuePair<string, BitStream>(n, s)) };
+			profile = new Profile(name, name + "@example.com") { Id = ObjectId.GenerateNewId() };
+			profile.Authenticators.Add(new Profile.Authenticator(Profile.Authenticator.Kind.Password, name, "secret12"));
+			LobbyServer.Instance.accounts.Add(profile);
+			Send("AM_LogIn", name, "secret12", Profile.Authenticator.Kind.Password, "device-" + name);
+		}
+
+		public void Send(string name, params object[] args) {
+			BitStream stream = new BitStream();
+			foreach (object arg in args) stream.Write(arg);
+			LobbyServer.Instance.OnRPC(peer, name, stream);
+			Engine.Step();
+		}
+
+		public bool Got(string name) { return got.Any(m => m.Key == name); }
+
+		public List<Message> Messages() {
+			return got.Where(m => m.Key == "CM_PublicMessage").Select(m => m.Value.Clone().Read<Message>()).ToList();
+		}
+	}
+
+	static Profile Me() { return LobbyServer.Instance.accounts.Find(p => p.username == "tanker"); }
+
+	static List<string> Lines(GameObject parent) {
+		List<string> lines = new List<string>();
+		foreach (Transform child in parent.transform) lines.Add(child.GetComponent<UILabel>().text);
+		return lines;
+	}
+
+	// The managers' channels, invitations and event handlers outlive the engine between tests (in a run the
+	// managers clear the lists at the next login and the screens unhook themselves when their scene unloads).
+	static void Fresh() {
+		ChatManager.Channels.Clear();
+		FriendManager.invitations.Clear();
+		foreach (Type type in new[] { typeof(ChatManager), typeof(FriendManager) })
+			foreach (System.Reflection.EventInfo e in type.GetEvents())
+				type.GetField(e.Name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+	}
+
+	// The garage with the chat open, once Chat takes messages (2.5 s after it wakes).
+	static Chat OpenChat() {
+		Fresh();
+		Garage garage = Start.Garage();
+		Engine.Run(2);
+		garage.OnChatClick();
+		Engine.Step();
+		return Chat.Instance;
+	}
+
+	static void Say(Chat chat, string text) {
+		chat.messageInput.value = text;
+		chat.OnSubmit();
+		Engine.Step();
+	}
+
+	[Fact]
+	public void ChatShowsTabsAndTheSentMessageComesBack() {
+		Chat chat = OpenChat();
+		Assert.Equal(new[] { "lobby", "localchat" }, chat.TabsParrent.transform.Cast<Transform>().Select(t => t.Find("Label - Tabname").GetComponent<UILabel>().text));
+		Say(chat, "hello [all]");
+		Engine.Run(0.5f);
+		string line = Assert.Single(Lines(chat.MessagesParrent));
+		Assert.StartsWith("[00ff00][", line);
+		Assert.EndsWith("] tanker:[-] [ffc600]hello {all}[-]", line);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void ChatFloodMutesTheSenderWhoIsThenRefused() {
+		Chat chat = OpenChat();
+		Say(chat, "one");
+		Say(chat, "two");
+		Say(chat, "three");
+		Engine.Run(0.5f);
+		Assert.True(Me().Muted(LobbyServer.Instance.Now));
+		Engine.Run(3);
+		Say(chat, "four");
+		Engine.Run(0.5f);
+		List<string> lines = Lines(chat.MessagesParrent);
+		Assert.Equal(4, lines.Count);
+		Assert.Contains("tanker muted until", lines[2]);
+		Assert.Contains(":[-] [ffc600]muted until", lines[3]);
+	}
+
+	// Start.Garage's way in, with the new account on the stand-in's staff list before it logs in.
+	static Chat StaffChat(Administrator.Type type) {
+		Fresh();
+		Start.Scene0();
+		Engine.Run(1);
+		Login login = UnityEngine.Object.FindObjectOfType<Login>();
+		login.OnShowRegistrationPanelClick();
+		login.RegistrationEmailInput.value = "tanker@example.com";
+		login.RegistrationUsernameInput.value = "tanker";
+		login.RegistrationPasswordInput.value = "secret12";
+		login.RegistrationPasswordConfirmationInput.value = "secret12";
+		login.OnRegistrationClick();
+		Engine.Run(1);
+		LobbyServer.Instance.admins.Add(new Administrator(Me().Id, type));
+		login.OnLoginClick();
+		Engine.Run(5);
+		Garage.Instance.OnChatClick();
+		Engine.Step();
+		return Chat.Instance;
+	}
+
+	[Fact]
+	public void StaffButtonFillsTheInputAndTheLobbyMutes() {
+		Chat chat = StaffChat(Administrator.Type.SubModerator);
+		Assert.Equal(Administrator.Type.SubModerator, chat._adminType);
+		Other bob = new Other("bob");
+		bob.Send("CM_Subscribe", "lobby_" + Localization.language);
+		bob.Send("CM_Message", new Message("lobby_" + Localization.language, "hi"));
+		Engine.Run(0.5f);
+		UICamera.selectedObject = chat.MessagesParrent.transform.GetChild(0).gameObject;
+		chat.OnMessageItemClick();
+		Assert.True(chat.panelCommandSubmoderator.activeInHierarchy);
+		Assert.False(chat.panelCommandModerator.activeInHierarchy);
+		chat.slrMute.value = 0.2f;
+		chat.OnMuteTimeChange();
+		chat.OnCommandMuteClick();
+		Assert.Equal("//mute " + bob.profile.Id + " 60", chat.messageInput.value);
+		chat.OnSubmit();
+		Engine.Run(0.5f);
+		Assert.Equal(LobbyServer.Instance.Now.AddMinutes(60), bob.profile.muted, TimeSpan.FromSeconds(5));
+		Assert.EndsWith("[ffc600]bob muted until " + bob.profile.muted.ToString("yyyy-MM-dd HH:mm") + " UTC[-]", Lines(chat.MessagesParrent).Last());
+	}
+
+	[Fact]
+	public void FriendInvitationShownAcceptedOnlineAndRemoved() {
+		Fresh();
+		Garage garage = Start.Garage();
+		FriendsPanel panel = garage.panelFriends.GetComponent<FriendsPanel>();
+		garage.OnFriendsClick();
+		Other bob = new Other("bob");
+		bob.Send("FDM_AddFriendByName", "tanker");
+		Engine.Run(0.5f);
+		Transform row = panel.FriendsListParent.transform.Find("bob");
+		EventDelegate.Execute(Click(row.Find("Button - Accept")).onClick);
+		Engine.Run(0.5f);
+		Assert.True(bob.Got("FDM_OnFriendAdded") && bob.Got("FDM_OnInvitationAccepted"));
+		row = panel.FriendsListParent.transform.Find("bob");
+		Assert.Equal("online", row.Find("Label - Status").GetComponent<UILabel>().text);
+
+		bob.Send("AM_LogOut");
+		Engine.Run(0.5f);
+		Assert.Equal("offline", panel.FriendsListParent.transform.Find("bob/Label - Status").GetComponent<UILabel>().text);
+		EventDelegate.Execute(Click(panel.FriendsListParent.transform.Find("bob/Button - Remove")).onClick);
+		Engine.Run(0.5f);
+		Assert.Empty(FriendManager.friends);
+		Assert.Empty(bob.profile.friends);
+		Assert.Equal(0, panel.FriendsListParent.transform.childCount);
+	}
+
+	[Fact]
+	public void FriendInvitationFromChatDeclined() {
+		Chat chat = OpenChat();
+		Other bob = new Other("bob");
+		bob.Send("CM_Subscribe", "lobby_" + Localization.language);
+		bob.Send("CM_Message", new Message("lobby_" + Localization.language, "hi"));
+		Engine.Run(0.5f);
+		UICamera.selectedObject = chat.MessagesParrent.transform.GetChild(0).gameObject;
+		chat.OnMessageItemClick();
+		chat.OnSendFriendInvitationClick();
+		Engine.Run(0.5f);
+		FriendInvitation invitation = bob.got.Where(m => m.Key == "FDM_OnInvitationReceived").Select(m => m.Value.Read<FriendInvitation>()).Single();
+		Assert.Equal("tanker", invitation.sender.username);
+		bob.Send("FDM_DeclineInvitation", invitation.Id);
+		Engine.Run(0.5f);
+		Assert.Empty(LobbyServer.Instance.invitations);
+		Assert.Empty(Me().friends);
+	}
+
+	static UIButton Click(Transform button) {
+		UICamera.selectedObject = button.gameObject;
+		return button.GetComponent<UIButton>();
+	}
+}
