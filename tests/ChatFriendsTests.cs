@@ -191,6 +191,117 @@ public class ChatFriendsTests
 		Assert.Empty(Me().friends);
 	}
 
+	[Fact]
+	public void ChatGoesToTheChannelsSubscribersOnlyAndNotFromTheMuted() {
+		Start.Scene0();
+		Other bob = new Other("bob"), carl = new Other("carl"), dave = new Other("dave");
+		bob.Send("CM_Subscribe", "lobby");
+		carl.Send("CM_Subscribe", "lobby");
+		carl.Send("CM_Unsubscribe", "lobby");
+		dave.Send("CM_Subscribe", "cTAG");
+		bob.Send("CM_Message", new Message("lobby", "hi"));
+		Message got = Assert.Single(bob.Messages());
+		Assert.Equal(new[] { "lobby", "hi", "bob" }, new[] { got.channel, got.text, got.username });
+		Assert.Equal(bob.profile.Id, got.sender);
+		Assert.Empty(carl.Messages());
+		Assert.Empty(dave.Messages());
+
+		dave.Send("CM_Subscribe", "lobby");
+		bob.profile.muted = LobbyServer.Instance.Now.AddMinutes(1);
+		bob.Send("CM_Message", new Message("lobby", "again"));
+		Assert.Empty(dave.Messages());
+		Assert.StartsWith("muted until", bob.Messages().Last().text);
+		Assert.Equal(ObjectId.Empty, bob.Messages().Last().sender);
+	}
+
+	[Fact]
+	public void EachStaffCommandNeedsItsLevel() {
+		Start.Scene0();
+		Other staff = new Other("staff"), bob = new Other("bob");
+		Administrator admin = new Administrator(staff.profile.Id, Administrator.Type.None);
+		LobbyServer.Instance.admins.Add(admin);
+		LobbyServer lobby = LobbyServer.Instance;
+		Func<string, string> command = text => {
+			staff.Send("CM_Message", new Message("lobby", text.Replace("ID", bob.profile.Id.ToString())));
+			return staff.Messages().Last().text;
+		};
+
+		Assert.Equal("not allowed: mute", command("//mute ID 15"));
+		admin.type = Administrator.Type.SubModerator;
+		Assert.Equal("not allowed: mute", command("//mute ID 20000"));
+		Assert.StartsWith("bob muted until", command("//mute ID 15"));
+		Assert.True(bob.profile.Muted(lobby.Now));
+		Assert.Equal("bob unmuted", command("//unmute ID"));
+		Assert.False(bob.profile.Muted(lobby.Now));
+		Assert.Equal("not allowed: kick", command("//kick ID"));
+		Assert.Equal("not allowed: ban", command("//ban ID 15"));
+
+		admin.type = Administrator.Type.Moderator;
+		Assert.StartsWith("bob muted until", command("//mute ID 20000"));
+		Assert.Equal("not allowed: blacklist", command("//blacklist ID"));
+		Assert.Equal("bob kicked", command("//kick ID"));
+		Assert.Null(lobby.Session(bob.peer));
+		Assert.StartsWith("bob banned until", command("//ban ID 15"));
+		Assert.True(bob.profile.Banned(lobby.Now));
+
+		admin.type = Administrator.Type.Administrator;
+		bob.profile.banned = DateTime.MinValue;
+		bob.Send("AM_LogIn", "bob", "secret12", Profile.Authenticator.Kind.Password, "device-bob");
+		Assert.Equal("bob devices blocked", command("//blacklist ID"));
+		Assert.Null(lobby.Session(bob.peer));
+		bob.Send("AM_LogIn", "bob", "secret12", Profile.Authenticator.Kind.Password, "device-bob");
+		Assert.Null(lobby.Session(bob.peer));
+
+		admin.type = Administrator.Type.None;
+		Assert.StartsWith("staff muted until", command("//mutemyself 15"));
+		Assert.True(staff.profile.Muted(lobby.Now));
+	}
+
+	[Fact]
+	public void FriendInvitationRound() {
+		Start.Scene0();
+		Other bob = new Other("bob"), carl = new Other("carl");
+		LobbyServer lobby = LobbyServer.Instance;
+		bob.Send("FDM_AddFriendByName", "bob");
+		bob.Send("FDM_AddFriendByName", "nobody");
+		Assert.Empty(lobby.invitations);
+		bob.Send("FDM_AddFriend", carl.profile.Id);
+		bob.Send("FDM_AddFriend", carl.profile.Id);
+		carl.Send("FDM_AddFriendByName", "bob");
+		FriendInvitation invitation = Assert.Single(lobby.invitations);
+		Assert.Single(carl.got, m => m.Key == "FDM_OnInvitationReceived");
+
+		bob.Send("FDM_AcceptInvitation", invitation.Id);
+		Assert.Empty(bob.profile.friends);
+		carl.Send("AM_LogOut");
+		carl.Send("AM_LogIn", "carl", "secret12", Profile.Authenticator.Kind.Password, "device-carl");
+		BitStream sync = carl.got.Last(m => m.Key == "FDM_OnSync").Value;
+		sync.Read<Account[]>();
+		Assert.Equal(invitation.Id, Assert.Single(sync.Read<FriendInvitation[]>()).Id);
+
+		carl.Send("FDM_AcceptInvitation", invitation.Id);
+		Assert.Equal("carl", Assert.Single(bob.profile.friends).username);
+		Assert.Equal("bob", Assert.Single(carl.profile.friends).username);
+		Assert.True(bob.Got("FDM_OnInvitationAccepted"));
+		bob.Send("FDM_AddFriend", carl.profile.Id);
+		Assert.Empty(lobby.invitations);
+
+		bob.Send("AM_LogOut");
+		Assert.True(carl.Got("FDM_OnFriendLoggedOut"));
+		bob.Send("AM_LogIn", "bob", "secret12", Profile.Authenticator.Kind.Password, "device-bob");
+		Assert.True(carl.Got("FDM_OnFriendLoggedIn"));
+		Assert.True(bob.got.Last(m => m.Key == "FDM_OnSync").Value.Read<Account[]>().Single().online);
+
+		carl.Send("FDM_AddFriendByName", "bob");
+		carl.Send("FDM_RemoveFriend", bob.profile.Id);
+		Assert.Empty(bob.profile.friends);
+		bob.Send("FDM_AddFriend", carl.profile.Id);
+		carl.Send("FDM_DeclineInvitation", Assert.Single(lobby.invitations).Id);
+		Assert.Empty(lobby.invitations);
+		Assert.True(bob.Got("FDM_OnInvitationDeclined"));
+		Assert.Empty(carl.profile.friends);
+	}
+
 	static UIButton Click(Transform button) {
 		UICamera.selectedObject = button.gameObject;
 		return button.GetComponent<UIButton>();
