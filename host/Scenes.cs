@@ -10,6 +10,8 @@ public static partial class Scenes
 		SceneTable.Register(1, "Garage", Garage);
 		foreach (GameData.GameMap map in Enum.GetValues(typeof(GameData.GameMap)))
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
+		NpcPrefabs();
+		Prefabs.Register();
 	}
 
 	static void Login() {
