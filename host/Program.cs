@@ -140,6 +140,7 @@ public static partial class Commands
 	static object Convert(string value, Type t) {
 		if (t == typeof(string)) return value;
 		if (t.IsEnum) return Enum.Parse(t, value, true);
+		if (!t.IsPrimitive && t.GetMethod("Parse", new[] { typeof(string) }) is MethodInfo parse) return parse.Invoke(null, new object[] { value });
 		return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
 	}
 
