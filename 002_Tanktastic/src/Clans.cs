@@ -707,13 +707,13 @@ public class Clans : MonoBehaviour
 		
 		// A reserve of 200 gold, or 1000 silver below, must stay with the player. With 500 gold,
 		// at most 300 can be invested.
-		if (_currencyInvest == Currency.Gold && AccountManager.loggedInAccount.gold - 200 < amount)
+		if (_currencyInvest == Currency.Gold && AccountManager.loggedInAccount.gold < amount + 200)
 		{
 			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)200) + " " + Localization.Get("gold-1"), 4);
 			return;
 		}
 		
-		if (_currencyInvest == Currency.Silver && AccountManager.loggedInAccount.silver - 1000 < amount)
+		if (_currencyInvest == Currency.Silver && AccountManager.loggedInAccount.silver < amount + 1000)
 		{
 			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)1000) + " " + Localization.Get("silver-1"), 4);
 			return;

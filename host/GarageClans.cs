@@ -1,0 +1,25 @@
+// The garage scene's clan part: the world map that the clan screen holds, a flat mesh per region of the World data.
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static partial void GarageClans() {
+		Clans clans = GameObject.Find("Scripts").GetComponent<Clans>();
+		clans.panelWorldWar = SceneTable.Create("World War");
+		clans.WorldMap = SceneTable.Create("World War/WorldMap", typeof(WorldMap));
+		WorldMap map = clans.WorldMap.GetComponent<WorldMap>();
+		map.WorldCamera = SceneTable.Create("World War/World Camera", typeof(Camera), typeof(UIViewport)).GetComponent<Camera>();
+		// The regions lie in a grid of unit squares, six a row; WorldMap keys each by the number in its name.
+		int count = Resources.Load<WorldDatabase>("World").regions.Count;
+		map.Regions = new MeshFilter[count];
+		for (int i = 0; i < count; i++) {
+			GameObject region = SceneTable.Create("World War/WorldMap/Region" + i, typeof(MeshFilter), typeof(MeshRenderer));
+			region.transform.localPosition = new Vector3(i % 6, -(i / 6), 0);
+			map.Regions[i] = region.GetComponent<MeshFilter>();
+			map.Regions[i].mesh = new Mesh {
+				vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0) },
+				triangles = new[] { 0, 1, 2, 0, 2, 3 }
+			};
+		}
+	}
+}
