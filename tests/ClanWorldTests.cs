@@ -47,9 +47,15 @@ public class ClanWorldTests
 			foreach (object arg in args.Concat(new object[] { Guid.NewGuid() }))
 				stream.Write(arg);
 			result = (Result)255;
+			world = (WorldResult)255;
 			Server.OnRPC(peer, name, stream);
 			Engine.Step();
 			return result;
+		}
+
+		public WorldResult World(string name, params object[] args) {
+			Send(name, args);
+			return world;
 		}
 
 		public Clan Create(string code, string name) {
@@ -316,5 +322,164 @@ public class ClanWorldTests
 		Assert.Equal(Color.red, region.material.color);
 		WorldMap.SetRegionColor(5, Color.green);
 		Assert.Equal(Color.green, region.material.color);
+	}
+
+	[Fact]
+	public void CreateAndJoinRulesWithTheirRefusals() {
+		Host(0);
+		Player low = new Player(2, "low", 14, 200), poor = new Player(3, "poor", 15, 199), leader = new Player(4, "leader", 15, 200);
+		Assert.Equal(Result.NotEnoughRank, low.Send("CLM_Create", "LOW", "Low", Clan.Perk.ACADEMY));
+		Assert.Equal(Result.NotEnoughCoins, poor.Send("CLM_Create", "POR", "Poor", Clan.Perk.ACADEMY));
+		Clan clan = leader.Create("wlf", "Wolves");
+		Assert.Equal("WLF", clan.code);
+		Assert.Equal(0u, leader.profile.gold);
+		Assert.Equal(new[] { "AM_Sync", "CLM_Sync", "CLM_Result" }, leader.got);
+		Assert.Equal(Result.AlreadyInClan, leader.Send("CLM_Create", "NEW", "New", Clan.Perk.ACADEMY));
+		poor.profile.gold = 200;
+		Assert.Equal(Result.ClanAlreadyExists, poor.Send("CLM_Create", "Wlf", "Others", Clan.Perk.ACADEMY));
+		Assert.Equal(Result.ClanAlreadyExists, poor.Send("CLM_Create", "OTH", "wolves", Clan.Perk.ACADEMY));
+
+		Player rookie = new Player(5, "rookie", 8), joiner = new Player(6, "joiner", 9);
+		Assert.Equal(Result.NotEnoughRank, rookie.Send("CLM_Join", clan.Id));
+		Assert.Equal(Result.ClanDoesntExist, joiner.Send("CLM_Join", ObjectId.GenerateNewId()));
+		Assert.Equal(Result.Success, joiner.Send("CLM_Join", clan.Id));
+		Assert.Equal(Result.AlreadyAppiled, joiner.Send("CLM_Join", clan.Id));
+		Assert.Equal(Result.AlreadyInClan, leader.Send("CLM_Join", clan.Id));
+		rookie.profile.rank = 9;
+		clan.applicants.AddRange(Enumerable.Range(0, 14).Select(i => new Account(ObjectId.GenerateNewId(), "x" + i)));
+		Assert.Equal(Result.ClanIsFull, rookie.Send("CLM_Join", clan.Id));
+	}
+
+	[Fact]
+	public void LeaderOnlyRequestsAndTheUpgradePrices() {
+		Host(0);
+		Player leader = new Player(2, "leader", 15, 200), member = new Player(3, "member", 9), applicant = new Player(4, "applicant", 9);
+		Player outsider = new Player(5, "outsider", 9), other = new Player(6, "other", 15, 200);
+		Clan clan = leader.Create("WLF", "Wolves");
+		member.Send("CLM_Join", clan.Id);
+		leader.Send("CLM_Aproove", member.profile.Id);
+		applicant.Send("CLM_Join", clan.Id);
+		foreach (string request in new[] { "CLM_Aproove", "CLM_Deny", "CLM_Kick" })
+			Assert.Equal(Result.NotLeader, member.Send(request, applicant.profile.Id));
+		Assert.Equal(Result.NotLeader, member.Send("CLM_Upgrade"));
+		Assert.Equal(Result.NotLeader, member.Send("CLM_Dismiss"));
+		Assert.Equal(Result.NotInClan, outsider.Send("CLM_Upgrade"));
+		Assert.Equal(Result.NotInClan, outsider.Send("CLM_Leave"));
+		Assert.Equal(Result.NotApplicant, leader.Send("CLM_Aproove", outsider.profile.Id));
+		Assert.Equal(Result.NotApplicant, leader.Send("CLM_Deny", outsider.profile.Id));
+		Assert.Equal(Result.NotInClan, leader.Send("CLM_Kick", outsider.profile.Id));
+		Assert.Equal(Result.Unknown, leader.Send("CLM_Leave"));
+		// An applicant who has joined another clan meanwhile is dropped.
+		applicant.Send("CLM_Join", other.Create("BRS", "Bears").Id);
+		other.Send("CLM_Aproove", applicant.profile.Id);
+		Assert.Equal(Result.AlreadyInClan, leader.Send("CLM_Aproove", applicant.profile.Id));
+		Assert.Empty(clan.applicants);
+
+		foreach (uint price in new uint[] { 400, 1100, 2200, 3700, 5800, 8700, 12400 }) {
+			clan.gold = price - 1;
+			Assert.Equal(Result.NotEnoughCoins, leader.Send("CLM_Upgrade"));
+			clan.gold = price;
+			Assert.Equal(Result.Success, leader.Send("CLM_Upgrade"));
+			Assert.Equal(0u, clan.gold);
+		}
+		Assert.Equal(128, clan.capacity);
+		clan.gold = 20000;
+		Assert.NotEqual(Result.Success, leader.Send("CLM_Upgrade"));
+		Assert.Equal(128, clan.capacity);
+	}
+
+	[Fact]
+	public void InvestKeepsTheReserve() {
+		// On the screen: with less than the reserve, nothing is sent (the uint subtraction wrapped before).
+		Clans clans = CreateOwn(Host(15, 350, 900));
+		clans.OnInvestGoldClick();
+		clans.OnChangeCurrency();
+		clans.inputInvest.value = "100";
+		clans.OnInvestOkClick();
+		Assert.Equal("invest-clan-error 200 gold-1", MessageInfo.Instance.lblWarningMessage.text);
+		clans.OnInvestSilverClick();
+		clans.OnChangeCurrency();
+		clans.OnInvestOkClick();
+		Assert.Equal("invest-clan-error 1000 silver-1", MessageInfo.Instance.lblWarningMessage.text);
+
+		// At the lobby.
+		Player leader = new Player(2, "leader", 15, 450);
+		Clan clan = leader.Create("WLF", "Wolves");
+		leader.profile.silver = 1500;
+		Assert.Equal(Result.NotEnoughCoins, leader.Send("CLM_Invest", Currency.Gold, 51u));
+		Assert.Equal(Result.Success, leader.Send("CLM_Invest", Currency.Gold, 50u));
+		Assert.Equal(Result.NotEnoughCoins, leader.Send("CLM_Invest", Currency.Silver, 501u));
+		Assert.Equal(Result.Success, leader.Send("CLM_Invest", Currency.Silver, 500u));
+		Assert.Equal(50u, clan.gold);
+		Assert.Equal(500u, clan.silver);
+		Assert.Equal(200u, leader.profile.gold);
+		Assert.Equal(Result.NotInClan, new Player(3, "outsider", 9, 1000).Send("CLM_Invest", Currency.Gold, 1u));
+	}
+
+	[Fact]
+	public void MemberRowsOutliveTheNextSync() {
+		Clans clans = CreateOwn(Host(15, 200));
+		Player member = new Player(2, "member", 9);
+		member.Send("CLM_Join", ClanManager.clan.Id);
+		Engine.Run(1);
+		Click(Row(clans, "a " + member.profile.Id).transform.Find("Button - Accept").gameObject);
+		GameObject row = Row(clans, "m " + member.profile.Id);
+		new Player(3, "next", 9).Send("CLM_Join", ClanManager.clan.Id);
+		Engine.Run(1);
+		Assert.Same(row, Row(clans, "m " + member.profile.Id));
+	}
+
+	[Fact]
+	public void WorldRequestsFollowTheRules() {
+		Host(0);
+		Player leader = new Player(2, "leader", 15, 200), rival = new Player(3, "rival", 15, 200), outsider = new Player(4, "outsider", 9);
+		Clan clan = leader.Create("WLF", "Wolves"), rivals = rival.Create("BRS", "Bears");
+		Assert.Equal(WorldResult.Unknown, outsider.World("WDM_PurchaseRegion", (ushort)0, Currency.Gold));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_PurchaseRegion", (ushort)24, Currency.Gold));
+		// Regions 0-4 at their base prices, 5 at most; the first is the capital.
+		clan.gold = 1200 + 1300 + 1200 + 1200 + 1200;
+		for (ushort i = 0; i < 5; i++)
+			Assert.Equal(WorldResult.Success, leader.World("WDM_PurchaseRegion", i, Currency.Gold));
+		Assert.Equal(0u, clan.gold);
+		Assert.True(Server.WorldRegions()[0].capital);
+		Assert.False(Server.WorldRegions()[1].capital);
+		clan.gold = 10000;
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_PurchaseRegion", (ushort)5, Currency.Gold));
+		rivals.gold = 10000;
+		Assert.Equal(WorldResult.Unknown, rival.World("WDM_PurchaseRegion", (ushort)0, Currency.Gold));
+		rivals.gold = 1799;
+		Assert.Equal(WorldResult.Unknown, rival.World("WDM_PurchaseRegion", (ushort)8, Currency.Gold));
+
+		// Forces: 1 gold or 5 silver each, in own regions; moved and sent only to neighbours, only what a region has.
+		clan.gold = 5;
+		clan.silver = 25;
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_ProduceForces", (ushort)6, (ushort)5, Currency.Gold));
+		Assert.Equal(WorldResult.Success, leader.World("WDM_ProduceForces", (ushort)1, (ushort)5, Currency.Gold));
+		Assert.Equal(WorldResult.Success, leader.World("WDM_ProduceForces", (ushort)1, (ushort)5, Currency.Silver));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_ProduceForces", (ushort)1, (ushort)1, Currency.Gold));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_MoveForces", (ushort)1, (ushort)4, (ushort)1));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_MoveForces", (ushort)1, (ushort)3, (ushort)11));
+		Assert.Equal(WorldResult.Success, leader.World("WDM_MoveForces", (ushort)1, (ushort)3, (ushort)10));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_AttackRegion", (ushort)3, (ushort)5, (ushort)1));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_AttackRegion", (ushort)3, (ushort)4, (ushort)1));
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_AttackRegion", (ushort)4, (ushort)5, (ushort)1));
+		leader.World("WDM_MoveForces", (ushort)3, (ushort)4, (ushort)5);
+		Server.WorldRegions()[5].protection = Server.Now.AddHours(1);
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_AttackRegion", (ushort)4, (ushort)5, (ushort)5));
+		Server.WorldRegions()[5].protection = Server.Now;
+		Assert.Equal(WorldResult.Success, leader.World("WDM_AttackRegion", (ushort)4, (ushort)5, (ushort)5));
+		Assert.Equal(0u, Server.WorldRegions()[4].forces);
+		Assert.Equal(5, Server.attacks.Single().forces);
+
+		// Structures: level n+1 costs 10(n+1) gold or 100(n+1) silver, up to level 9.
+		clan.gold = 10 + 20 + 30 + 40 + 50 + 60 + 70 + 80 + 90;
+		for (int level = 0; level < 9; level++)
+			Assert.Equal(WorldResult.Success, leader.World("WDM_BuildStructure", (ushort)0, WorldManager.Region.Structure.Industry, Currency.Gold));
+		Assert.Equal(0u, clan.gold);
+		clan.gold = 10000;
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_BuildStructure", (ushort)0, WorldManager.Region.Structure.Industry, Currency.Gold));
+		clan.silver = 99;
+		Assert.Equal(WorldResult.Unknown, leader.World("WDM_BuildStructure", (ushort)0, WorldManager.Region.Structure.Fortification, Currency.Silver));
+		Assert.Equal(9, Server.WorldRegions()[0].production);
 	}
 }

@@ -59,6 +59,20 @@ namespace Tanktastic
         }
 
         /// <summary>
+        /// The same account is the same Id, whichever sync the object came from.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            Account other = obj as Account;
+            return other != null && other.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
+
+        /// <summary>
         /// Field order here must match Deserializer exactly, since the stream has no field tags.
         /// </summary>
         public static void Serializer(BitStream stream, object value, params object[] codecOptions)
