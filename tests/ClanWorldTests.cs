@@ -11,7 +11,7 @@ using Xunit;
 using Result = Tanktastic.ClanManager.Operation.Result;
 using WorldResult = WorldManager.Operation.Result;
 
-public class ClanWorldTests
+public class ClanWorldTests : IDisposable
 {
 	static LobbyServer Server { get { return LobbyServer.Instance; } }
 
@@ -65,9 +65,17 @@ public class ClanWorldTests
 	}
 
 	// The host's account in the garage, with rank and money set in the stand-in.
-	static Garage Host(byte rank, uint gold = 0, uint silver = 0) {
-		// Engine.Reset drops the last test's scene without OnDestroy, so its Clans would still hear the syncs.
+	// Engine.Reset drops a test's scene without OnDestroy, and ClanManager's state is static: a test's clan and
+	// its Clans screen, still subscribed to the syncs, are forgotten before and after each test.
+	public ClanWorldTests() { Forget(); }
+	public void Dispose() { Forget(); }
+
+	static void Forget() {
 		typeof(ClanManager).GetField("OnClanSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
+	}
+
+	static Garage Host(byte rank, uint gold = 0, uint silver = 0) {
 		Garage garage = Start.Garage();
 		Profile me = Server.Find("tanker");
 		me.rank = rank;

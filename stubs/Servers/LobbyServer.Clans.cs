@@ -98,12 +98,11 @@ namespace Servers
 				SyncClan(clan);
 		}
 
+		// The client asks at login, when its clan is still none: only a member gets a sync.
 		void CLM_TrySync(LobbyPeer sender)
 		{
 			Clan clan = ClanOf(Session(sender));
-			if (clan == null)
-				Lobby.SendTo(sender, "CLM_SyncEmpty");
-			else {
+			if (clan != null) {
 				Refresh(clan);
 				Lobby.SendTo(sender, "CLM_Sync", clan);
 			}
