@@ -186,6 +186,9 @@ public class Garage : MonoBehaviour
                 {
                     OnNotification(notification);
                 }
+                Tanktastic.NotificationManager.OnDailyRewardNotification -= ShowDayliBonus;
+                Tanktastic.NotificationManager.OnNotification -= OnNotification;
+                Tanktastic.NotificationManager.OnNewRankNotification -= OnNewRankNotification;
                 Tanktastic.NotificationManager.OnDailyRewardNotification += ShowDayliBonus;
                 Tanktastic.NotificationManager.OnNotification += OnNotification;
                 Tanktastic.NotificationManager.OnNewRankNotification += OnNewRankNotification;
@@ -326,7 +329,7 @@ public class Garage : MonoBehaviour
         }
         else
         {
-            showWarningMessage(Localization.Get("password-changed-success"), 5);
+            showWarningMessage(Localization.Get("password-changed-error"), 5);
             Debug.Log("Error on changed password");
         }
     }
@@ -443,6 +446,7 @@ public class Garage : MonoBehaviour
 
     public void OnCoinsClick()
     {
+        panelShop.SetActive(true);
         imgPremium.enabled = false;
         imgCoins.enabled = true;
         panelPremiumAccount.SetActive(false);
