@@ -64,7 +64,6 @@ public class ClanWorldTests : IDisposable
 		}
 	}
 
-	// The host's account in the garage, with rank and money set in the stand-in.
 	// Engine.Reset drops a test's scene without OnDestroy, and ClanManager's state is static: a test's clan and
 	// its Clans screen, still subscribed to the syncs, are forgotten before and after each test.
 	public ClanWorldTests() { Forget(); }
@@ -75,8 +74,10 @@ public class ClanWorldTests : IDisposable
 		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
 	}
 
+	// The host's account in the garage, with rank and money set in the stand-in, and no clans but the test's.
 	static Garage Host(byte rank, uint gold = 0, uint silver = 0) {
 		Garage garage = Start.Garage();
+		Server.clans.Clear();
 		Profile me = Server.Find("tanker");
 		me.rank = rank;
 		me.gold = gold;

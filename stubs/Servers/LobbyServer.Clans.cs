@@ -1,7 +1,9 @@
-// Stand-in for the game's lobby server, clan requests (ClanManager's CLM_*): the clans, their members, applicants and treasury, kept in memory.
+// Stand-in for the game's lobby server, clan requests (ClanManager's CLM_*): the clans, their members, applicants and treasury, kept in memory; its data file clans.json holds the clans at start.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using MongoDB.Bson;
 using Tanktastic;
 using uLobby;
@@ -18,6 +20,35 @@ namespace Servers
 		public static readonly uint[] CLAN_UPGRADE_PRICES = { 400, 1100, 2200, 3700, 5800, 8700, 12400 };
 
 		public readonly List<Clan> clans = new List<Clan>();
+
+		// The clans that exist before the first start, from the stand-in's clans.json: their members by username.
+		class ClanSeed
+		{
+			public string code, name, leader;
+			public string[] members, applicants;
+			public byte capacity;
+			public uint gold, silver;
+			public DateTime created;
+		}
+
+		void LoadClans()
+		{
+			string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "clans.json"));
+			JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+			foreach (ClanSeed seed in JsonSerializer.Deserialize<Dictionary<string, ClanSeed[]>>(json, options)["clans"]) {
+				Clan clan = new Clan { Id = ObjectId.GenerateNewId(), code = seed.code, name = seed.name, capacity = seed.capacity,
+					gold = seed.gold, silver = seed.silver, created = seed.created };
+				foreach (string username in seed.members) {
+					Profile profile = Find(username);
+					profile.clan = clan.Id;
+					clan.members.Add(new Account(profile.Id, profile.username));
+				}
+				clan.leader = clan.members.Find(a => a.username == seed.leader);
+				foreach (string username in seed.applicants)
+					clan.applicants.Add(new Account(Find(username).Id, username));
+				clans.Add(clan);
+			}
+		}
 
 		public Clan ClanOf(Profile profile)
 		{

@@ -40,6 +40,7 @@ namespace Servers
 			Schemes.Initialize();
 			Instance = new LobbyServer();
 			Instance.LoadData();
+			Instance.LoadClans();
 			Lobby.server = Instance;
 			return Instance;
 		}
