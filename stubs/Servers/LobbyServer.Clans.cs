@@ -73,13 +73,13 @@ namespace Servers
 				Lobby.SendTo(peer, "AM_Sync", profile);
 		}
 
-		// Every member online gets the clan as it is now; its ratings are the sums of its members'.
-		void SyncClan(Clan clan)
+		// Every member online (but one) gets the clan as it is now; its ratings are the sums of its members'.
+		void SyncClan(Clan clan, LobbyPeer except = null)
 		{
 			Refresh(clan);
 			foreach (Account member in clan.members) {
 				LobbyPeer peer = PeerOf(AccountOf(member.Id));
-				if (peer != null)
+				if (peer != null && peer != except)
 					Lobby.SendTo(peer, "CLM_Sync", clan);
 			}
 		}
@@ -123,10 +123,10 @@ namespace Servers
 
 		partial void ClansLogIn(LobbyPeer peer, Profile profile)
 		{
-			// The other members online see this one online.
+			// The other members online see this one online; this one asks with CLM_TrySync.
 			Clan clan = ClanOf(profile);
 			if (clan != null)
-				SyncClan(clan);
+				SyncClan(clan, peer);
 		}
 
 		// The client asks at login, when its clan is still none: only a member gets a sync.
