@@ -297,7 +297,7 @@ public class ClanWorldTests : IDisposable
 
 	[Fact]
 	public void WorldRequestsAgainstTheStandIn() {
-		Clans clans = CreateOwn(Host(15, 2000, 2000));
+		Clans clans = CreateOwn(Host(15, 200));
 		Server.ClanOf(Server.Find("tanker")).gold = 1500;
 		Server.ClanOf(Server.Find("tanker")).silver = 2000;
 		List<WorldManager.Region> loaded = null;
@@ -326,11 +326,20 @@ public class ClanWorldTests : IDisposable
 		Assert.Equal("190", clans.lblControlClanGold.text);
 		Assert.Equal("750", clans.lblControlClanSilver.text);
 
+		// The map: a selected region is red, the one selected before grey again; a second selection clears it.
+		Func<int, Color> colour = i => clans.WorldMap.transform.Find("Region" + i).GetComponent<MeshRenderer>().material.color;
+		List<ushort> selected = new List<ushort>();
+		WorldMap.OnSelectRegion += selected.Add;
 		WorldMap.SelectRegion(5);
-		MeshRenderer region = clans.WorldMap.transform.Find("Region5").GetComponent<MeshRenderer>();
-		Assert.Equal(Color.red, region.material.color);
-		WorldMap.SetRegionColor(5, Color.green);
-		Assert.Equal(Color.green, region.material.color);
+		WorldMap.SelectRegion(7);
+		Assert.Equal(Color.grey, colour(5));
+		Assert.Equal(Color.red, colour(7));
+		WorldMap.SelectRegion(7);
+		Assert.Equal(Color.grey, colour(7));
+		Assert.Equal(new ushort[] { 5, 7 }, selected);
+		WorldMap.OnSelectRegion -= selected.Add;
+		WorldMap.SetRegionColor(1, Color.green);
+		Assert.Equal(Color.green, colour(1));
 	}
 
 	[Fact]
