@@ -10,6 +10,7 @@ public static class Program
 	public static int Main(string[] args) {
 		Scenes.Register();
 		Servers.LobbyServer lobby = Servers.LobbyServer.Install();
+		TuningSheet.Install();
 		// `--lobby-version N` makes the lobby report another game version, so "update-game" can be tried.
 		int at = Array.IndexOf(args, "--lobby-version");
 		if (at >= 0 && at + 1 < args.Length) lobby.version = ushort.Parse(args[at + 1]);
@@ -45,6 +46,12 @@ public static partial class Commands
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
+				case "level": Level(arg); return false;
+				case "add": Add(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "gui": Gui(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "axis": Axis(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "mouse": Mouse(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "show": Show(line.Substring(line.IndexOf(' ') + 1)); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {

@@ -21,8 +21,7 @@ public class HelicopterControl : MonoBehaviour
         float ThrottleInput = -Input.GetAxis("Right Vertical");
         float YawInput = Input.GetAxis("Right Horizontal");
 
-        // Move takes (roll, pitch, yaw, throttle), so this order passes yaw into the roll slot and
-        // roll into the yaw slot.
-        helicoterController.Move(YawInput, PitchInput, RollInput, ThrottleInput);
+        // Move takes (roll, pitch, yaw, throttle).
+        helicoterController.Move(RollInput, PitchInput, YawInput, ThrottleInput);
     }
 }

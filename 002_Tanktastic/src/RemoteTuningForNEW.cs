@@ -120,8 +120,8 @@ public class RemoteTuningForNew : MonoBehaviour {
 		WWW www = new WWW(urlGet); 
 		GET (www);
 
-		// Indices here differ from the p-number order of the send; arr[3] and arr[16] are never
-		// read, and float.Parse uses the current culture.
+		// Indices here differ from the p-number order of the send; arr[3] is never read, and
+		// float.Parse uses the current culture.
 		rbody.mass = float.Parse(arr[0]);
 		_controller.maxBrakeTorque = float.Parse(arr[1]);
 		_controller.forwardTorque = float.Parse(arr[2]);
@@ -137,14 +137,14 @@ public class RemoteTuningForNew : MonoBehaviour {
 		_controller.breakParam= float.Parse(arr[12]);
 		chassis.wheelSize= float.Parse(arr[13]);
 		Player.GetLocal ().online.unitGameLogic.unitData.trackWidth = float.Parse (arr[15]);
-		Player.GetLocal ().online.unitGameLogic.unitData.trackOffSetX = float.Parse (arr [15]);
+		Player.GetLocal ().online.unitGameLogic.unitData.trackOffSetX = float.Parse (arr [16]);
 		Player.GetLocal ().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce = float.Parse (arr [29]);
 		// Derived from the values just applied; for example forwardTorque 100, minForwardTorque 40
 		// and maxXAngle 30 give 2. A maxXAngle of 0 gives infinity or NaN.
 		_controller.angleParam = (_controller.forwardTorque - _controller.minForwardTorque) / _controller.maxXAngle;
 		secondaRyrecoilingForce = float.Parse (arr [30]);
 		// A zero or negative value leaves the secondary weapon's recoil unchanged.
-		if (secondaRyrecoilingForce > 0) {
+		if (secondaRyrecoilingForce > 0 && Player.GetLocal ().online.unitGameLogic.unitData.hasSecondaryWeapon) {
 			Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce = secondaRyrecoilingForce;
 		}
 

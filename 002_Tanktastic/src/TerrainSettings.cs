@@ -69,12 +69,12 @@ public class TerrainSettings : MonoBehaviour
 				
 		    if (_close && !flags[counter])
 		    {
-				materials[counter] = advancedMaterial;
+				splats[counter].sharedMaterial = materials[counter] = advancedMaterial;
 				flags[counter] = true;
 		    }
 		    else if (!_close && flags[counter])
 		    {
-				materials[counter] = basicMaterial;
+				splats[counter].sharedMaterial = materials[counter] = basicMaterial;
 				flags[counter] = false;
 		    }
 

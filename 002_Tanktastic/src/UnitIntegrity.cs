@@ -68,7 +68,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         {
             BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
             stream.WriteByte((byte)ModuleType.LeftTrack);
-            stream.WriteByte((byte)10);
+            stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
         }
 
@@ -76,7 +76,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         {
             BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
             stream.WriteByte((byte)ModuleType.RightTrack);
-            stream.WriteByte((byte)10);
+            stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
         }
 
@@ -84,7 +84,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         {
             BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
             stream.WriteByte((byte)ModuleType.Engine);
-            stream.WriteByte((byte)10);
+            stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
         }
 
@@ -92,7 +92,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         {
             BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
             stream.WriteByte((byte)ModuleType.Turret);
-            stream.WriteByte((byte)10);
+            stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
         }
 
@@ -100,7 +100,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         {
             BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
             stream.WriteByte((byte)ModuleType.Weapon);
-            stream.WriteByte((byte)10);
+            stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
         }
 

@@ -8,8 +8,8 @@ public class UnitQualitySettings : MonoBehaviour
     // Use this for initialization
     protected void Awake()
     {
-        byte skyQuality = (byte)PlayerPrefs.GetInt("settings.graphics.skys", 1); //1-advanced; other - basic
-        rend.material = skyQuality == 1 ? advancedMat : basicMat;
+        byte unitQuality = (byte)PlayerPrefs.GetInt("settings.graphics.units", 1); //1-advanced; other - basic
+        rend.material = unitQuality == 1 ? advancedMat : basicMat;
 
         // Removes this component once the material has been chosen.
         Destroy(this);

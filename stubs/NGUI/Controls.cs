@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons and triggers hold their onClick lists; no input is read.
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons run their onClick lists when clicked and triggers hold theirs; no input is read.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,6 +24,10 @@ public class UIButton : MonoBehaviour {
 			Collider c = GetComponent<Collider>();
 			if (c != null) c.enabled = value;
 		}
+	}
+
+	protected void OnClick() {
+		if (isEnabled) EventDelegate.Execute(onClick);
 	}
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's helpers NGUITools, EventDelegate, UICamera and Localization: children are cloned under a parent, delegate lists call their targets, no input is read and no text is loaded.
+// Stand-in for NGUI's helpers NGUITools, EventDelegate, UICamera and Localization: children are cloned under a parent, delegate lists call their targets, the UI camera's submit key clicks the selected object, and no text is loaded.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -76,6 +76,11 @@ public class UICamera : MonoBehaviour {
 
 	protected void OnEnable() { list.Add(this); }
 	protected void OnDisable() { list.Remove(this); }
+
+	// As NGUI's first camera does: the submit key clicks the selected object.
+	protected void Update() {
+		if (list.Find(c => c) == this && selectedObject != null && Input.GetKeyDown(submitKey1)) selectedObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+	}
 }
 
 public static class Localization {

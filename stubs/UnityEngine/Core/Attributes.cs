@@ -1,4 +1,4 @@
-// Stand-in for Unity's script attributes, flags enums and the immediate-mode GUI (which draws nothing).
+// Stand-in for Unity's script attributes, flags enums and the immediate-mode GUI (which draws nothing; the host presses its buttons by caption).
 using System;
 
 namespace UnityEngine
@@ -25,6 +25,9 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static bool Button(Rect position, string text) { return false; }
+		// The caption that the host pressed: its buttons answer true during the next OnGUI pass.
+		public static string pressed;
+
+		public static bool Button(Rect position, string text) { return text == pressed; }
 	}
 }

@@ -45,6 +45,7 @@ namespace UnityEngine
 			Coroutines.Resume(Coroutines.Frame);
 			CallAll("LateUpdate");
 			CallAll("OnGUI");
+			GUI.pressed = null;
 			Coroutines.Resume(Coroutines.EndOfFrame);
 			RunDestroys();
 			SceneTable.ProcessPending();

@@ -1,4 +1,7 @@
-// Stand-in for Unity's WWW: a GET request through HttpClient; a coroutine that yields it waits until it is done.
+// Stand-in for Unity's WWW: a GET request through HttpClient, or to an in-process service registered for its address;
+// a coroutine that yields it waits until it is done.
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -9,8 +12,14 @@ namespace UnityEngine
 	{
 		private static readonly HttpClient client = new HttpClient();
 		private readonly Task<string> request;
+		private readonly int frame = Time.frameCount;
+
+		// In-process services by address: a URL that starts with a key is answered by its handler.
+		public static readonly Dictionary<string, Func<string, string>> services = new Dictionary<string, Func<string, string>>();
 
 		public WWW(string url) {
+			foreach (var service in services)
+				if (url.StartsWith(service.Key)) { request = Task.FromResult(service.Value(url)); return; }
 			request = client.GetStringAsync(url);
 		}
 
@@ -34,8 +43,9 @@ namespace UnityEngine
 			return WebUtility.UrlEncode(s);
 		}
 
+		// As on a network, a coroutine that yields the request resumes on a later frame at the earliest.
 		public override bool keepWaiting {
-			get { return !isDone; }
+			get { return !isDone || Time.frameCount == frame; }
 		}
 	}
 }

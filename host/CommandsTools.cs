@@ -1,0 +1,52 @@
+// The host's commands for trying map props and developer tools: load a level, add a component to a scene object as
+// a developer does in the editor, press an OnGUI button, set an input axis or the mouse, and show objects' state.
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static partial class Commands
+{
+	// level Name|index: loads that scene, as Application.LoadLevel does.
+	static void Level(string arg) {
+		if (int.TryParse(arg, out int index)) Application.LoadLevel(index); else Application.LoadLevel(arg);
+	}
+
+	// add path/to/object Type: adds the component to that object (made at that path if there is none), as the
+	// editor's inspector does: its unassigned fields get blank placeholders.
+	static void Add(string rest) {
+		string path = rest.Substring(0, rest.LastIndexOf(' ')), typeName = rest.Substring(rest.LastIndexOf(' ') + 1);
+		Type t = Engine.FindType(typeName) ?? throw new Exception("no type " + typeName);
+		GameObject go = FindPath(path) ?? SceneTable.Create(path);
+		go.AddComponent(t);
+	}
+
+	// gui Caption: the OnGUI buttons with that caption report a press during the next frame.
+	static void Gui(string caption) { GUI.pressed = caption; }
+
+	// axis Name value: holds an input axis (e.g. "Joy Vertical", "Right Horizontal") at that value until set again.
+	static void Axis(string rest) {
+		int space = rest.LastIndexOf(' ');
+		Input.SetAxis(rest.Substring(0, space), float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture));
+	}
+
+	// mouse x y: puts the mouse pointer at that screen position (`key Mouse0` then clicks there).
+	static void Mouse(string x, string y) {
+		Input.mousePosition = new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), 0f);
+	}
+
+	// show path/to/object: the object and its children, with their active state, rotation, renderers and scripts.
+	static void Show(string path) {
+		GameObject root = Engine.Objects().Find(g => PathOf(g) == path) ?? throw new Exception("no object " + path);
+		Show(root.transform);
+	}
+
+	static void Show(Transform t) {
+		string line = PathOf(t.gameObject) + (t.gameObject.activeInHierarchy ? "" : " (inactive)");
+		if (t.eulerAngles != Vector3.zero) line += " rotation " + t.eulerAngles;
+		foreach (Renderer r in t.GetComponents<Renderer>())
+			line += " " + r.GetType().Name + (r.enabled ? " on" : " off") + (r.sharedMaterial != null ? " " + r.sharedMaterial.name : "");
+		foreach (MonoBehaviour b in t.GetComponents<MonoBehaviour>()) line += " " + b.GetType().Name;
+		Console.WriteLine(line);
+		foreach (Transform child in t) Show(child);
+	}
+}

@@ -1,0 +1,207 @@
+// Map props and the garage's graphics settings in a battle, gamepad menus, and the developer tools started in a scene.
+using System;
+using UnityEngine;
+using Xunit;
+
+public class PropsToolsTests : IDisposable
+{
+	public void Dispose() { OnlineClient.serverInstance = null; }
+
+	// The garage's player enters a battle on a map, as the room the lobby listed sends it there.
+	static void Enter(GameData.GameMap map = GameData.GameMap.Forest) {
+		OnlineClient.serverInstance = new ServerInstance { map = map, roomName = "Room", gameMode = GameData.GameMode.TDM };
+		Application.LoadLevel(2 + (int)map);
+		Engine.Run(1);
+	}
+
+	// The local player and the unit that the game server instantiates for it, with the parts the tools read.
+	static UnitData LocalUnit() {
+		GameObject prefab = PrefabTable.Create(null, "Unit", typeof(Rigidbody), typeof(UnitData), typeof(TrackChassisController), typeof(ChassisAnimator), typeof(UnitGameLogic_owner));
+		TrackChassisController chassis = prefab.GetComponent<TrackChassisController>();
+		chassis.leftPhysicalWheels = new WheelCollider[4];
+		chassis.rightPhysicalWheels = new WheelCollider[4];
+		for (int i = 0; i < 4; i++) {
+			chassis.leftPhysicalWheels[i] = PrefabTable.Create(prefab, "Left" + i, typeof(WheelCollider)).GetComponent<WheelCollider>();
+			chassis.rightPhysicalWheels[i] = PrefabTable.Create(prefab, "Right" + i, typeof(WheelCollider)).GetComponent<WheelCollider>();
+		}
+		GameObject unit = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		unit.GetComponent<Rigidbody>().mass = 1500f;
+		UnitData data = unit.GetComponent<UnitData>();
+		data.trackWidth = 1.5f;
+		data.trackOffSetX = 0.25f;
+		data.SecondaryWeapon = null;
+		Player local = new Player { local = true, profile = Tanktastic.AccountManager.loggedInAccount };
+		local.online.networkPlayer = new uLink.NetworkPlayer(7);
+		local.online.unit = unit.transform;
+		local.online.unitGameLogic = unit.GetComponent<UnitGameLogic_owner>();
+		unit.GetComponent<UnitGameLogic_owner>().player = local;
+		unit.GetComponent<UnitGameLogic_owner>().enabled = false;
+		Player.Add(local);
+		return data;
+	}
+
+	[Fact]
+	public void MapPropsTakeTheGarageGraphicsSettings() {
+		Start.Garage();
+		PlayerPrefs.SetInt("settings.graphics.units", 0);
+		PlayerPrefs.SetInt("settings.graphics.shadows", 0);
+		Enter();
+		Assert.Equal("Terrain Advanced", GameObject.Find("Terrain/Splat0").GetComponent<MeshRenderer>().sharedMaterial.name);
+		Assert.Equal("Terrain Basic", GameObject.Find("Terrain/Splat7").GetComponent<MeshRenderer>().sharedMaterial.name);
+		Assert.Equal("Unit Basic", GameObject.Find("Tank Wreck").GetComponent<MeshRenderer>().sharedMaterial.name);
+		Assert.Equal(0f, UnityEngine.Object.FindObjectOfType<TOD_Sky>().Day.ShadowStrength);
+		UnityEngine.Object.FindObjectOfType<DestructionManager>().FallTree(0, Vector3.forward);
+		UnityEngine.Object.FindObjectOfType<DestructionManager>().DestructObject(0);
+		Engine.Run(3);
+		Assert.NotEqual(Quaternion.identity, GameObject.Find("Trees/Tree0").transform.rotation);
+		Assert.True(GameObject.Find("Destructibles/Barrels0/Destroyed").GetComponent<MeshRenderer>().enabled);
+		Assert.True(GameObject.Find("Oil Field/Pumpjack").GetComponent<Animation>().isPlaying);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void LowGraphicsSettingsChooseTheBasicMaterials() {
+		Start.Garage();
+		PlayerPrefs.SetInt("settings.graphics.terrain", 0);
+		PlayerPrefs.SetInt("settings.graphics.skys", 0);
+		Enter();
+		Assert.Null(UnityEngine.Object.FindObjectOfType<TerrainSettings>());
+		foreach (MeshRenderer splat in GameObject.Find("Terrain").GetComponentsInChildren<MeshRenderer>())
+			Assert.Equal("Terrain Basic", splat.sharedMaterial.name);
+		Assert.Equal(TOD_Weather.CloudType.None, UnityEngine.Object.FindObjectOfType<TOD_Weather>().Clouds);
+		// The wreck follows the unit setting (advanced by default), not the sky setting.
+		Assert.Equal("Unit Advanced", GameObject.Find("Tank Wreck").GetComponent<MeshRenderer>().sharedMaterial.name);
+	}
+
+	[Fact]
+	public void GamepadMovesThroughTheBattleMenuAndChooses() {
+		Start.Garage();
+		Enter();
+		LocalUnit();
+		Game.Instance.LocalUnitInstantiated();
+		Engine.Run(1);
+		Input.Press((KeyCode)Preferences.menu);
+		Engine.Step();
+		Assert.True(GameObject.Find("UI Root/Main Menu").activeInHierarchy);
+		Input.SetAxis("Joy Vertical", -1f);
+		Engine.Step();
+		Input.SetAxis("Joy Vertical", 0f);
+		Engine.Run(0.5f);
+		Assert.Equal("Button - Chat", UICamera.selectedObject.name);
+		Input.Press((KeyCode)Preferences.select);
+		Engine.Step();
+		Assert.Equal(GameMenu.GameMenuItems.Chat, GameMenu.Instance.nowShowing);
+	}
+
+	[Fact]
+	public void RemoteTuningForNewSendsTheUnitAndAppliesTheSheet() {
+		TuningSheet.Install();
+		Start.Garage();
+		Enter();
+		UnitData unit = LocalUnit();
+		SceneTable.Create("Tuning").AddComponent<RemoteTuningForNew>();
+		Engine.Step();
+		Assert.Equal(1500f, TuningSheet.New["p1"]);
+		TuningSheet.New["p19"] = 0.5f;
+		TuningSheet.New["p24"] = 9f;
+		TuningSheet.New["p22z"] = 0.4f;
+		Engine.Run(0.2f);
+		Assert.Equal(1.5f, unit.trackWidth);
+		Assert.Equal(0.5f, unit.trackOffSetX);
+		Assert.Equal(0.4f, unit.GetComponent<TrackChassisController>().rightPhysicalWheels[3].suspensionDistance);
+	}
+
+	[Fact]
+	public void RemoteTuningForOldSendsTheUnitThenPollsTheSheet() {
+		TuningSheet.Install();
+		Start.Garage();
+		Enter();
+		UnitData unit = LocalUnit();
+		SceneTable.Create("Tuning").AddComponent<RemoteTuningForOld>();
+		Engine.Step();
+		Assert.Equal(0.25f, TuningSheet.Old["p16"]);
+		TuningSheet.Old["p16"] = 0.5f;
+		Engine.Run(0.2f);
+		Assert.Equal(0.5f, unit.trackOffSetX);
+		Assert.Equal(1500f, unit.GetComponent<Rigidbody>().mass);
+	}
+
+	// Each column of each tool's sheet reaches the value that the tool reads from it.
+	[Fact]
+	public void EachTuningToolReadsTheSheetInItsOrder() {
+		TuningSheet.Install();
+		Start.Garage();
+		Enter();
+		UnitData unit = LocalUnit();
+		unit.hasSecondaryWeapon = true;
+		unit.SecondaryWeapon = unit.PrimaryWeapon.gameObject.AddComponent<WeaponController>();
+		TrackChassisController chassis = unit.GetComponent<TrackChassisController>();
+		foreach (TuningSheet sheet in new[] { TuningSheet.New, TuningSheet.Old }) {
+			GameObject tool = SceneTable.Create("Tuning");
+			if (sheet == TuningSheet.New) tool.AddComponent<RemoteTuningForNew>(); else tool.AddComponent<RemoteTuningForOld>();
+			Engine.Step();
+			string[] columns = { "p1", sheet == TuningSheet.New ? "p16" : "p13", sheet == TuningSheet.New ? "p17" : "p14",
+				sheet == TuningSheet.New ? "p18" : "p15", sheet == TuningSheet.New ? "p19" : "p16" };
+			for (int i = 0; i < columns.Length; i++) sheet[columns[i]] = 100f + i;
+			int group = sheet == TuningSheet.New ? 20 : 17;
+			sheet["p" + group + "z"] = 20f;
+			sheet["p" + (group + 1) + "y"] = 21f;
+			sheet["p" + (group + 2) + "x"] = 22f;
+			sheet[sheet == TuningSheet.New ? "p23" : "p20"] = 23f;
+			sheet[sheet == TuningSheet.New ? "p24" : "p21"] = 24f;
+			Engine.Run(0.2f);
+			UnityEngine.Object.Destroy(tool);
+			Assert.Equal(new[] { 100f, 101f, 102f, 103f, 104f }, new[] { unit.GetComponent<Rigidbody>().mass, unit.GetComponent<ChassisAnimator>().wheelSize,
+				chassis.leftPhysicalWheels[0].suspensionSpring.damper, unit.trackWidth, unit.trackOffSetX });
+			Assert.Equal(new[] { 20f, 21f, 22f, 23f, 24f }, new[] { chassis.gearbox[3], chassis.rightPhysicalWheels[2].suspensionSpring.spring,
+				chassis.leftPhysicalWheels[1].suspensionDistance, unit.PrimaryWeapon.recoilingForce, unit.SecondaryWeapon.recoilingForce });
+		}
+	}
+
+	[Fact]
+	public void UnitIntegrityPanelDamagesTheLocalUnit() {
+		Start.Garage();
+		Enter();
+		LocalUnit();
+		SceneTable.Create("Debug").AddComponent<UnitIntegrity>();
+		GUI.pressed = "Damage Engine";
+		Engine.Step();
+		Assert.True(UnitIntegrity.EngineDamaged);
+		Engine.Step();
+		Assert.True(SceneObjects.Instance.objModulEngine.activeSelf);
+	}
+
+	[Fact]
+	public void MeshDeformatorFindsPosesAndMergesTheCube() {
+		Start.Scene0();
+		GameObject tool = SceneTable.Create("Deformator");
+		MeshDeformator deformator = tool.AddComponent<MeshDeformator>();
+		deformator.tank = SceneTable.Create("Tank").AddComponent<SkinnedMeshRenderer>();
+		deformator.tank.sharedMesh = new Mesh { vertices = new Vector3[3], triangles = new[] { 0, 1, 2 }, uv = new Vector2[3], uv1 = new Vector2[3], uv2 = new Vector2[3],
+			boneWeights = new BoneWeight[3], bindposes = new[] { Matrix4x4.identity, Matrix4x4.identity } };
+		deformator.cube = SceneTable.Create("Cube").AddComponent<MeshFilter>();
+		deformator.cube.mesh = new Mesh { vertices = new Vector3[4], triangles = new[] { 0, 1, 2, 0, 2, 3 }, uv = new Vector2[4], uv1 = new Vector2[4], uv2 = new Vector2[4] };
+		GUI.pressed = "Find Poses";
+		Engine.Step();
+		GUI.pressed = "Deform";
+		Engine.Step();
+		Assert.Equal(7, deformator.tank.sharedMesh.vertices.Length);
+		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 3, 5, 6 }, deformator.tank.sharedMesh.triangles);
+		Assert.Equal(1, deformator.tank.sharedMesh.boneWeights[6].boneIndex0);
+		Assert.Null(GameObject.Find("Cube"));
+	}
+
+	[Fact]
+	public void HelicopterControlDrivesTheControllerOnItsAxes() {
+		Start.Scene0();
+		GameObject helicopter = SceneTable.Create("Helicopter", typeof(Rigidbody), typeof(HelicopterController));
+		helicopter.AddComponent<HelicopterControl>();
+		Input.SetAxis("Vertical", 0.5f);
+		Input.SetAxis("Horizontal", 0.25f);
+		Input.SetAxis("Right Vertical", -0.75f);
+		Input.SetAxis("Right Horizontal", -1f);
+		Engine.Step();
+		HelicopterController controller = helicopter.GetComponent<HelicopterController>();
+		Assert.Equal(new[] { 0.25f, -0.5f, -1f, 0.75f }, new[] { controller.RollInput, controller.PitchInput, controller.YawInput, controller.ThrottleInput });
+	}
+}
