@@ -1,7 +1,11 @@
-// The host's commands for trying map props and developer tools: load a level, add a component to a scene object as
-// a developer does in the editor, press an OnGUI button, set an input axis or the mouse, and show objects' state.
+// The host's commands for trying map props and developer tools: load a level, add a component to a scene object and
+// link its fields as a developer does in the editor, press an OnGUI button, set an input axis or the mouse, and show
+// objects' state and components' values.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 
 public static partial class Commands
@@ -20,6 +24,17 @@ public static partial class Commands
 		go.AddComponent(t);
 	}
 
+	// link Type.field path/to/object: points the live component's field at that object (its GameObject, its Transform
+	// or its component of the field's type, found in its children too), as a developer drags it in the inspector.
+	static void Link(string arg, string path) {
+		int dot = arg.LastIndexOf('.');
+		Component c = Live(arg.Substring(0, dot));
+		MemberInfo m = Member(c.GetType(), arg.Substring(dot + 1)) ?? throw new Exception("no field " + arg);
+		GameObject go = Engine.Objects().Find(g => PathOf(g) == path) ?? throw new Exception("no object " + path);
+		Type t = TypeOf(m);
+		Put(m, c, t == typeof(GameObject) ? go : (object)go.GetComponentInChildren(t) ?? throw new Exception(path + " has no " + t.Name));
+	}
+
 	// gui Caption: the OnGUI buttons with that caption report a press during the next frame.
 	static void Gui(string caption) { GUI.pressed = caption; }
 
@@ -34,6 +49,26 @@ public static partial class Commands
 		Input.mousePosition = new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), 0f);
 	}
 
+	// get Type.member: prints the value of a live component's field or property (objects by name, lists item by item).
+	static void GetValue(string arg) {
+		int dot = arg.LastIndexOf('.');
+		Type t = Engine.FindType(arg.Substring(0, dot)) ?? throw new Exception("no type " + arg.Substring(0, dot));
+		MemberInfo m = Member(t, arg.Substring(dot + 1)) ?? throw new Exception("no member " + arg);
+		bool isStatic = m is FieldInfo f ? f.IsStatic : ((PropertyInfo)m).GetGetMethod(true).IsStatic;
+		object value = Get(m, isStatic ? null : Live(t.Name));
+		Console.WriteLine(arg + " = " + Text(value));
+	}
+
+	static string Text(object value) {
+		if (value is UnityEngine.Object o) return o ? o.name : "null";
+		if (value is IEnumerable list && !(value is string)) {
+			List<string> items = new List<string>();
+			foreach (object item in list) items.Add(Text(item));
+			return "[" + string.Join(", ", items) + "]";
+		}
+		return value == null ? "null" : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+	}
+
 	// show path/to/object: the object and its children, with their active state, rotation, renderers and scripts.
 	static void Show(string path) {
 		GameObject root = Engine.Objects().Find(g => PathOf(g) == path) ?? throw new Exception("no object " + path);
@@ -44,7 +79,8 @@ public static partial class Commands
 		string line = PathOf(t.gameObject) + (t.gameObject.activeInHierarchy ? "" : " (inactive)");
 		if (t.eulerAngles != Vector3.zero) line += " rotation " + t.eulerAngles;
 		foreach (Renderer r in t.GetComponents<Renderer>())
-			line += " " + r.GetType().Name + (r.enabled ? " on" : " off") + (r.sharedMaterial != null ? " " + r.sharedMaterial.name : "");
+			line += " " + r.GetType().Name + (r.enabled ? " on" : " off") + (r.sharedMaterial == null ? ""
+				: " " + r.sharedMaterial.name + (r.sharedMaterial.color != Color.white ? " " + r.sharedMaterial.color : ""));
 		foreach (MonoBehaviour b in t.GetComponents<MonoBehaviour>()) line += " " + b.GetType().Name;
 		Console.WriteLine(line);
 		foreach (Transform child in t) Show(child);

@@ -1,6 +1,7 @@
 // The map's props, one of each kind where a map has them (terrain splats and chunks, LOD buildings, billboards,
 // quality-gated and unit-quality objects, trees, destructibles, a pumpjack, a propeller), each with the materials or
-// renderers that its graphics setting chooses from; and the main menu's gamepad buttons with the NGUI camera.
+// renderers that its graphics setting chooses from; the main menu's gamepad buttons with the NGUI camera; and the
+// developer's test scene of world-map regions.
 using UnityEngine;
 
 public static partial class Scenes
@@ -97,5 +98,25 @@ public static partial class Scenes
 		foreach (System.Reflection.FieldInfo f in typeof(ButtonKeys).GetFields())
 			if (f.FieldType == typeof(ButtonKeys)) f.SetValue(keys, keys);
 		return keys;
+	}
+
+	// The developer's test scene of world-map regions (RegionsTest): an orthographic camera looking at a 2x2 grid of
+	// region meshes with colliders, named as the region meshes are.
+	static void Regions() {
+		GameObject camera = SceneTable.Create("Main Camera", typeof(Camera));
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0f, 0f, -10f);
+		camera.GetComponent<Camera>().orthographic = true;
+		camera.GetComponent<Camera>().orthographicSize = 512f;
+		Mesh square = new Mesh { name = "Region", bounds = new Bounds(Vector3.zero, new Vector3(200f, 200f, 2f)) };
+		string[] names = { "Region#10", "Region#9", "Region#2", "Region#1" };
+		MeshRenderer[] regions = new MeshRenderer[names.Length];
+		for (int i = 0; i < names.Length; i++) {
+			GameObject region = SceneTable.Create("Regions/" + names[i], typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+			region.transform.position = new Vector3(i % 2 == 0 ? -100f : 100f, i < 2 ? 100f : -100f, 0f);
+			region.GetComponent<MeshFilter>().sharedMesh = region.GetComponent<MeshCollider>().sharedMesh = square;
+			regions[i] = region.GetComponent<MeshRenderer>();
+		}
+		GameObject.Find("Regions").AddComponent<RegionsTest>().regions = regions;
 	}
 }

@@ -40,7 +40,7 @@ public static partial class Commands
 		try {
 			switch (parts[0]) {
 				case "click":
-					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(arg);
+					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(line.Substring(line.IndexOf(' ') + 1));
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
@@ -52,6 +52,8 @@ public static partial class Commands
 				case "axis": Axis(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "mouse": Mouse(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "show": Show(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "get": GetValue(arg); return false;
+				case "link": Link(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {

@@ -10,6 +10,7 @@ public static partial class Scenes
 		SceneTable.Register(1, "Garage", Garage);
 		foreach (GameData.GameMap map in Enum.GetValues(typeof(GameData.GameMap)))
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
+		SceneTable.Register(100, "Regions", Regions);
 	}
 
 	static void Login() {

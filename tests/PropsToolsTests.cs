@@ -204,4 +204,23 @@ public class PropsToolsTests : IDisposable
 		HelicopterController controller = helicopter.GetComponent<HelicopterController>();
 		Assert.Equal(new[] { 0.25f, -0.5f, -1f, 0.75f }, new[] { controller.RollInput, controller.PitchInput, controller.YawInput, controller.ThrottleInput });
 	}
+
+	[Fact]
+	public void RegionsTestSelectsTheClickedRegionAndSortsTheRegions() {
+		Start.Scene0();
+		Application.LoadLevel("Regions");
+		Engine.Step();
+		RegionsTest test = UnityEngine.Object.FindObjectOfType<RegionsTest>();
+		foreach (Vector3 click in new[] { new Vector3(570f, 430f), new Vector3(710f, 290f) }) {
+			Input.mousePosition = click;
+			Input.Press(KeyCode.Mouse0);
+			Engine.Run(0.1f);
+		}
+		Assert.Equal("Region#1", test.selectedRegion.name);
+		Assert.Equal(Color.green, test.selectedRegion.material.color);
+		Assert.Equal(Color.red, GameObject.Find("Regions/Region#10").GetComponent<MeshRenderer>().material.color);
+		foreach (string command in new[] { "DoSomething", "Sort" })
+			typeof(RegionsTest).GetMethod(command, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(test, null);
+		Assert.Equal(new[] { "1", "2", "9", "10" }, Array.ConvertAll(test.regions, r => r.name));
+	}
 }

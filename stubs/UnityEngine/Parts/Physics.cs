@@ -1,4 +1,5 @@
-// Stand-in for Unity's physics (colliders, rigidbodies, raycasts): parts keep their values; nothing is simulated and rays hit nothing.
+// Stand-in for Unity's physics (colliders, rigidbodies, raycasts): parts keep their values; nothing is simulated, and
+// rays hit only the mesh colliders whose mesh has a size, at the mesh's box.
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
@@ -97,7 +98,30 @@ namespace UnityEngine
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) {
 			hitInfo = new RaycastHit();
-			return false;
+			Vector3 d = direction.normalized;
+			foreach (MeshCollider c in Object.FindObjectsOfType<MeshCollider>()) {
+				if (!c.enabled || c.sharedMesh == null || c.sharedMesh.bounds.size == Vector3.zero || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				Bounds b = Box(c, c.sharedMesh);
+				// Slab test: the ray's entry distance into the box, if it enters within maxDistance.
+				float near = 0f, far = maxDistance;
+				for (int i = 0; i < 3; i++) {
+					float o = i == 0 ? origin.x : i == 1 ? origin.y : origin.z, v = i == 0 ? d.x : i == 1 ? d.y : d.z;
+					float lo = i == 0 ? b.min.x : i == 1 ? b.min.y : b.min.z, hi = i == 0 ? b.max.x : i == 1 ? b.max.y : b.max.z;
+					if (Mathf.Abs(v) < 1e-6f) { if (o < lo || o > hi) far = -1f; continue; }
+					float t1 = (lo - o) / v, t2 = (hi - o) / v;
+					near = Mathf.Max(near, Mathf.Min(t1, t2));
+					far = Mathf.Min(far, Mathf.Max(t1, t2));
+				}
+				if (near > far || (hitInfo.collider != null && near >= hitInfo.distance)) continue;
+				hitInfo = new RaycastHit { point = origin + d * near, distance = near, collider = c };
+			}
+			return hitInfo.collider != null;
+		}
+
+		// A mesh's box placed by a part's transform, or a point at the part's position without a mesh.
+		internal static Bounds Box(Component part, Mesh mesh) {
+			if (mesh == null) return new Bounds(part.transform.position, Vector3.zero);
+			return new Bounds(part.transform.TransformPoint(mesh.bounds.center), Vector3.Scale(mesh.bounds.size, part.transform.lossyScale));
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) {

@@ -21,7 +21,8 @@ namespace UnityEngine
 			set { _material = value; sharedMaterial = value; }
 		}
 
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		// The box of its object's mesh (from the MeshFilter), or a point at its position without one.
+		public Bounds bounds { get { return Physics.Box(this, GetComponent<MeshFilter>()?.sharedMesh); } }
 	}
 
 	public class MeshRenderer : Renderer { }
