@@ -1,6 +1,6 @@
 // The host's commands for trying map props and developer tools: load a level, add a component to a scene object and
-// link its fields as a developer does in the editor, press an OnGUI button, set an input axis or the mouse, and show
-// objects' state and components' values.
+// link its fields as a developer does in the editor, press an OnGUI button, set an input axis, and show objects' state
+// and components' values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,11 +44,6 @@ public static partial class Commands
 		Input.SetAxis(rest.Substring(0, space), float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture));
 	}
 
-	// mouse x y: puts the mouse pointer at that screen position (`key Mouse0` then clicks there).
-	static void Mouse(string x, string y) {
-		Input.mousePosition = new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), 0f);
-	}
-
 	// get Type.member: prints the value of a live component's field or property (objects by name, lists item by item).
 	static void GetValue(string arg) {
 		int dot = arg.LastIndexOf('.');
@@ -69,13 +64,13 @@ public static partial class Commands
 		return value == null ? "null" : System.Convert.ToString(value, CultureInfo.InvariantCulture);
 	}
 
-	// show path/to/object: the object and its children, with their active state, rotation, renderers and scripts.
-	static void Show(string path) {
+	// tree path/to/object: the object and its children, with their active state, rotation, renderers and scripts.
+	static void Tree(string path) {
 		GameObject root = Engine.Objects().Find(g => PathOf(g) == path) ?? throw new Exception("no object " + path);
-		Show(root.transform);
+		Tree(root.transform);
 	}
 
-	static void Show(Transform t) {
+	static void Tree(Transform t) {
 		string line = PathOf(t.gameObject) + (t.gameObject.activeInHierarchy ? "" : " (inactive)");
 		if (t.eulerAngles != Vector3.zero) line += " rotation " + t.eulerAngles;
 		foreach (Renderer r in t.GetComponents<Renderer>())
@@ -83,6 +78,6 @@ public static partial class Commands
 				: " " + r.sharedMaterial.name + (r.sharedMaterial.color != Color.white ? " " + r.sharedMaterial.color : ""));
 		foreach (MonoBehaviour b in t.GetComponents<MonoBehaviour>()) line += " " + b.GetType().Name;
 		Console.WriteLine(line);
-		foreach (Transform child in t) Show(child);
+		foreach (Transform child in t) Tree(child);
 	}
 }

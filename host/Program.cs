@@ -40,18 +40,24 @@ public static partial class Commands
 		try {
 			switch (parts[0]) {
 				case "click":
-					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(line.Substring(line.IndexOf(' ') + 1));
+					if (IsTypeMember(arg)) ClickHandler(arg); else ClickObject(line.Substring(5).Trim());
 					return false;
 				case "set": Set(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return false;
+				case "press": Press(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "move": Pointer(line.Substring(5)); return false;
+				case "release": Release(); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
+				case "spawn": Spawn(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "memory": Memory(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "show": Show(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "level": Level(arg); return false;
 				case "add": Add(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "gui": Gui(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "axis": Axis(line.Substring(line.IndexOf(' ') + 1)); return false;
-				case "mouse": Mouse(arg, parts.Length > 2 ? parts[2] : ""); return false;
-				case "show": Show(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "tree": Tree(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "get": GetValue(arg); return false;
 				case "link": Link(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, and buttons run their onClick lists when clicked and triggers hold theirs; no input is read.
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, buttons run their onClick lists when clicked, and triggers hold their onClick (and onPress/onRelease) lists; no input is read.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -33,6 +33,8 @@ public class UIButton : MonoBehaviour {
 
 public class UIEventTrigger : MonoBehaviour {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
 }
 
 public class UIInput : MonoBehaviour {
