@@ -1,5 +1,5 @@
 // The host's commands for trying map props and developer tools: load a level, add a component to a scene object and
-// link its fields as a developer does in the editor, press an OnGUI button, set an input axis, and show objects' state
+// link its fields as a developer does in the editor, press an OnGUI button, and show objects' state
 // and components' values.
 using System;
 using System.Collections;
@@ -37,12 +37,6 @@ public static partial class Commands
 
 	// gui Caption: the OnGUI buttons with that caption report a press during the next frame.
 	static void Gui(string caption) { GUI.pressed = caption; }
-
-	// axis Name value: holds an input axis (e.g. "Joy Vertical", "Right Horizontal") at that value until set again.
-	static void Axis(string rest) {
-		int space = rest.LastIndexOf(' ');
-		Input.SetAxis(rest.Substring(0, space), float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture));
-	}
 
 	// get Type.member: prints the value of a live component's field or property (objects by name, lists item by item).
 	static void GetValue(string arg) {

@@ -56,7 +56,6 @@ public static partial class Commands
 				case "level": Level(arg); return false;
 				case "add": Add(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "gui": Gui(line.Substring(line.IndexOf(' ') + 1)); return false;
-				case "axis": Axis(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "tree": Tree(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "get": GetValue(arg); return false;
 				case "link": Link(arg, parts.Length > 2 ? parts[2] : ""); return false;
