@@ -70,7 +70,7 @@ public static partial class Scenes
 		// The main menu's buttons, which a gamepad moves through (ButtonKeys) and the select key clicks (UICamera).
 		SceneObjects objects = GameObject.Find("Scripts").GetComponent<SceneObjects>();
 		GameMenu menu = GameObject.Find("UI Root/Game Menu").GetComponent<GameMenu>();
-		objects.NGUICamera = SceneTable.Create("UI Root/Camera", typeof(UICamera)).GetComponent<UICamera>();
+		objects.NGUICamera = SceneTable.Create("UI Root/Camera", typeof(Camera), typeof(UICamera)).GetComponent<UICamera>();
 		ButtonKeys statistics = MenuButton("Button - Statistics", menu.OnPlayersStatisticsClick);
 		ButtonKeys chat = MenuButton("Button - Chat", menu.OnChatClick);
 		ButtonKeys friends = MenuButton("Button - Friends", menu.OnFriendsClick);
