@@ -24,13 +24,14 @@ public static partial class Commands
 		go.AddComponent(t);
 	}
 
-	// link Type.field path/to/object: points the live component's field at that object (its GameObject, its Transform
-	// or its component of the field's type, found in its children too), as a developer drags it in the inspector.
+	// link Type.field path/to/object (or LiveType): points the live component's field at that object, or at the object of
+	// the live component of that type (its GameObject, its Transform or its component of the field's type, found in its
+	// children too), as a developer drags it in the inspector.
 	static void Link(string arg, string path) {
 		int dot = arg.LastIndexOf('.');
 		Component c = Live(arg.Substring(0, dot));
 		MemberInfo m = Member(c.GetType(), arg.Substring(dot + 1)) ?? throw new Exception("no field " + arg);
-		GameObject go = Engine.Objects().Find(g => PathOf(g) == path) ?? throw new Exception("no object " + path);
+		GameObject go = Engine.Objects().Find(g => PathOf(g) == path) ?? Live(path).gameObject;
 		Type t = TypeOf(m);
 		Put(m, c, t == typeof(GameObject) ? go : (object)go.GetComponentInChildren(t) ?? throw new Exception(path + " has no " + t.Name));
 	}

@@ -42,9 +42,12 @@ public class PropsToolsTests : IDisposable
 
 	[Fact]
 	public void MapPropsTakeTheGarageGraphicsSettings() {
-		Start.Garage();
-		PlayerPrefs.SetInt("settings.graphics.units", 0);
-		PlayerPrefs.SetInt("settings.graphics.shadows", 0);
+		Garage garage = Start.Garage();
+		garage.OnSettingsClick();
+		Settings settings = garage.GetComponent<Settings>();
+		settings.lstGraphicsQualityUnits.value = "low";
+		settings.lstGraphicsQualityShadows.value = "low";
+		settings.OnApplySettingsClick();
 		Enter();
 		Assert.Equal("Terrain Advanced", GameObject.Find("Terrain/Splat0").GetComponent<MeshRenderer>().sharedMaterial.name);
 		Assert.Equal("Terrain Basic", GameObject.Find("Terrain/Splat7").GetComponent<MeshRenderer>().sharedMaterial.name);
