@@ -74,6 +74,7 @@ public class PropsToolsTests : IDisposable
 		Assert.Equal(TOD_Weather.CloudType.None, UnityEngine.Object.FindObjectOfType<TOD_Weather>().Clouds);
 		// The wreck follows the unit setting (advanced by default), not the sky setting.
 		Assert.Equal("Unit Advanced", GameObject.Find("Tank Wreck").GetComponent<MeshRenderer>().sharedMaterial.name);
+		Assert.Empty(Engine.errors);
 	}
 
 	[Fact]

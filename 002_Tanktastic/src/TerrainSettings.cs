@@ -30,6 +30,7 @@ public class TerrainSettings : MonoBehaviour
 		    {
 				splat.sharedMaterial = basicMaterial;
 			}
+			enabled = false;
 		    Destroy(this);
 		}
 		else
