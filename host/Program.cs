@@ -53,6 +53,8 @@ public static partial class Commands
 				case "memory": Memory(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "show": Show(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "axis": Axis(line.Substring(4)); return false;
+				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "level": Level(arg); return false;
 				case "add": Add(line.Substring(line.IndexOf(' ') + 1)); return false;
 				case "gui": Gui(line.Substring(line.IndexOf(' ') + 1)); return false;

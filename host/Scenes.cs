@@ -11,6 +11,7 @@ public static partial class Scenes
 		foreach (GameData.GameMap map in Enum.GetValues(typeof(GameData.GameMap)))
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
 		NpcPrefabs();
+		Prefabs.Register();
 		SceneTable.Register(100, "Regions", Regions);
 	}
 
