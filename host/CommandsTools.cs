@@ -15,8 +15,8 @@ public static partial class Commands
 		if (int.TryParse(arg, out int index)) Application.LoadLevel(index); else Application.LoadLevel(arg);
 	}
 
-	// add path/to/object Type: adds the component to that object (made at that path if there is none), as the
-	// editor's inspector does: its unassigned fields get blank placeholders.
+	// add path/to/object Type: adds the component to that object (made at that path if there is none), as a developer
+	// does in the editor; its object fields stay empty until linked.
 	static void Add(string rest) {
 		string path = rest.Substring(0, rest.LastIndexOf(' ')), typeName = rest.Substring(rest.LastIndexOf(' ') + 1);
 		Type t = Engine.FindType(typeName) ?? throw new Exception("no type " + typeName);

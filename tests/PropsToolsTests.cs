@@ -14,30 +14,11 @@ public class PropsToolsTests : IDisposable
 		Engine.Run(1);
 	}
 
-	// The local player and the unit that the game server instantiates for it, with the parts the tools read.
-	static UnitData LocalUnit() {
-		GameObject prefab = PrefabTable.Create(null, "Unit", typeof(Rigidbody), typeof(UnitData), typeof(TrackChassisController), typeof(ChassisAnimator), typeof(UnitGameLogic_owner));
-		TrackChassisController chassis = prefab.GetComponent<TrackChassisController>();
-		chassis.leftPhysicalWheels = new WheelCollider[4];
-		chassis.rightPhysicalWheels = new WheelCollider[4];
-		for (int i = 0; i < 4; i++) {
-			chassis.leftPhysicalWheels[i] = PrefabTable.Create(prefab, "Left" + i, typeof(WheelCollider)).GetComponent<WheelCollider>();
-			chassis.rightPhysicalWheels[i] = PrefabTable.Create(prefab, "Right" + i, typeof(WheelCollider)).GetComponent<WheelCollider>();
-		}
-		GameObject unit = (GameObject)UnityEngine.Object.Instantiate(prefab);
-		unit.GetComponent<Rigidbody>().mass = 1500f;
-		UnitData data = unit.GetComponent<UnitData>();
-		data.trackWidth = 1.5f;
-		data.trackOffSetX = 0.25f;
-		data.SecondaryWeapon = null;
-		Player local = new Player { local = true, profile = Tanktastic.AccountManager.loggedInAccount };
-		local.online.networkPlayer = new uLink.NetworkPlayer(7);
-		local.online.unit = unit.transform;
-		local.online.unitGameLogic = unit.GetComponent<UnitGameLogic_owner>();
-		unit.GetComponent<UnitGameLogic_owner>().player = local;
-		unit.GetComponent<UnitGameLogic_owner>().enabled = false;
-		Player.Add(local);
-		return data;
+	// The player's unit in a new deathmatch room, as the rooms screen and the game server put it on a map.
+	static UnitData Battle() {
+		RoomTests.Create(RoomTests.Rooms(), "deathmatch", "Arena");
+		Engine.Run(2);
+		return Player.GetLocal().online.unitGameLogic.unitData;
 	}
 
 	[Fact]
@@ -79,11 +60,7 @@ public class PropsToolsTests : IDisposable
 
 	[Fact]
 	public void GamepadMovesThroughTheBattleMenuAndChooses() {
-		Start.Garage();
-		Enter();
-		LocalUnit();
-		Game.Instance.LocalUnitInstantiated();
-		Engine.Run(1);
+		Battle();
 		Input.Press((KeyCode)Preferences.menu);
 		Engine.Step();
 		Assert.True(GameObject.Find("UI Root/Main Menu").activeInHierarchy);
@@ -97,49 +74,46 @@ public class PropsToolsTests : IDisposable
 		Assert.Equal(GameMenu.GameMenuItems.Chat, GameMenu.Instance.nowShowing);
 	}
 
+	// A unit without a secondary weapon, whose sheet a developer edits after the tool sent it.
 	[Fact]
 	public void RemoteTuningForNewSendsTheUnitAndAppliesTheSheet() {
 		TuningSheet.Install();
-		Start.Garage();
-		Enter();
-		UnitData unit = LocalUnit();
+		UnitData unit = Battle();
+		unit.SecondaryWeapon = null;
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForNew>();
 		Engine.Step();
-		Assert.Equal(1500f, TuningSheet.New["p1"]);
+		Assert.Equal(unit.GetComponent<Rigidbody>().mass, TuningSheet.New["p1"]);
+		Assert.Equal(unit.trackWidth, TuningSheet.New["p18"]);
 		TuningSheet.New["p19"] = 0.5f;
 		TuningSheet.New["p24"] = 9f;
 		TuningSheet.New["p22z"] = 0.4f;
 		Engine.Run(0.2f);
-		Assert.Equal(1.5f, unit.trackWidth);
+		Assert.Equal(TuningSheet.New["p18"], unit.trackWidth);
 		Assert.Equal(0.5f, unit.trackOffSetX);
-		Assert.Equal(0.4f, unit.GetComponent<TrackChassisController>().rightPhysicalWheels[3].suspensionDistance);
+		Assert.Equal(0.4f, unit.GetComponent<GroundChassisController>().rightPhysicalWheels[3].suspensionDistance);
 	}
 
 	[Fact]
 	public void RemoteTuningForOldSendsTheUnitThenPollsTheSheet() {
 		TuningSheet.Install();
-		Start.Garage();
-		Enter();
-		UnitData unit = LocalUnit();
+		UnitData unit = Battle();
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForOld>();
 		Engine.Step();
-		Assert.Equal(0.25f, TuningSheet.Old["p16"]);
+		Assert.Equal(unit.GetComponent<Rigidbody>().mass, TuningSheet.Old["p1"]);
+		Assert.Equal(unit.trackOffSetX, TuningSheet.Old["p16"]);
 		TuningSheet.Old["p16"] = 0.5f;
 		Engine.Run(0.2f);
 		Assert.Equal(0.5f, unit.trackOffSetX);
-		Assert.Equal(1500f, unit.GetComponent<Rigidbody>().mass);
 	}
 
 	// Each column of each tool's sheet reaches the value that the tool reads from it.
 	[Fact]
 	public void EachTuningToolReadsTheSheetInItsOrder() {
 		TuningSheet.Install();
-		Start.Garage();
-		Enter();
-		UnitData unit = LocalUnit();
+		UnitData unit = Battle();
 		unit.hasSecondaryWeapon = true;
 		unit.SecondaryWeapon = unit.PrimaryWeapon.gameObject.AddComponent<WeaponController>();
-		TrackChassisController chassis = unit.GetComponent<TrackChassisController>();
+		GroundChassisController chassis = unit.GetComponent<GroundChassisController>();
 		foreach (TuningSheet sheet in new[] { TuningSheet.New, TuningSheet.Old }) {
 			GameObject tool = SceneTable.Create("Tuning");
 			if (sheet == TuningSheet.New) tool.AddComponent<RemoteTuningForNew>(); else tool.AddComponent<RemoteTuningForOld>();
@@ -163,16 +137,16 @@ public class PropsToolsTests : IDisposable
 	}
 
 	[Fact]
-	public void UnitIntegrityPanelDamagesTheLocalUnit() {
-		Start.Garage();
-		Enter();
-		LocalUnit();
+	public void UnitIntegrityPanelDamagesAndSetsFireOnTheLocalUnit() {
+		Battle();
 		SceneTable.Create("Debug").AddComponent<UnitIntegrity>();
 		GUI.pressed = "Damage Engine";
 		Engine.Step();
 		Assert.True(UnitIntegrity.EngineDamaged);
+		GUI.pressed = "Fire";
 		Engine.Step();
 		Assert.True(SceneObjects.Instance.objModulEngine.activeSelf);
+		Assert.True(SceneObjects.Instance.objModulFire.activeSelf);
 	}
 
 	[Fact]
