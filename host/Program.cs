@@ -147,6 +147,7 @@ public static partial class Commands
 	static object Convert(string value, Type t) {
 		if (t == typeof(string)) return value;
 		if (t.IsEnum) return Enum.Parse(t, value, true);
+		if (!t.IsPrimitive && t.GetMethod("Parse", new[] { typeof(string) }) is MethodInfo parse) return parse.Invoke(null, new object[] { value });
 		return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
 	}
 
@@ -162,14 +163,14 @@ public static partial class Commands
 		return null;
 	}
 
-	// screen: the active panels and the text of every active label.
+	// screen: the active panels and the text of every active label that shows one.
 	static void Dump() {
 		foreach (GameObject go in Engine.Objects()) {
 			if (!go.activeInHierarchy) continue;
 			foreach (Component c in go.GetComponents<Component>()) {
 				if (c is Behaviour b && !b.enabled) continue;
 				if (IsKind(c.GetType(), "UIPanel")) Console.WriteLine("panel " + PathOf(go));
-				else if (IsKind(c.GetType(), "UILabel")) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
+				else if (IsKind(c.GetType(), "UILabel") && !string.IsNullOrEmpty((string)Get(Member(c.GetType(), "text"), c))) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
 			}
 		}
 	}
