@@ -10,6 +10,7 @@ public static class Program
 	public static int Main(string[] args) {
 		Scenes.Register();
 		Servers.LobbyServer lobby = Servers.LobbyServer.Install();
+		TuningSheet.Install();
 		// `--lobby-version N` makes the lobby report another game version, so "update-game" can be tried.
 		int at = Array.IndexOf(args, "--lobby-version");
 		if (at >= 0 && at + 1 < args.Length) lobby.version = ushort.Parse(args[at + 1]);
@@ -54,6 +55,12 @@ public static partial class Commands
 				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "axis": Axis(line.Substring(4)); return false;
 				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "level": Level(arg); return false;
+				case "add": Add(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "gui": Gui(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "tree": Tree(line.Substring(line.IndexOf(' ') + 1)); return false;
+				case "get": GetValue(arg); return false;
+				case "link": Link(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {

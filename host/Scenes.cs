@@ -12,6 +12,7 @@ public static partial class Scenes
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
 		NpcPrefabs();
 		Prefabs.Register();
+		SceneTable.Register(100, "Regions", Regions);
 	}
 
 	static void Login() {
