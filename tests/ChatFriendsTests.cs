@@ -48,19 +48,8 @@ public class ChatFriendsTests
 		return lines;
 	}
 
-	// The managers' channels, invitations and event handlers outlive the engine between tests (in a run the
-	// managers clear the lists at the next login and the screens unhook themselves when their scene unloads).
-	static void Fresh() {
-		ChatManager.Channels.Clear();
-		FriendManager.invitations.Clear();
-		foreach (Type type in new[] { typeof(ChatManager), typeof(FriendManager) })
-			foreach (System.Reflection.EventInfo e in type.GetEvents())
-				type.GetField(e.Name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-	}
-
 	// The garage with the chat open, once Chat takes messages (2.5 s after it wakes).
 	static Chat OpenChat() {
-		Fresh();
 		Garage garage = Start.Garage();
 		Engine.Run(2);
 		garage.OnChatClick();
@@ -105,7 +94,6 @@ public class ChatFriendsTests
 
 	// Start.Garage's way in, with the new account on the stand-in's staff list before it logs in.
 	static Chat StaffChat(Administrator.Type type) {
-		Fresh();
 		Start.Scene0();
 		Engine.Run(1);
 		Login login = UnityEngine.Object.FindObjectOfType<Login>();
@@ -148,7 +136,6 @@ public class ChatFriendsTests
 
 	[Fact]
 	public void FriendInvitationShownAcceptedOnlineAndRemoved() {
-		Fresh();
 		Garage garage = Start.Garage();
 		FriendsPanel panel = garage.panelFriends.GetComponent<FriendsPanel>();
 		garage.OnFriendsClick();

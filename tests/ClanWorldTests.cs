@@ -11,7 +11,7 @@ using Xunit;
 using Result = Tanktastic.ClanManager.Operation.Result;
 using WorldResult = WorldManager.Operation.Result;
 
-public class ClanWorldTests : IDisposable
+public class ClanWorldTests
 {
 	static LobbyServer Server { get { return LobbyServer.Instance; } }
 
@@ -64,17 +64,6 @@ public class ClanWorldTests : IDisposable
 		}
 	}
 
-	// Engine.Reset drops a test's scene without OnDestroy, and ClanManager's state is static: a test's clan and
-	// its Clans screen, still subscribed to the syncs, are forgotten before and after each test.
-	public ClanWorldTests() { Forget(); }
-	public void Dispose() { Forget(); }
-
-	static void Forget() {
-		typeof(ClanManager).GetField("OnClanSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
-	}
-
-	// The host's account in the garage, with rank and money set in the stand-in, and no clans but the test's.
 	static Garage Host(byte rank, uint gold = 0, uint silver = 0) {
 		Garage garage = Start.Garage();
 		Server.clans.Clear();

@@ -1,4 +1,7 @@
+using Type = System.Type;
 using System.IO;
+using System.Reflection;
+using Tanktastic;
 using UnityEngine;
 using Xunit;
 
@@ -8,6 +11,7 @@ using Xunit;
 public static class Start
 {
 	public static void Scene0() {
+		ForgetStatics();
 		Engine.Reset();
 		uLink.Network.Reset();
 		uLobby.Lobby.Reset();
@@ -17,6 +21,17 @@ public static class Start
 		Scenes.Register();
 		Application.LoadLevel(0);
 		Engine.Step();
+	}
+
+	// As in a new process: the game's static events hold no handler of an earlier test's screens (Engine.Reset
+	// runs no OnDestroy), and the managers' static channels, invitations and clan are empty.
+	static void ForgetStatics() {
+		foreach (Type type in typeof(Garage).Assembly.GetTypes())
+			foreach (EventInfo e in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				type.GetField(e.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+		ChatManager.Channels.Clear();
+		FriendManager.invitations.Clear();
+		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
 	}
 
 	// Registers a new account on the login screen, logs in, and waits until the garage is shown.

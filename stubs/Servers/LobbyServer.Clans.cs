@@ -129,14 +129,15 @@ namespace Servers
 				SyncClan(clan, peer);
 		}
 
-		// The client asks at login, when its clan is still none: only a member gets a sync.
+		// The client asks at login: a member gets its clan, anyone else the empty sync.
 		void CLM_TrySync(LobbyPeer sender)
 		{
 			Clan clan = ClanOf(Session(sender));
 			if (clan != null) {
 				Refresh(clan);
 				Lobby.SendTo(sender, "CLM_Sync", clan);
-			}
+			} else
+				Lobby.SendTo(sender, "CLM_SyncEmpty");
 		}
 
 		void CLM_Load(ushort offset, byte count, Sort sort, Guid guid, LobbyPeer sender)
