@@ -11,6 +11,7 @@ public static partial class Scenes
 		foreach (GameData.GameMap map in Enum.GetValues(typeof(GameData.GameMap)))
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
 		Prefabs.Register();
+		NpcPrefabs();
 	}
 
 	static void Login() {
