@@ -402,8 +402,9 @@ public class ChassisAnimator : MonoBehaviour
 
 	private void UpdateFire()
 	{
-		if (fireTransform == null)
+		if (fireTransform == null || !fireTransform.gameObject.activeSelf)
 		{
+			fireTransform = null;
 			return;
 		}
 		fireTransform.position = transform.position;

@@ -97,6 +97,7 @@ namespace Servers
 
 		void Tick()
 		{
+			Step();
 			if (Time.time - lastPing < pingPeriod)
 				return;
 			lastPing = Time.time;
