@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Servers;
 using Tanktastic;
 using uLink;
@@ -10,7 +11,7 @@ using RPCs = UnitGameLogic.RPCs;
 public class BattleEventTests
 {
 	// A room of the given mode, created and joined from the garage as the host does, and a second player (id 100) who
-	// joins it through the game server's endpoint; what the server sends that player is kept in got (RPC id, its data).
+	// joins it through the game server's endpoint; what the server sends that player is kept in got (RPC id, its data), about any unit.
 	// In team modes the host's player takes team 1 and the other team 2; both are spawned.
 	class Battle
 	{
@@ -28,7 +29,7 @@ public class BattleEventTests
 			Profile profile = RoomTests.Account("enemy");
 			Assert.Equal(NetworkConnectionError.NoError, RoomTests.Join(server, profile, 100, new List<string>()));
 			other = server.players[100];
-			other.receive = (kind, view, data) => { if (kind == "R" && view.id == other.view.id) got.Add(((RPCs)data.ReadByte(), data)); };
+			other.receive = (kind, view, data) => { if (kind == "R") got.Add(((RPCs)data.ReadByte(), data)); };
 			if (mode != "deathmatch") {
 				unit.SelectTeam(1);
 				server.SelectTeam(other, 2);
@@ -51,6 +52,17 @@ public class BattleEventTests
 		// An Impact on a unit: hull, triangle at the front, head-on unless an angle is given.
 		public static object[] Hit(int target, WeaponController.AmmoName ammo, byte angle = 0) {
 			return new object[] { target, false, new Vector3(0, 1, 3), 50f, angle, (byte)ammo, 3f, new Vector3(0, 1, 3) };
+		}
+
+		// The second player's unit is at a place, as its client's state says.
+		public void MoveOther(Vector3 position) {
+			BitStream state = new BitStream();
+			state.WriteVector3(position);
+			state.WriteInt32(0);
+			state.WriteInt32(0);
+			state.WriteByte((byte)other.state);
+			server.OnSerialize(other.player, other.view, state);
+			Engine.Run(0.1f);
 		}
 
 		public List<RPCs> Ids() {
@@ -103,6 +115,128 @@ public class BattleEventTests
 		b.unit.SendRPC(RPCs.Ram, RPCMode.Server, 40f, 100);
 		Assert.True(b.me.health < before);
 		Assert.Contains(RPCs.Impact, b.Ids());
+		Assert.Empty(Engine.errors);
+	}
+
+	// The target's own upgrades give it the protections: an effect of its species, for the test's span.
+	static void WithEffect(GameData.Vehicles.Species species, UpgradesInfo.EffectType type, System.Action run) {
+		UpgradesInfo info = (UpgradesInfo)typeof(UpgradesInfo).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		UpgradesInfo.Effect effect = new UpgradesInfo.Effect { type = type, value = 100 };
+		List<UpgradesInfo.Effect> features = info.speciesFeatures.Find(f => f.species == species).features;
+		features.Add(effect);
+		try { run(); } finally { features.Remove(effect); }
+	}
+
+	[Fact]
+	public void RicochetActiveProtectionAndSpacedArmourLeaveHealthAndSendTheirCodes() {
+		Battle b = new Battle("deathmatch");
+		b.server.random = new Draws(0.5);
+		float[] codes = new float[3];
+		int n = 0;
+		System.Action shoot(WeaponController.AmmoName ammo, byte angle = 0) {
+			return () => {
+				b.got.Clear();
+				b.Send(RPCs.Impact, RPCMode.Server, Battle.Hit(b.me.player.id, ammo, angle));
+				codes[n++] = b.got.Single(g => g.id == RPCs.Impact).data.ReadSingle();
+			};
+		}
+		shoot(WeaponController.AmmoName.ShellAP01, 80)();
+		WithEffect(b.me.unit.species, UpgradesInfo.EffectType.ActiveProtectionSystemChance, shoot(WeaponController.AmmoName.GuidedMissileHEAT01));
+		WithEffect(b.me.unit.species, UpgradesInfo.EffectType.SpacedArmor, shoot(WeaponController.AmmoName.ShellHEAT01));
+		Assert.Equal(new[] { -100000f, -100001f, -100002f }, codes);
+		Assert.Equal(b.me.totalHealth, b.me.health);
+		// Head-on, the same shells hurt; a hit on the rear armour more than one on the front.
+		float front = b.server.Damage(b.other, b.me, false, new Vector3(0, 1, 3), 0, UpgradesInfo.GetAmmoTypeByName(WeaponController.AmmoName.ShellAP01), 3);
+		float rear = b.server.Damage(b.other, b.me, false, new Vector3(0, 1, -3), 0, UpgradesInfo.GetAmmoTypeByName(WeaponController.AmmoName.ShellAP01), -3);
+		Assert.True(0 < front && front < rear);
+		Engine.Run(1);
+		Assert.Equal(b.unit.totalHealth, b.unit.health);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void DeathSendsFragsAndTheFeedAndRespawnIsAtTheTeamsSpawner() {
+		Battle b = new Battle("team deathmatch");
+		while (b.me.health > 0)
+			b.Send(RPCs.Impact, RPCMode.Server, Battle.Hit(b.me.player.id, WeaponController.AmmoName.ShellAP01));
+		Engine.Run(1);
+		Assert.Equal(UnitGameLogic.UnitState.Dead, b.unit.state);
+		Assert.Equal(1, Player.GetLocal().deaths[1]);
+		Assert.Equal(1, Player.Get(100).frags[2]);
+		Assert.Equal(new ushort[] { 0, 0, 1 }, Game.Instance.teamsFrags);
+		Assert.Contains("enemy[-] killed", SceneObjects.Instance.messageItemClient.TextList.textLabel.text);
+
+		Engine.Run(8);
+		b.unit.Respawn();
+		Engine.Run(1);
+		Assert.Equal(UnitGameLogic.UnitState.Alive, b.unit.state);
+		Assert.Equal(b.unit.totalHealth, b.unit.health);
+		Assert.Contains(b.server.map.firstTeamSpawners, s => s.position == b.me.position);
+
+		b.got.Clear();
+		while (b.other.state == UnitGameLogic.UnitState.Alive)
+			b.unit.SendRPC(RPCs.Impact, RPCMode.Server, Battle.Hit(100, WeaponController.AmmoName.ShellAP01));
+		Assert.Equal(new[] { RPCs.ChangeState, RPCs.FragsUpdate, RPCs.DeathsUpdate, RPCs.UpdateFrags }, b.Ids().SkipWhile(id => id != RPCs.ChangeState));
+		Engine.Run(1);
+		uint experience = b.me.profile.experience + b.server.TallyOf(b.me).experience;
+		Assert.True(experience > b.me.profile.experience);
+		Assert.Equal(experience.ToString(), Game.Instance.GameScore.text);
+
+		b.unit.Sink();
+		Engine.Run(1);
+		Assert.Equal(UnitGameLogic.UnitState.Dead, b.unit.state);
+		Assert.Equal(2, Player.GetLocal().deaths[1]);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void BonusesAreCreatedWithUniqueIdsAndTakenOnce() {
+		Battle b = new Battle("deathmatch");
+		int spawners = b.server.map.bonusSpawners.Count;
+		Assert.True(spawners > 0);
+		Assert.Equal(spawners, Game.Instance.bonuses.Count);
+		ulong id = Game.Instance.bonuses.Keys.First();
+		b.Send(RPCs.GetBonus, RPCMode.Server, id);
+		b.Send(RPCs.GetBonus, RPCMode.Server, id);
+		b.unit.ContactBonus(id);
+		Engine.Run(1);
+		Assert.False(Game.Instance.bonuses.ContainsKey(id));
+		Assert.Single(b.got, g => g.id == RPCs.BonusDestroyed);
+
+		Engine.Run(GameServer.bonusWait);
+		List<ulong> ids = Game.Instance.bonuses.Keys.ToList();
+		Assert.Equal(spawners, ids.Count);
+		Assert.DoesNotContain(id, ids);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void AFlagIsTakenDeliveredDroppedAndReturned() {
+		Battle b = new Battle("capture the flag");
+		Flag flag = Flag.GetFriendlyFlag(1);
+		b.MoveOther(b.server.BaseOf(1));
+		Engine.Run(1);
+		Assert.Equal(Flag.State.Held, flag.state);
+		Assert.Equal(100, flag.carrierId);
+		b.MoveOther(b.server.BaseOf(2));
+		Engine.Run(1);
+		Assert.Equal(Flag.State.AtBase, flag.state);
+		Assert.Equal(new ushort[] { 0, 0, 1 }, Game.Instance.teamsFlags);
+
+		Vector3 field = new Vector3(30, 1, 0);
+		b.MoveOther(b.server.BaseOf(1));
+		b.MoveOther(field);
+		while (b.other.state == UnitGameLogic.UnitState.Alive)
+			b.unit.SendRPC(RPCs.Impact, RPCMode.Server, Battle.Hit(100, WeaponController.AmmoName.ShellAP01));
+		Engine.Run(1);
+		Assert.Equal(Flag.State.Dropped, flag.state);
+		Assert.Equal(field, flag.transform.position);
+		b.unit.transform.position = field;
+		Engine.Run(1);
+		Assert.Equal(Flag.State.AtBase, flag.state);
+		Assert.Equal(b.server.BaseOf(1), flag.transform.position);
+		Assert.Equal(new[] { RPCs.FlagHoldingEnemy, RPCs.FlagHoldingBaseReasonDelivered, RPCs.FlagHoldingEnemy, RPCs.FlagDropped, RPCs.FlagHoldingBaseReasonReturned },
+			b.Ids().Where(id => id >= RPCs.FlagDefault && id <= RPCs.FlagDropped));
 		Assert.Empty(Engine.errors);
 	}
 }

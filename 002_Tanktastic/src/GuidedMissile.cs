@@ -92,6 +92,8 @@ public class GuidedMissile : Missile {
 	public override void Launch (Vector3 effectPosition, Vector3 endPosition, Vector3 endNormal, Hit hit, Transform target, bool plunging, byte random, OnHit onHit) {
         base.Launch(effectPosition, endPosition, endNormal, hit, target, plunging, random, onHit);
 		// Homing is set only for Unit or Player targets; otherwise the missile flies straight.
+		this.target = null;
+		constraint.target = null;
 		if (target != null) {
 			if ((target.tag == "Unit") || (target.tag == "Player")) {
 				this.target = target;

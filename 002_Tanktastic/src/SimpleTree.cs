@@ -15,7 +15,7 @@ public class SimpleTree : DamageReceiver {
 
 	public void Awake() {
 		collider.isTrigger = true;
-		transform = this.transform;
+		transform = gameObject.transform;
 		nativeRotation = transform.rotation;
 	}
 

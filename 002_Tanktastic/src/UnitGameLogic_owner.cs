@@ -472,7 +472,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
         {
             int playerID = stream.ReadInt32();
 
-            Player hittingPlayer = Player.Get(playerID);
+            Player hittingPlayer = Player.Get(playerID) ?? new Player();
 
             hittingPlayer.online.currentTeam = stream.ReadByte();
             hittingPlayer.frags[0] = stream.ReadInt32();

@@ -545,7 +545,7 @@ public class WeaponController : MonoBehaviour
         {
             foreach(var component in hitContainers.Where(container => container.raycastHit.transform.GetComponent<DamageReceiver>() != null))
             {
-                component.raycastHit.transform.GetComponent<DamageReceiver>().Damage(-transform.position, 10f);
+                component.raycastHit.transform.GetComponent<DamageReceiver>().Damage(startRotation * Vector3.forward, 10f);
             }
 
             foreach(var component in hitContainers.Where(container => HitEvent != null && Ammo.GetHitType(container.raycastHit) == Ammo.Hit.Unit))
