@@ -239,4 +239,53 @@ public class BattleEventTests
 			b.Ids().Where(id => id >= RPCs.FlagDefault && id <= RPCs.FlagDropped));
 		Assert.Empty(Engine.errors);
 	}
+
+	[Fact]
+	public void TheGoalEndsTheRoundWithAwardsThatReachTheLobbyAndANewRoundStarts() {
+		Battle b = new Battle("deathmatch");
+		b.server.room.goal = 1;
+		Profile profile = LobbyServer.Instance.Find("tanker");
+		uint silver = profile.silver;
+		profile.experience = (uint)Player.ranks[profile.rank + 1] - 1;
+		byte rank = profile.rank;
+		while (b.other.state == UnitGameLogic.UnitState.Alive)
+			b.unit.SendRPC(RPCs.Impact, RPCMode.Server, Battle.Hit(100, WeaponController.AmmoName.ShellAP01));
+		Engine.Run(1);
+		Assert.False(Game.Instance.roundRuns);
+		Assert.Equal((GameServer.silverPerRound + GameServer.silverPerFrag).ToString(), RoundResults.Instance.playerPrize.text);
+		Assert.Equal("[00ff00]tanker[-]", GameObject.Find("Winner 0/Label - Nickname").GetComponent<UILabel>().text);
+		Assert.Equal(silver + GameServer.silverPerRound + GameServer.silverPerFrag, profile.silver);
+		Assert.Equal(rank + 1, profile.rank);
+		Assert.Equal(profile.silver, Tanktastic.AccountManager.loggedInAccount.silver);
+
+		Engine.Run(GameServer.newRoundWait);
+		Assert.True(Game.Instance.roundRuns);
+		Assert.Equal(0, Player.GetLocal().frags[0]);
+		Assert.Equal(UnitGameLogic.UnitState.Alive, b.unit.state);
+		Assert.Equal(UnitGameLogic.UnitState.Alive, b.other.state);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void RoundsEndByTimeAndByGoalInEachMode() {
+		foreach (string mode in new[] { "deathmatch", "team deathmatch", "capture the flag" }) {
+			Battle b = new Battle(mode);
+			b.server.roundStart -= b.server.timeLimit;
+			Engine.Run(1);
+			Assert.False(Game.Instance.roundRuns);
+			Assert.Equal("x 1", RoundResults.Instance.FirstTeamPrize.text);
+			Engine.Run(GameServer.newRoundWait);
+			Assert.True(Game.Instance.roundRuns);
+
+			if (mode == "deathmatch")
+				b.other.frags[0] = b.server.room.goal;
+			else
+				(mode == "team deathmatch" ? b.server.teamFrags : b.server.teamFlags)[1] = b.server.room.goal;
+			Engine.Run(1);
+			Assert.False(Game.Instance.roundRuns);
+			Assert.Equal(mode == "deathmatch" ? "x 1" : "x 1.5", RoundResults.Instance.FirstTeamPrize.text);
+			Assert.Equal(mode == "deathmatch" ? "[ff0000]enemy[-]" : "[00ff00]tanker[-]", GameObject.Find("Winner 0/Label - Nickname").GetComponent<UILabel>().text);
+			Assert.Empty(Engine.errors);
+		}
+	}
 }
