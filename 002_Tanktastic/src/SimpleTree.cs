@@ -15,7 +15,7 @@ public class SimpleTree : DamageReceiver {
 
 	public void Awake() {
 		collider.isTrigger = true;
-		transform = gameObject.transform;
+		transform = ((Component)this).transform;
 		nativeRotation = transform.rotation;
 	}
 
