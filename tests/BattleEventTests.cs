@@ -115,6 +115,17 @@ public class BattleEventTests
 		b.unit.SendRPC(RPCs.Ram, RPCMode.Server, 40f, 100);
 		Assert.True(b.me.health < before);
 		Assert.Contains(RPCs.Impact, b.Ids());
+
+		// An NPC that the server holds loses health by the hits on it, and is gone at 0.
+		Network.RemoteInstantiate("NPCs/Helicopter", new NetworkViewID(900), NetworkPlayer.server, new Vector3(0, 30, 0), Quaternion.identity, new BitStream());
+		b.server.npcs[900] = 500;
+		Engine.Run(0.1f);
+		NPC npc = uLink.NetworkView.Find(new NetworkViewID(900)).GetComponent<NPC>();
+		for (int i = 0; i < 10 && b.server.npcs.ContainsKey(900); i++)
+			npc.uLinkNetworkView().RPC("NPC_HitByPlayer", RPCMode.Server, b.me.player.id, WeaponController.AmmoName.ShellAP01);
+		Assert.True(b.server.TallyOf(b.me).experience > 0);
+		Engine.Run(0.1f);
+		Assert.True(npc == null);
 		Assert.Empty(Engine.errors);
 	}
 

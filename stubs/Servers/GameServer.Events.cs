@@ -144,6 +144,27 @@ namespace Servers
 					RPC(to, target, UnitGameLogic.RPCs.Fire, fireSeconds);
 		}
 
+		// NPCs that the server holds, by view id, and their health; this stand-in starts none (no bots).
+		public readonly Dictionary<int, float> npcs = new Dictionary<int, float>();
+
+		// NPC_HitByPlayer(int player, AmmoName) on an NPC's view: the shooter's damage for the ammo; at 0 the NPC is gone
+		// for all, and the shooter gets 10 experience.
+		void NpcHit(Peer shooter, NetworkViewID view, BitStream args)
+		{
+			args.ReadInt32();
+			WeaponController.AmmoType ammo = UpgradesInfo.GetAmmoTypeByName((WeaponController.AmmoName)args.ReadByte());
+			if (!npcs.ContainsKey(view.id) || shooter.state != UnitGameLogic.UnitState.Alive)
+				return;
+			UnitDatabase data = ListUnitDatabase.GetUnitDatabase(shooter.unit.species);
+			float damage = UpgradesInfo.GetModificatedDamage(ammo.isATM ? data.secondaryWeapon.damage : data.primaryWeapon.damage, ammo, UpgradesInfo.GetEffectsSummary(shooter.unit.species, shooter.unit.installedModifications), 0, 0, 0);
+			if ((npcs[view.id] -= damage) > 0)
+				return;
+			npcs.Remove(view.id);
+			foreach (Peer to in players.Values)
+				Send(to, "Destroy", view, null);
+			TallyOf(shooter).experience += 10;
+		}
+
 		// Ram(float relative km/h, int other): each unit takes the speed shared out by the other's part of their mass.
 		void Ram(Peer peer, float speed, int otherId)
 		{

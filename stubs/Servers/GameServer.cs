@@ -197,6 +197,8 @@ namespace Servers
 		public void OnRPC(NetworkPlayer sender, NetworkViewID view, string name, RPCMode mode, BitStream args)
 		{
 			Peer peer;
+			if (name == "NPC_HitByPlayer" && players.TryGetValue(sender.id, out peer))
+				NpcHit(peer, view, args);
 			if (name != "R" || !players.TryGetValue(sender.id, out peer))
 				return;
 			BitStream rest = args.Clone();
