@@ -33,6 +33,12 @@ namespace Servers
 				EndRound();
 		}
 
+		// Seconds left of the round, or (negative) of the wait for the next one, as a newcomer's unit data gives them.
+		float RoundTimer()
+		{
+			return roundRuns ? Math.Max(0, timeLimit - (Time.time - roundStart)) : -Math.Max(1, newRoundWait - (Time.time - roundEnded));
+		}
+
 		public bool GoalReached()
 		{
 			if (room.goal == 0)

@@ -304,7 +304,7 @@ namespace Servers
 				data.WriteInt32(Mathf.RoundToInt(owner.health));
 				data.WriteUInt16(timeLimit);
 				data.WriteUInt16(0);
-				data.WriteSingle(Math.Max(0, timeLimit - (Time.time - roundStart)));
+				data.WriteSingle(RoundTimer());
 				data.WriteInt32(TeamScore());
 				BitStream upgrades = new BitStream();
 				foreach (Unit.Modification modification in owner.unit.installedModifications) {
