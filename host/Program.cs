@@ -48,12 +48,12 @@ public static partial class Commands
 				case "release": Release(); return false;
 				case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); return true;
 				case "screen": Dump(); return false;
-				case "axis": Axis(line.Substring(4)); return false;
-				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "spawn": Spawn(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "memory": Memory(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "show": Show(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				case "call": Call(arg, parts.Length > 2 ? parts[2] : ""); return false;
+				case "axis": Axis(line.Substring(4)); return false;
+				case "label": Label(arg, parts.Length > 2 ? parts[2] : ""); return false;
 				default: Console.WriteLine("unknown command: " + line); return false;
 			}
 		} catch (Exception e) {
@@ -140,6 +140,7 @@ public static partial class Commands
 	static object Convert(string value, Type t) {
 		if (t == typeof(string)) return value;
 		if (t.IsEnum) return Enum.Parse(t, value, true);
+		if (!t.IsPrimitive && t.GetMethod("Parse", new[] { typeof(string) }) is MethodInfo parse) return parse.Invoke(null, new object[] { value });
 		return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
 	}
 
@@ -155,14 +156,14 @@ public static partial class Commands
 		return null;
 	}
 
-	// screen: the active panels and the text of every active label.
+	// screen: the active panels and the text of every active label that shows one.
 	static void Dump() {
 		foreach (GameObject go in Engine.Objects()) {
 			if (!go.activeInHierarchy) continue;
 			foreach (Component c in go.GetComponents<Component>()) {
 				if (c is Behaviour b && !b.enabled) continue;
 				if (IsKind(c.GetType(), "UIPanel")) Console.WriteLine("panel " + PathOf(go));
-				else if (IsKind(c.GetType(), "UILabel")) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
+				else if (IsKind(c.GetType(), "UILabel") && !string.IsNullOrEmpty((string)Get(Member(c.GetType(), "text"), c))) Console.WriteLine(PathOf(go) + " = " + Get(Member(c.GetType(), "text"), c));
 			}
 		}
 	}
