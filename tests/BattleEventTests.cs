@@ -259,6 +259,13 @@ public class BattleEventTests
 		uint silver = profile.silver;
 		profile.experience = (uint)Player.ranks[profile.rank + 1] - 1;
 		byte rank = profile.rank;
+		// A tree of the map, felled by the other player: the fall reaches this client, and the new round stands it up.
+		SimpleTree tree = new GameObject("Tree", typeof(BoxCollider), typeof(SimpleTree)).GetComponent<SimpleTree>();
+		tree.FallingCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 90));
+		Object.FindObjectOfType<DestructionManager>().Awake();
+		b.Send(RPCs.Destruction, RPCMode.All, (byte)DestructionManager.DestructionKind.Tree, 0, Vector3.forward);
+		Engine.Run(0.1f);
+		Assert.True(tree.destroyed);
 		while (b.other.state == UnitGameLogic.UnitState.Alive)
 			b.unit.SendRPC(RPCs.Impact, RPCMode.Server, Battle.Hit(100, WeaponController.AmmoName.ShellAP01));
 		Engine.Run(1);
@@ -274,6 +281,7 @@ public class BattleEventTests
 		Assert.Equal(0, Player.GetLocal().frags[0]);
 		Assert.Equal(UnitGameLogic.UnitState.Alive, b.unit.state);
 		Assert.Equal(UnitGameLogic.UnitState.Alive, b.other.state);
+		Assert.False(tree.destroyed);
 		Assert.Empty(Engine.errors);
 	}
 
