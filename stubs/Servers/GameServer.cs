@@ -97,6 +97,7 @@ namespace Servers
 
 		void Tick()
 		{
+			Step();
 			if (Time.time - lastPing < pingPeriod)
 				return;
 			lastPing = Time.time;
@@ -196,6 +197,8 @@ namespace Servers
 		public void OnRPC(NetworkPlayer sender, NetworkViewID view, string name, RPCMode mode, BitStream args)
 		{
 			Peer peer;
+			if (name == "NPC_HitByPlayer" && players.TryGetValue(sender.id, out peer))
+				NpcHit(peer, view, args);
 			if (name != "R" || !players.TryGetValue(sender.id, out peer))
 				return;
 			BitStream rest = args.Clone();
@@ -301,7 +304,7 @@ namespace Servers
 				data.WriteInt32(Mathf.RoundToInt(owner.health));
 				data.WriteUInt16(timeLimit);
 				data.WriteUInt16(0);
-				data.WriteSingle(Math.Max(0, timeLimit - (Time.time - roundStart)));
+				data.WriteSingle(RoundTimer());
 				data.WriteInt32(TeamScore());
 				BitStream upgrades = new BitStream();
 				foreach (Unit.Modification modification in owner.unit.installedModifications) {
