@@ -163,12 +163,18 @@ public class RoomTests
 		List<string> got = new List<string>();
 		Join(server, friend, 100, got);
 		Assert.Equal(server.room.roomId, friend.lastmatch);
-		garage.JoinFriendRoom(friend.lastmatch);
+		Profile me = LobbyServer.Instance.Find("tanker");
+		me.friends.Add(new Account(friend.Id, friend.username));
+		uLobby.Lobby.SendToClient("AM_Sync", me);
+		Engine.Run(1);
+		garage.OnFriendsClick();
+		Engine.Step();
+		UICamera.selectedObject = garage.panelFriends.GetComponent<FriendsPanel>().FriendsListParent.transform.Find("friend/Button - Join").gameObject;
+		EventDelegate.Execute(UICamera.selectedObject.GetComponent<UIButton>().onClick);
 		Engine.Run(4);
 		Assert.Equal("Friends", OnlineClient.serverInstance.roomName);
 		Assert.Contains("Instantiate", got);
 
-		Profile me = LobbyServer.Instance.Find("tanker");
 		RoomsManager.StopServer(server.room.instanceId);
 		Engine.Run(1);
 		Assert.Single(LobbyServer.Instance.rooms);

@@ -103,6 +103,7 @@ public class FriendsPanel : MonoBehaviour
 			GameObject item = AddItem(FriendItem, friend.Id, friend.username, row++);
 			item.transform.Find("Label - Status").GetComponent<UILabel>().text = Localization.Get(friend.online ? "online" : "offline");
 			EventDelegate.Add(item.transform.Find("Button - Remove").GetComponent<UIButton>().onClick, OnRemoveFriendClick);
+			EventDelegate.Add(item.transform.Find("Button - Join").GetComponent<UIButton>().onClick, OnJoinFriendRoomClick);
 		}
 	}
 
@@ -125,6 +126,15 @@ public class FriendsPanel : MonoBehaviour
 	public void OnRemoveFriendClick()
 	{
 		FriendManager.RemoveFriend(SelectedKey());
+	}
+
+	// The friend's room is the last match that the lobby keeps on the friend's profile.
+	public void OnJoinFriendRoomClick()
+	{
+		AccountManager.GetAccount(SelectedKey(), (result, profile) => {
+			if (result == AccountManager.Operation.Result.Success)
+				Garage.Instance.JoinFriendRoom(profile.lastmatch);
+		});
 	}
 
 	public void OnAcceptInvitationClick()
