@@ -24,7 +24,7 @@ public static class Start
 	}
 
 	// As in a new process: the game's static events hold no handler of an earlier test's screens (Engine.Reset
-	// runs no OnDestroy), and the managers' static channels, invitations and clan are empty.
+	// runs no OnDestroy), and the managers' static channels, invitations, clan and room are empty.
 	static void ForgetStatics() {
 		foreach (Type type in typeof(Garage).Assembly.GetTypes())
 			foreach (EventInfo e in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -32,6 +32,7 @@ public static class Start
 		ChatManager.Channels.Clear();
 		FriendManager.invitations.Clear();
 		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
+		OnlineClient.serverInstance = null;
 	}
 
 	// Registers a new account on the login screen, logs in, and waits until the garage is shown.

@@ -71,7 +71,7 @@ public class UICamera : MonoBehaviour {
 	public KeyCode submitKey1 = KeyCode.JoystickButton0;
 
 	public static Camera mainCamera {
-		get { return list.Count > 0 ? list[0].GetComponent<Camera>() : null; }
+		get { UICamera first = list.Find(c => c); return first ? first.GetComponent<Camera>() : null; }
 	}
 
 	protected void OnEnable() { list.Add(this); }
