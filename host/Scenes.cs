@@ -67,9 +67,13 @@ public static partial class Scenes
 		PlayersStatistics statistics = SceneTable.Create("UI Root/Players Statistics", typeof(PlayersStatistics)).GetComponent<PlayersStatistics>();
 		objects.playersStatistics = statistics;
 		menu.panelRoundResults = SceneTable.Create("UI Root/Round Results", typeof(RoundResults));
-		for (int team = 1; team <= 2; team++)
+		// The statistics table is a panel of its own that the game shows and hides, with the team titles it finds by path.
+		Share("UI Root/Players Statistics/Panel", "panelStatistics", statistics);
+		for (int team = 1; team <= 2; team++) {
+			SceneTable.Create("UI Root/Players Statistics/Panel/Center/Table - " + (team == 1 ? "One" : "Two") + "/Title/Image - Team " + team, typeof(UISprite));
 			for (int i = 0; i < 8; i++)
-				Row("UI Root/Players Statistics/Item" + team + i, "Image - Background", "Image - Unit", "Image - Rank", "Label - Nickname", "Label - Frags", "Label - Deaths");
+				Row("UI Root/Players Statistics/Panel/Item" + team + i, "Image - Background", "Image - Unit", "Image - Rank", "Label - Nickname", "Label - Frags", "Label - Deaths");
+		}
 		for (int i = 0; i < 5; i++)
 			Row("UI Root/Round Results/Winner " + i, "Label - Nickname", "Label - Prize", "Image - Rank");
 
