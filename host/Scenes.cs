@@ -16,7 +16,9 @@ public static partial class Scenes
 	}
 
 	static void Login() {
-		SceneTable.Create("Scripts", typeof(Login), typeof(MessageInfo));
+		Login login = SceneTable.Create("Scripts", typeof(Login), typeof(MessageInfo)).GetComponent<Login>();
+		login.panelExit = SceneTable.Create("UI Root/panelExit", typeof(UIPanel));
+		login.panelExit.SetActive(false);
 		SceneTable.Create("OnlineClient", typeof(OnlineClient));
 		SceneTable.Create("InputManager", typeof(InputManager));
 		Music();
