@@ -5,6 +5,13 @@ public static partial class Scenes
 {
 	static partial void GarageClans() {
 		Clans clans = GameObject.Find("Scripts").GetComponent<Clans>();
+		// The control panel and the member profile hold their labels, which hide with them when the player leaves.
+		foreach (string[] panel in new[] { new[] { "panelClanControl", "lblControlClan" }, new[] { "panelMemberProfile", "lblMembers" } }) {
+			typeof(Clans).GetField(panel[0]).SetValue(clans, SceneTable.Create("Scripts/" + panel[0]));
+			foreach (System.Reflection.FieldInfo field in typeof(Clans).GetFields())
+				if (field.Name.StartsWith(panel[1]) && field.FieldType == typeof(UILabel))
+					field.SetValue(clans, SceneTable.Create("Scripts/" + panel[0] + "/" + field.Name, typeof(UILabel)).GetComponent<UILabel>());
+		}
 		clans.panelWorldWar = SceneTable.Create("World War");
 		clans.WorldMap = SceneTable.Create("World War/WorldMap", typeof(WorldMap));
 		WorldMap map = clans.WorldMap.GetComponent<WorldMap>();
