@@ -84,7 +84,7 @@ namespace Servers
 			if (type < level || (words[0] == "mute" && type == Administrator.Type.SubModerator && minutes > 10000))
 				return "not allowed: " + words[0];
 			ObjectId id;
-			Profile target = words.Length > 1 && ObjectId.TryParse(words[1], out id) ? accounts.Find(p => p.Id == id) : null;
+			Profile target = words.Length > 1 && ObjectId.TryParse(words[1], out id) ? AccountOf(id) : null;
 			if (target == null)
 				return "unknown account";
 			switch (words[0]) {
@@ -111,7 +111,7 @@ namespace Servers
 		// Ends the account's sessions; this client is dropped by the lobby.
 		void Kick(Profile target)
 		{
-			foreach (LobbyPeer peer in sessions.Where(s => s.Value == target).Select(s => s.Key).ToArray()) {
+			foreach (LobbyPeer peer in Peers(target.Id)) {
 				sessions.Remove(peer);
 				channels.Remove(peer);
 				FriendsLogOut(peer, target);

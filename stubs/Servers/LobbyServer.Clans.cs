@@ -57,7 +57,7 @@ namespace Servers
 
 		LobbyPeer PeerOf(Profile profile)
 		{
-			return sessions.Where(s => s.Value == profile).Select(s => s.Key).FirstOrDefault();
+			return Peers(profile.Id).FirstOrDefault();
 		}
 
 		Profile AccountOf(ObjectId id)
@@ -78,7 +78,7 @@ namespace Servers
 		{
 			Refresh(clan);
 			foreach (Account member in clan.members) {
-				LobbyPeer peer = PeerOf(AccountOf(member.Id));
+				LobbyPeer peer = Peers(member.Id).FirstOrDefault();
 				if (peer != null && peer != except)
 					Lobby.SendTo(peer, "CLM_Sync", clan);
 			}
@@ -91,7 +91,7 @@ namespace Servers
 			clan.weeklyrating = (uint)members.Sum(p => (long)p.weeklyrating);
 			clan.monthlyrating = (uint)members.Sum(p => (long)p.monthlyrating);
 			foreach (Account account in clan.members.Concat(clan.applicants))
-				account.online = PeerOf(AccountOf(account.Id)) != null;
+				account.online = Peers(account.Id).Any();
 		}
 
 		// The account is out of its clan: its profile and the clan screen learn it.

@@ -35,7 +35,7 @@ namespace Servers
 
 		void FDM_AddFriend(ObjectId id, LobbyPeer sender)
 		{
-			Invite(Session(sender), accounts.Find(p => p.Id == id));
+			Invite(Session(sender), AccountOf(id));
 		}
 
 		// Refused (no answer) for an unknown account, oneself, a friend, or while an invitation between the two waits.
@@ -61,7 +61,7 @@ namespace Servers
 		void FDM_AcceptInvitation(ObjectId id, LobbyPeer sender)
 		{
 			FriendInvitation invitation = Answer(id, sender);
-			Profile from = invitation == null ? null : accounts.Find(p => p.Id == invitation.sender.Id);
+			Profile from = invitation == null ? null : AccountOf(invitation.sender.Id);
 			if (from == null)
 				return;
 			Profile to = Session(sender);
@@ -82,7 +82,7 @@ namespace Servers
 		void FDM_RemoveFriend(ObjectId id, LobbyPeer sender)
 		{
 			Profile profile = Session(sender);
-			Profile friend = accounts.Find(p => p.Id == id);
+			Profile friend = AccountOf(id);
 			if (profile == null || friend == null || profile.friends.RemoveAll(f => f.Id == id) == 0)
 				return;
 			friend.friends.RemoveAll(f => f.Id == profile.Id);

@@ -56,7 +56,7 @@ namespace Servers
 		// From a game server: the room the player is in (Empty when none), so that a friend can join it.
 		void AM_UpdatePlayersRoom(ObjectId id, ObjectId room)
 		{
-			Profile profile = accounts.Find(p => p.Id == id);
+			Profile profile = AccountOf(id);
 			if (profile != null)
 				profile.lastmatch = room;
 		}
