@@ -45,8 +45,7 @@ namespace Servers
 		{
 			Profile profile = Session(sender);
 			GameServer server = rooms.Find(r => r.room.instanceId == instanceId);
-			Administrator admin = profile == null ? null : admins.Find(a => a.Id == profile.Id);
-			if (server == null || admin == null || admin.type < Administrator.Type.Moderator)
+			if (server == null || profile == null || StaffType(profile.Id) < Administrator.Type.Moderator)
 				return;
 			rooms.Remove(server);
 			server.Close();
