@@ -82,7 +82,7 @@ namespace Servers
 				peer.state = UnitGameLogic.UnitState.Break;
 				Tally tally = TallyOf(peer);
 				tally.silver += awards[peer];
-				lobby.UpdateProfile(peer.profile.Id, tally.experience, tally.silver);
+				lobby.AM_UpdateProfile(peer.profile.Id, tally.experience, tally.silver);
 			}
 			tallies.Clear();
 			delivered.Clear();

@@ -181,7 +181,7 @@ namespace Servers
 			foreach (Peer peer in players.Values.ToArray()) {
 				players.Remove(peer.player.id);
 				Send(peer, "Disconnect", peer.view, null);
-				lobby.UpdatePlayersRoom(peer.profile.Id, ObjectId.Empty);
+				lobby.AM_UpdatePlayersRoom(peer.profile.Id, ObjectId.Empty);
 			}
 			Network.RemoveServer(room.host, room.port);
 			UnityEngine.Object.Destroy(ticker);
@@ -190,7 +190,7 @@ namespace Servers
 		void PlayersChanged(ObjectId account, ObjectId roomId)
 		{
 			room.numPlayers = (byte)players.Count;
-			lobby.UpdatePlayersRoom(account, roomId);
+			lobby.AM_UpdatePlayersRoom(account, roomId);
 			lobby.RoomChanged(this);
 		}
 

@@ -9,7 +9,8 @@ namespace Servers
 {
 	public partial class LobbyServer
 	{
-		void AM_UpdateProfile(ObjectId id, uint experience, uint silver)
+		// What a game server of this lobby sends (AccountManager.UpdateAccount).
+		public void AM_UpdateProfile(ObjectId id, uint experience, uint silver)
 		{
 			Profile profile = AccountOf(id);
 			if (profile == null)
@@ -22,12 +23,6 @@ namespace Servers
 				return;
 			Lobby.SendTo(peer, "AM_Sync", profile);
 			CheckRank(peer, profile);
-		}
-
-		// What a game server of this lobby sends (AccountManager.UpdateAccount).
-		public void UpdateProfile(ObjectId id, uint experience, uint silver)
-		{
-			AM_UpdateProfile(id, experience, silver);
 		}
 	}
 }

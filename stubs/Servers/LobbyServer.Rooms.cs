@@ -53,16 +53,11 @@ namespace Servers
 		}
 
 		// From a game server: the room the player is in (Empty when none), so that a friend can join it.
-		void AM_UpdatePlayersRoom(ObjectId id, ObjectId room)
+		public void AM_UpdatePlayersRoom(ObjectId id, ObjectId room)
 		{
 			Profile profile = AccountOf(id);
 			if (profile != null)
 				profile.lastmatch = room;
-		}
-
-		public void UpdatePlayersRoom(ObjectId id, ObjectId room)
-		{
-			AM_UpdatePlayersRoom(id, room);
 		}
 
 		// A game server's players changed: its registry entry follows.
