@@ -43,11 +43,7 @@ namespace Servers
 				profile.dailyrating = seed.dailyrating;
 				profile.weeklyrating = seed.weeklyrating;
 				profile.monthlyrating = seed.monthlyrating;
-				Unit unit = new Unit((Species)Enum.Parse(typeof(Species), seed.unit));
-				unit.Id = ObjectId.GenerateNewId();
-				units.Add(unit.Id, unit);
-				profile.units.Add(unit.Id);
-				profile.currentUnit = unit.Id;
+				AddUnit(profile, (Species)Enum.Parse(typeof(Species), seed.unit));
 				accounts.Add(profile);
 				if (seed.staff != null)
 					admins.Add(new Administrator(profile.Id, (Administrator.Type)Enum.Parse(typeof(Administrator.Type), seed.staff)));

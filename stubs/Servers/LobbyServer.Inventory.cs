@@ -29,11 +29,7 @@ namespace Servers
 				return;
 			}
 			// The bought unit becomes the current one, as the client takes its parameters for the tank's.
-			Unit unit = new Unit(species);
-			unit.Id = ObjectId.GenerateNewId();
-			units.Add(unit.Id, unit);
-			profile.units.Add(unit.Id);
-			profile.currentUnit = unit.Id;
+			Unit unit = AddUnit(profile, species);
 			Lobby.SendTo(sender, "AM_Sync", profile);
 			Lobby.SendTo(sender, "IVM_SyncOne", unit, InventoryManager.SyncType.Append);
 			Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Success);
@@ -115,6 +111,17 @@ namespace Servers
 			Lobby.SendTo(sender, "AM_Sync", profile);
 			Lobby.SendTo(sender, "IVM_SyncOne", unit, InventoryManager.SyncType.Replace);
 			Lobby.SendTo(sender, "IVM_Result", guid, InventoryManager.Operation.Result.Success);
+		}
+
+		// A new unit of that species for the account, which becomes its current one.
+		Unit AddUnit(Profile profile, Species species)
+		{
+			Unit unit = new Unit(species);
+			unit.Id = ObjectId.GenerateNewId();
+			units.Add(unit.Id, unit);
+			profile.units.Add(unit.Id);
+			profile.currentUnit = unit.Id;
+			return unit;
 		}
 
 		// The account's unit of that species, or with that id; null when it has none.

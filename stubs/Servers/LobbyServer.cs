@@ -107,11 +107,7 @@ namespace Servers
 			profile.Authenticators.Add(new Profile.Authenticator(Profile.Authenticator.Kind.Password, username, password));
 			profile.country = country;
 			profile.devices.Add(deviceId);
-			Unit unit = new Unit(GameRegion.GetFreeUnit(country));
-			unit.Id = ObjectId.GenerateNewId();
-			units.Add(unit.Id, unit);
-			profile.units.Add(unit.Id);
-			profile.currentUnit = unit.Id;
+			AddUnit(profile, GameRegion.GetFreeUnit(country));
 			accounts.Add(profile);
 			Lobby.SendToClient("AM_RegisterSucceded", profile);
 		}
