@@ -221,7 +221,7 @@ namespace Servers
 						Send(other, "R", peer.view, rest);
 		}
 
-		// What the next issue's events compute (hits, bonuses, sinking); none yet.
+		// What the players' events compute (hits, ramming, sinking, bonuses): GameServer.Events.cs.
 		partial void Event(Peer peer, UnitGameLogic.RPCs id, BitStream args);
 
 		// Teams 1 and 2; with auto team balance a player asking for the larger team gets the other one.
