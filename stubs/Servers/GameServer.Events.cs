@@ -186,7 +186,8 @@ namespace Servers
 			foreach (Peer to in players.Values)
 				RPC(to, victim, UnitGameLogic.RPCs.ChangeState, (byte)UnitGameLogic.UnitState.Dead);
 			FlagCarrierDied(victim);
-			if (killer != null && killer != victim) {
+			bool frag = killer != null && killer != victim;
+			if (frag) {
 				killer.frags[killer.team]++;
 				if (room.gameModeIsTDM)
 					teamFrags[killer.team]++;
@@ -197,11 +198,11 @@ namespace Servers
 			foreach (Peer to in players.Values)
 				RPC(to, victim, UnitGameLogic.RPCs.DeathsUpdate, victim.deaths[0], victim.deaths[1], victim.deaths[2]);
 			foreach (Peer to in players.Values)
-				if (killer != null && killer != victim)
+				if (frag)
 					RPC(to, to, UnitGameLogic.RPCs.UpdateFrags, teamFrags, killer.player.id, victim.player.id);
 				else
 					RPC(to, to, UnitGameLogic.RPCs.UpdateFrags, teamFrags);
-			if (killer == null || killer == victim)
+			if (!frag)
 				return;
 			Tally tally = TallyOf(killer);
 			uint gained = 10 + (uint)UpgradesInfo.GetCEIl(victim.unit.species, victim.unit.installedModifications, UpgradesInfo.GetEffectsSummary(victim.unit.species, victim.unit.installedModifications));
