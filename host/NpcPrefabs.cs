@@ -1,4 +1,4 @@
-// The NPC prefabs of the prefab table: the AI helicopter that a server instantiates, and the ammo that its guns fire.
+// The NPC prefabs of the prefab table: the AI helicopter that a server instantiates (its guns' ammo is the units' Ammo/ folder, host/Prefabs.cs).
 using RAIN.Core;
 using RAIN.Minds;
 using RAIN.Perception.Sensors;
@@ -9,8 +9,6 @@ public static partial class Scenes
 	static void NpcPrefabs() {
 		VisualSensor.TeamOf = TeamOf;
 		PrefabTable.Register("NPCs/", name => name == "Helicopter" ? Helicopter() : null);
-		PrefabTable.Register("Ammo/RocketHE01", name => PrefabTable.Create(null, "RocketHE01", typeof(Rocket)));
-		PrefabTable.Register("Ammo/ShellAP01", name => PrefabTable.Create(null, "ShellAP01", typeof(Shell)));
 	}
 
 	// An NPC's team is its NPC.team; a player's unit is on its player's team.
