@@ -105,8 +105,7 @@ namespace UnityEngine
 				// Slab test: the ray's entry distance into the box, if it enters within maxDistance.
 				float near = 0f, far = maxDistance;
 				for (int i = 0; i < 3; i++) {
-					float o = i == 0 ? origin.x : i == 1 ? origin.y : origin.z, v = i == 0 ? d.x : i == 1 ? d.y : d.z;
-					float lo = i == 0 ? b.min.x : i == 1 ? b.min.y : b.min.z, hi = i == 0 ? b.max.x : i == 1 ? b.max.y : b.max.z;
+					float o = origin[i], v = d[i], lo = b.min[i], hi = b.max[i];
 					if (Mathf.Abs(v) < 1e-6f) { if (o < lo || o > hi) far = -1f; continue; }
 					float t1 = (lo - o) / v, t2 = (hi - o) / v;
 					near = Mathf.Max(near, Mathf.Min(t1, t2));
