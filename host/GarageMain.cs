@@ -12,9 +12,9 @@ public static partial class Scenes
 		Research research = scripts.GetComponent<Research>();
 		research.panelResearch = SceneTable.Create("UI Root/Research", typeof(UIPanel));
 		research.TreeParrent = SceneTable.Create("UI Root/Research/Tree");
-		research.lblTanksName = MainLabel("UI Root/Research/Label - Name");
-		research.lblPriceSilver = MainLabel("UI Root/Research/Label - Price Silver");
-		research.lblPriceGold = MainLabel("UI Root/Research/Label - Price Gold");
+		research.lblTanksName = Widget<UILabel>("UI Root/Research/Label - Name");
+		research.lblPriceSilver = Widget<UILabel>("UI Root/Research/Label - Price Silver");
+		research.lblPriceGold = Widget<UILabel>("UI Root/Research/Label - Price Gold");
 		research.TreeItem = MainItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
 		MainBars("UI Root/Research/Parameters/", "Research");
 		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.
@@ -26,15 +26,15 @@ public static partial class Scenes
 		workshop.clippedBottomPanel = SceneTable.Create("UI Root/Workshop/Bottom Panel", typeof(UIPanel), typeof(UIScrollView));
 		workshop.bottomPanelParent = SceneTable.Create("UI Root/Workshop/Bottom Panel/Items");
 		MainBars("UI Root/Workshop/Parameters/", "Workshop");
-		workshop.lblTanksName = MainLabel("UI Root/Workshop/Label - Name");
+		workshop.lblTanksName = Widget<UILabel>("UI Root/Workshop/Label - Name");
 		// A module's description and prices, and a camouflage's prices, each on its panel.
 		workshop.panelModuls = SceneTable.Create("UI Root/Workshop/Moduls");
 		workshop.panelUpgradesParrent = SceneTable.Create("UI Root/Workshop/Moduls/Upgrades");
-		workshop.lblSilverPriceModul = MainLabel("UI Root/Workshop/Moduls/Label - Price Silver");
-		workshop.lblGoldPriceModul = MainLabel("UI Root/Workshop/Moduls/Label - Price Gold");
+		workshop.lblSilverPriceModul = Widget<UILabel>("UI Root/Workshop/Moduls/Label - Price Silver");
+		workshop.lblGoldPriceModul = Widget<UILabel>("UI Root/Workshop/Moduls/Label - Price Gold");
 		workshop.panelCamouflages = SceneTable.Create("UI Root/Workshop/Camouflages");
-		workshop.lblSilverPriceCamouflage = MainLabel("UI Root/Workshop/Camouflages/Label - Price Silver");
-		workshop.lblGoldPriceCamouflage = MainLabel("UI Root/Workshop/Camouflages/Label - Price Gold");
+		workshop.lblSilverPriceCamouflage = Widget<UILabel>("UI Root/Workshop/Camouflages/Label - Price Silver");
+		workshop.lblGoldPriceCamouflage = Widget<UILabel>("UI Root/Workshop/Camouflages/Label - Price Gold");
 		workshop.panelCamouflages.SetActive(false);
 		workshop.TanksItem = MainItem("TanksItem", typeof(UIEventTrigger), "Label - Name", "CEI/Label - Level", "Background Select");
 		PrefabTable.Create(workshop.TanksItem, "Button - Select", typeof(UIButton)).SetActive(false);
@@ -42,8 +42,6 @@ public static partial class Scenes
 		workshop.CamouflageItem = MainItem("CamouflageItem", typeof(UIButton), "Img Buy", "Background Select");
 		workshop.LabelItem = PrefabTable.Create(null, "LabelItem", typeof(UILabel));
 	}
-
-	static UILabel MainLabel(string path) { return SceneTable.Create(path, typeof(UILabel)).GetComponent<UILabel>(); }
 
 	// A list item prefab: a sprite that is clicked, with its labels and sprites; a selection mark starts hidden.
 	static GameObject MainItem(string name, Type click, params string[] parts) {
