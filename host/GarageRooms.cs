@@ -30,9 +30,6 @@ public static partial class Scenes
 		// The aviation filter starts checked: rooms with and without aviation are listed.
 		rooms.filterAviation = Widget<UIToggle>("UI Root/Online Game/Filter/Toggle - Aviation");
 		rooms.filterAviation.value = true;
-		// A room's info panel asks the chat for the staff level (the chat screen's part, when that has not made it).
-		Garage garage = rooms.GetComponent<Garage>();
-		if (garage.panelChat == null) garage.panelChat = SceneTable.Create("UI Root/Chat", typeof(Chat));
 	}
 
 	static T Widget<T>(string path) where T : Component {
