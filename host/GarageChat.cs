@@ -11,13 +11,13 @@ public static partial class Scenes
 
 		// The panel that a click on a message opens, with the staff's command panels that Chat shows by level.
 		chat.panelInfo = SceneTable.Create("UI Root/Chat/Info");
-		chat.lblUserID = SceneTable.Create("UI Root/Chat/Info/Label - User", typeof(UILabel)).GetComponent<UILabel>();
+		chat.lblUserID = Widget<UILabel>("UI Root/Chat/Info/Label - User");
 		ChatButton("UI Root/Chat/Info/Button - Invite", chat.OnSendFriendInvitationClick);
 		ChatButton("UI Root/Chat/Info/Button - Close", chat.OnClosePanelInfoClick);
 		chat.panelCommandSubmoderator = SceneTable.Create("UI Root/Chat/Info/Submoderator");
-		chat.lblMute = SceneTable.Create("UI Root/Chat/Info/Submoderator/Label - Mute", typeof(UILabel)).GetComponent<UILabel>();
+		chat.lblMute = Widget<UILabel>("UI Root/Chat/Info/Submoderator/Label - Mute");
 		chat.lblMute.text = "0";
-		chat.slrMute = SceneTable.Create("UI Root/Chat/Info/Submoderator/Slider - Mute", typeof(UISlider)).GetComponent<UISlider>();
+		chat.slrMute = Widget<UISlider>("UI Root/Chat/Info/Submoderator/Slider - Mute");
 		ChatButton("UI Root/Chat/Info/Submoderator/Button - Mute", chat.OnCommandMuteClick);
 		ChatButton("UI Root/Chat/Info/Submoderator/Button - Unmute", chat.OnCommandUnmuteClick);
 		chat.panelCommandModerator = SceneTable.Create("UI Root/Chat/Info/Moderator");

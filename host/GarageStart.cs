@@ -35,9 +35,9 @@ public static partial class Scenes
 		garage.panelDayliBonus = daily;
 
 		garage.panelNewRank = panel("panelNewRank");
-		garage.imgNewRank = SceneTable.Create("UI Root/panelNewRank/imgNewRank", typeof(UISprite)).GetComponent<UISprite>();
-		garage.lblNewRankName = SceneTable.Create("UI Root/panelNewRank/lblNewRankName", typeof(UILabel)).GetComponent<UILabel>();
-		garage.lblNewRank = SceneTable.Create("UI Root/panelNewRank/lblNewRank", typeof(UILabel)).GetComponent<UILabel>();
+		garage.imgNewRank = Widget<UISprite>("UI Root/panelNewRank/imgNewRank");
+		garage.lblNewRankName = Widget<UILabel>("UI Root/panelNewRank/lblNewRankName");
+		garage.lblNewRank = Widget<UILabel>("UI Root/panelNewRank/lblNewRank");
 		garage.panelGooglePlayRate = panel("panelGooglePlayRate");
 		garage.panelExit = panel("panelExit");
 
