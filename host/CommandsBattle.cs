@@ -1,6 +1,5 @@
 // Host commands of the rooms screen and the battle: an input axis held at a value, a label's text.
 using System;
-using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ public static partial class Commands
 	// axis Name value: holds the input axis (e.g. Vertical, Right Horizontal) at the value until it is set again.
 	static void Axis(string rest) {
 		int at = rest.LastIndexOf(' ');
-		Input.SetAxis(rest.Substring(0, at).Trim(), float.Parse(rest.Substring(at + 1), CultureInfo.InvariantCulture));
+		Input.SetAxis(rest.Substring(0, at).Trim(), Number(rest.Substring(at + 1)));
 	}
 
 	// label Type.field text: sets the text of the UILabel held in that field, as the popup or input that fills it would.

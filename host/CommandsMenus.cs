@@ -1,6 +1,5 @@
 // The host's pointer commands: a press on a widget, a move of the pointer and the release, as NGUI's touch input reports them.
 using System;
-using System.Globalization;
 using UnityEngine;
 
 public static partial class Commands
@@ -21,7 +20,7 @@ public static partial class Commands
 	// move x y: the pointer moves to (x, y).
 	static void Pointer(string at) {
 		string[] xy = at.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		Input.mousePosition = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f);
+		Input.mousePosition = new Vector3(Number(xy[0]), Number(xy[1]), 0f);
 	}
 
 	// release: the pointer comes up from the pressed widget; its onRelease lists run.
