@@ -3,10 +3,8 @@ using System;
 using UnityEngine;
 using Xunit;
 
-public class PropsToolsTests : IDisposable
+public class PropsToolsTests
 {
-	public void Dispose() { OnlineClient.serverInstance = null; }
-
 	// The garage's player enters a battle on a map, as the room the lobby listed sends it there.
 	static void Enter(GameData.GameMap map = GameData.GameMap.Forest) {
 		OnlineClient.serverInstance = new ServerInstance { map = map, roomName = "Room", gameMode = GameData.GameMode.TDM };
