@@ -7,8 +7,7 @@ using uLobby;
 using UnityEngine;
 using Xunit;
 
-// The garage's start panels with the lobby's notifications. The NotificationManager's events outlive a test's
-// engine: a test either leaves a start panel open (the events are then not yet subscribed) or leaves the garage.
+// The garage's start panels with the lobby's notifications.
 public class GarageStartTests
 {
 	// Another player logs in on a peer of its own; gives what the lobby sent it, by name.
@@ -84,9 +83,6 @@ public class GarageStartTests
 		EventDelegate.Execute(item.Find("Button - Close").GetComponent<UIButton>().onClick);
 		Engine.Step();
 		Assert.Null(NotificationMessages.Instance.parent.transform.Find("Notification 0"));
-		// Leaving the garage unsubscribes its handlers, as the next test's garage needs.
-		garage.DisconnectedFromLobby();
-		Engine.Run(1);
 	}
 
 	[Fact]
