@@ -143,7 +143,7 @@ public class ChatFriendsTests
 		bob.Send("FDM_AddFriendByName", "tanker");
 		Engine.Run(0.5f);
 		Transform row = panel.FriendsListParent.transform.Find("bob");
-		EventDelegate.Execute(Click(row.Find("Button - Accept")).onClick);
+		Start.Click(row.Find("Button - Accept").gameObject);
 		Engine.Run(0.5f);
 		Assert.True(bob.Got("FDM_OnFriendAdded") && bob.Got("FDM_OnInvitationAccepted"));
 		row = panel.FriendsListParent.transform.Find("bob");
@@ -152,7 +152,7 @@ public class ChatFriendsTests
 		bob.Send("AM_LogOut");
 		Engine.Run(0.5f);
 		Assert.Equal("offline", panel.FriendsListParent.transform.Find("bob/Label - Status").GetComponent<UILabel>().text);
-		EventDelegate.Execute(Click(panel.FriendsListParent.transform.Find("bob/Button - Remove")).onClick);
+		Start.Click(panel.FriendsListParent.transform.Find("bob/Button - Remove").gameObject);
 		Engine.Run(0.5f);
 		Assert.Empty(FriendManager.friends);
 		Assert.Empty(bob.profile.friends);
@@ -287,10 +287,5 @@ public class ChatFriendsTests
 		Assert.Empty(lobby.invitations);
 		Assert.True(bob.Got("FDM_OnInvitationDeclined"));
 		Assert.Empty(carl.profile.friends);
-	}
-
-	static UIButton Click(Transform button) {
-		UICamera.selectedObject = button.gameObject;
-		return button.GetComponent<UIButton>();
 	}
 }

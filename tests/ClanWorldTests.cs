@@ -97,12 +97,9 @@ public class ClanWorldTests
 		return parent.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
-	// Clicks a widget as NGUI does: it is the selected object while its onClick list runs.
+	// Clicks a widget and lets the lobby answer.
 	static void Click(GameObject widget) {
-		UICamera.selectedObject = widget;
-		foreach (Component part in widget.GetComponents<Component>())
-			if (part is UIButton || part is UIEventTrigger)
-				EventDelegate.Execute(part is UIButton ? ((UIButton)part).onClick : ((UIEventTrigger)part).onClick);
+		Start.Click(widget);
 		Engine.Run(1);
 	}
 

@@ -79,8 +79,7 @@ public class GarageStartTests
 		Transform item = NotificationMessages.Instance.parent.transform.Find("Notification 0");
 		Assert.Equal("Maintenance", item.Find("Label - Title").GetComponent<UILabel>().text);
 		Assert.Equal("The lobby restarts at noon.", item.Find("Label - Content").GetComponent<UILabel>().text);
-		UICamera.selectedObject = item.Find("Button - Close").gameObject;
-		EventDelegate.Execute(item.Find("Button - Close").GetComponent<UIButton>().onClick);
+		Start.Click(item.Find("Button - Close").gameObject);
 		Engine.Step();
 		Assert.Null(NotificationMessages.Instance.parent.transform.Find("Notification 0"));
 	}

@@ -19,12 +19,9 @@ public class GarageTests
 		return profile;
 	}
 
-	// Clicks a list item by its name, as NGUI does: it becomes the selected object and its click list runs.
+	// Clicks a list item by its name.
 	static void Click(string name) {
-		GameObject item = GameObject.Find(name);
-		UICamera.selectedObject = item;
-		UIEventTrigger trigger = item.GetComponent<UIEventTrigger>();
-		EventDelegate.Execute(trigger != null ? trigger.onClick : item.GetComponent<UIButton>().onClick);
+		Start.Click(GameObject.Find(name));
 		Engine.Run(0.5f);
 	}
 

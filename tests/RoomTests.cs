@@ -91,8 +91,7 @@ public class RoomTests
 		Assert.Equal("Desert", row.transform.Find("Label - Room Name").GetComponent<UILabel>().text);
 		Assert.Equal("0[8]", row.transform.Find("Label - Players Count").GetComponent<UILabel>().text);
 		Assert.Equal("image_TDM", row.transform.Find("Image - Type").GetComponent<UISprite>().spriteName);
-		UICamera.selectedObject = row;
-		EventDelegate.Execute(row.GetComponent<UIEventTrigger>().onClick);
+		Start.Click(row);
 		OnlineGame screen = garage.GetComponent<OnlineGame>();
 		Assert.True(screen.panelRoomInfo.activeSelf);
 		Assert.Equal("City", screen.lblInfoMapName.text);
@@ -106,8 +105,7 @@ public class RoomTests
 		RoomsManager.StartServer("Locked", 0, 4, (byte)GameData.GameMap.City, false, "secret", 600, 10, garage.tankCEI, 0, false, "x", r => { });
 		Engine.Run(1);
 		GameServer server = LobbyServer.Instance.rooms[0];
-		UICamera.selectedObject = GameObject.Find("Room0");
-		EventDelegate.Execute(UICamera.selectedObject.GetComponent<UIEventTrigger>().onClick);
+		Start.Click(GameObject.Find("Room0"));
 		garage.OnJoinRoomClick();
 		Assert.True(garage.panelPassword.activeSelf);
 		garage.inputPassword.value = "wrong";
@@ -137,8 +135,7 @@ public class RoomTests
 		Garage garage = Rooms();
 		RoomsManager.StartServer("Locked", 0, 4, (byte)GameData.GameMap.City, false, "secret", 600, 10, garage.tankCEI, 0, false, "x", r => { });
 		Engine.Run(1);
-		UICamera.selectedObject = GameObject.Find("Room0");
-		EventDelegate.Execute(UICamera.selectedObject.GetComponent<UIEventTrigger>().onClick);
+		Start.Click(GameObject.Find("Room0"));
 		garage.OnJoinRandomClick();
 		Engine.Run(2);
 		Assert.Equal("room-join-failed", Error());
@@ -169,8 +166,7 @@ public class RoomTests
 		Engine.Run(1);
 		garage.OnFriendsClick();
 		Engine.Step();
-		UICamera.selectedObject = garage.panelFriends.GetComponent<FriendsPanel>().FriendsListParent.transform.Find("friend/Button - Join").gameObject;
-		EventDelegate.Execute(UICamera.selectedObject.GetComponent<UIButton>().onClick);
+		Start.Click(garage.panelFriends.GetComponent<FriendsPanel>().FriendsListParent.transform.Find("friend/Button - Join").gameObject);
 		Engine.Run(4);
 		Assert.Equal("Friends", OnlineClient.serverInstance.roomName);
 		Assert.Contains("Instantiate", got);

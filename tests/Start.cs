@@ -51,6 +51,14 @@ public static class Start
 		Engine.Run(3);
 		return global::Garage.Instance;
 	}
+
+	// Clicks a widget as NGUI does: it is the selected object while its onClick list runs.
+	public static void Click(GameObject widget) {
+		UICamera.selectedObject = widget;
+		foreach (Component part in widget.GetComponents<Component>())
+			if (part is UIButton || part is UIEventTrigger)
+				EventDelegate.Execute(part is UIButton ? ((UIButton)part).onClick : ((UIEventTrigger)part).onClick);
+	}
 }
 
 public class StartTests
