@@ -26,12 +26,7 @@ public class ChatFriendsTests
 			Send("AM_LogIn", name, "secret12", Profile.Authenticator.Kind.Password, "device-" + name);
 		}
 
-		public void Send(string name, params object[] args) {
-			BitStream stream = new BitStream();
-			foreach (object arg in args) stream.Write(arg);
-			LobbyServer.Instance.OnRPC(peer, name, stream);
-			Engine.Step();
-		}
+		public void Send(string name, params object[] args) { Start.Send(peer, name, args); }
 
 		public bool Got(string name) { return got.Any(m => m.Key == name); }
 

@@ -43,13 +43,9 @@ public class ClanWorldTests
 
 		// A request as its client sends it (the operation id last), answered on the next frame.
 		public Result Send(string name, params object[] args) {
-			BitStream stream = new BitStream();
-			foreach (object arg in args.Concat(new object[] { Guid.NewGuid() }))
-				stream.Write(arg);
 			result = (Result)255;
 			world = (WorldResult)255;
-			Server.OnRPC(peer, name, stream);
-			Engine.Step();
+			Start.Send(peer, name, args.Concat(new object[] { Guid.NewGuid() }).ToArray());
 			return result;
 		}
 

@@ -14,11 +14,7 @@ public class GarageStartTests
 	static List<KeyValuePair<string, uLink.BitStream>> LogIn(string name, string password) {
 		var got = new List<KeyValuePair<string, uLink.BitStream>>();
 		LobbyPeer peer = new LobbyPeer(2) { receive = (n, s) => got.Add(new KeyValuePair<string, uLink.BitStream>(n, s)) };
-		uLink.BitStream stream = new uLink.BitStream();
-		foreach (object arg in new object[] { name, password, Profile.Authenticator.Kind.Password, "device-2" })
-			stream.Write(arg);
-		LobbyServer.Instance.OnRPC(peer, "AM_LogIn", stream);
-		Engine.Step();
+		Start.Send(peer, "AM_LogIn", name, password, Profile.Authenticator.Kind.Password, "device-2");
 		return got;
 	}
 

@@ -52,6 +52,15 @@ public static class Start
 		return global::Garage.Instance;
 	}
 
+	// Another player's client sends a request from its peer; the lobby stand-in answers on the next frame.
+	public static void Send(uLobby.LobbyPeer peer, string request, params object[] args) {
+		uLink.BitStream stream = new uLink.BitStream();
+		foreach (object arg in args)
+			stream.Write(arg);
+		Servers.LobbyServer.Instance.OnRPC(peer, request, stream);
+		Engine.Step();
+	}
+
 	// Clicks a widget as NGUI does: it is the selected object while its onClick list runs.
 	public static void Click(GameObject widget) {
 		UICamera.selectedObject = widget;
