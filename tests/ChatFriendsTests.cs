@@ -89,16 +89,7 @@ public class ChatFriendsTests
 
 	// Start.Garage's way in, with the new account on the stand-in's staff list before it logs in.
 	static Chat StaffChat(Administrator.Type type) {
-		Start.Scene0();
-		Engine.Run(1);
-		Login login = UnityEngine.Object.FindObjectOfType<Login>();
-		login.OnShowRegistrationPanelClick();
-		login.RegistrationEmailInput.value = "tanker@example.com";
-		login.RegistrationUsernameInput.value = "tanker";
-		login.RegistrationPasswordInput.value = "secret12";
-		login.RegistrationPasswordConfirmationInput.value = "secret12";
-		login.OnRegistrationClick();
-		Engine.Run(1);
+		Login login = Start.Register("tanker");
 		LobbyServer.Instance.admins.Add(new Administrator(Me().Id, type));
 		login.OnLoginClick();
 		Engine.Run(5);

@@ -37,6 +37,13 @@ public static class Start
 
 	// Registers a new account on the login screen, logs in, and waits until the garage is shown.
 	public static Garage Garage(string name = "tanker") {
+		Register(name).OnLoginClick();
+		Engine.Run(3);
+		return global::Garage.Instance;
+	}
+
+	// Scene 0 with a new account registered on its login screen, which then holds it in its login fields.
+	public static Login Register(string name) {
 		Scene0();
 		Engine.Run(1);
 		Login login = Object.FindObjectOfType<Login>();
@@ -47,9 +54,7 @@ public static class Start
 		login.RegistrationPasswordConfirmationInput.value = "secret12";
 		login.OnRegistrationClick();
 		Engine.Run(1);
-		login.OnLoginClick();
-		Engine.Run(3);
-		return global::Garage.Instance;
+		return login;
 	}
 
 	// Another player's client sends a request from its peer; the lobby stand-in answers on the next frame.
