@@ -60,32 +60,20 @@ public class AiVkTests
 	}
 
 	[Fact]
-	public void VkSignInGrantedByTheTestGivesTokenAndUserId() {
+	public void VkSignInIsRefusedUntilATestGrantsItThenGivesTokenAndUserId() {
 		Start.Scene0();
-		string received = null;
-		System.Action<string> onToken = id => received = id;
-		VKManager.OnReceiveNewToken += onToken;
+		string denied = null, received = null;
+		VKManager.OnAccessDenied += error => denied = error;
+		VKManager.OnReceiveNewToken += id => received = id;
 		VKManager.Initialize("1234567");
+		VKManager.Authorize("friends");
+		Assert.Equal("access denied", denied);
+		Assert.Null(received);
+
 		galletix.libs.VkontaktePlugin.Grant("token-1", "42");
 		VKManager.Authorize("friends");
-		VKManager.OnReceiveNewToken -= onToken;
 		Assert.Equal("token-1", VKManager.accessToken);
 		Assert.Equal("42", VKManager.userId);
 		Assert.Equal("42", received);
-	}
-
-	[Fact]
-	public void VkSignInIsRefusedByDefault() {
-		Start.Scene0();
-		string denied = null, received = null;
-		System.Action<string> onDenied = error => denied = error, onToken = id => received = id;
-		VKManager.OnAccessDenied += onDenied;
-		VKManager.OnReceiveNewToken += onToken;
-		VKManager.Initialize("1234567");
-		VKManager.Authorize("friends");
-		VKManager.OnAccessDenied -= onDenied;
-		VKManager.OnReceiveNewToken -= onToken;
-		Assert.Equal("access denied", denied);
-		Assert.Null(received);
 	}
 }
