@@ -319,7 +319,6 @@ public class ClanWorldTests
 		WorldMap.SelectRegion(7);
 		Assert.Equal(Color.grey, colour(7));
 		Assert.Equal(new ushort[] { 5, 7 }, selected);
-		WorldMap.OnSelectRegion -= selected.Add;
 		WorldMap.SetRegionColor(1, Color.green);
 		Assert.Equal(Color.green, colour(1));
 	}
