@@ -8,7 +8,7 @@ using Xunit;
 public class BattleTests
 {
 	// In a new room of that mode, with the unit on the map.
-	static UnitGameLogic_owner Battle(string mode = "deathmatch", bool balance = false) {
+	public static UnitGameLogic_owner Battle(string mode = "deathmatch", bool balance = false) {
 		Garage garage = RoomTests.Rooms();
 		garage.GetComponent<OnlineGame>().chkAutoTeamBalance.value = balance;
 		RoomTests.Create(garage, mode, "Arena");

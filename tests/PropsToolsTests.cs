@@ -12,13 +12,6 @@ public class PropsToolsTests
 		Engine.Run(1);
 	}
 
-	// The player's unit in a new deathmatch room, as the rooms screen and the game server put it on a map.
-	static UnitData Battle() {
-		RoomTests.Create(RoomTests.Rooms(), "deathmatch", "Arena");
-		Engine.Run(2);
-		return Player.GetLocal().online.unitGameLogic.unitData;
-	}
-
 	[Fact]
 	public void MapPropsTakeTheGarageGraphicsSettings() {
 		Garage garage = Start.Garage();
@@ -58,7 +51,7 @@ public class PropsToolsTests
 
 	[Fact]
 	public void GamepadMovesThroughTheBattleMenuAndChooses() {
-		Battle();
+		BattleTests.Battle();
 		Input.Press((KeyCode)Preferences.menu);
 		Engine.Step();
 		Assert.True(GameObject.Find("UI Root/Main Menu").activeInHierarchy);
@@ -76,7 +69,7 @@ public class PropsToolsTests
 	[Fact]
 	public void RemoteTuningForNewSendsTheUnitAndAppliesTheSheet() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		unit.SecondaryWeapon = null;
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForNew>();
 		Engine.Step();
@@ -94,7 +87,7 @@ public class PropsToolsTests
 	[Fact]
 	public void RemoteTuningForOldSendsTheUnitThenPollsTheSheet() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForOld>();
 		Engine.Step();
 		Assert.Equal(unit.GetComponent<Rigidbody>().mass, TuningSheet.Old["p1"]);
@@ -108,7 +101,7 @@ public class PropsToolsTests
 	[Fact]
 	public void EachTuningToolReadsTheSheetInItsOrder() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		unit.hasSecondaryWeapon = true;
 		unit.SecondaryWeapon = unit.PrimaryWeapon.gameObject.AddComponent<WeaponController>();
 		GroundChassisController chassis = unit.GetComponent<GroundChassisController>();
@@ -136,7 +129,7 @@ public class PropsToolsTests
 
 	[Fact]
 	public void UnitIntegrityPanelDamagesAndSetsFireOnTheLocalUnit() {
-		Battle();
+		BattleTests.Battle();
 		SceneTable.Create("Debug").AddComponent<UnitIntegrity>();
 		GUI.pressed = "Damage Engine";
 		Engine.Step();
