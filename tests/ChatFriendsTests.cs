@@ -35,7 +35,7 @@ public class ChatFriendsTests
 		}
 	}
 
-	static Profile Me() { return LobbyServer.Instance.accounts.Find(p => p.username == "tanker"); }
+	static Profile Me() { return LobbyServer.Instance.Find("tanker"); }
 
 	static List<string> Lines(GameObject parent) {
 		List<string> lines = new List<string>();
