@@ -26,12 +26,7 @@ public class ChatFriendsTests
 			Send("AM_LogIn", name, "secret12", Profile.Authenticator.Kind.Password, "device-" + name);
 		}
 
-		public void Send(string name, params object[] args) {
-			BitStream stream = new BitStream();
-			foreach (object arg in args) stream.Write(arg);
-			LobbyServer.Instance.OnRPC(peer, name, stream);
-			Engine.Step();
-		}
+		public void Send(string name, params object[] args) { Start.Send(peer, name, args); }
 
 		public bool Got(string name) { return got.Any(m => m.Key == name); }
 
@@ -40,7 +35,7 @@ public class ChatFriendsTests
 		}
 	}
 
-	static Profile Me() { return LobbyServer.Instance.accounts.Find(p => p.username == "tanker"); }
+	static Profile Me() { return LobbyServer.Instance.Find("tanker"); }
 
 	static List<string> Lines(GameObject parent) {
 		List<string> lines = new List<string>();
@@ -94,16 +89,7 @@ public class ChatFriendsTests
 
 	// Start.Garage's way in, with the new account on the stand-in's staff list before it logs in.
 	static Chat StaffChat(Administrator.Type type) {
-		Start.Scene0();
-		Engine.Run(1);
-		Login login = UnityEngine.Object.FindObjectOfType<Login>();
-		login.OnShowRegistrationPanelClick();
-		login.RegistrationEmailInput.value = "tanker@example.com";
-		login.RegistrationUsernameInput.value = "tanker";
-		login.RegistrationPasswordInput.value = "secret12";
-		login.RegistrationPasswordConfirmationInput.value = "secret12";
-		login.OnRegistrationClick();
-		Engine.Run(1);
+		Login login = Start.Register("tanker");
 		LobbyServer.Instance.admins.Add(new Administrator(Me().Id, type));
 		login.OnLoginClick();
 		Engine.Run(5);
@@ -143,7 +129,7 @@ public class ChatFriendsTests
 		bob.Send("FDM_AddFriendByName", "tanker");
 		Engine.Run(0.5f);
 		Transform row = panel.FriendsListParent.transform.Find("bob");
-		EventDelegate.Execute(Click(row.Find("Button - Accept")).onClick);
+		Start.Click(row.Find("Button - Accept").gameObject);
 		Engine.Run(0.5f);
 		Assert.True(bob.Got("FDM_OnFriendAdded") && bob.Got("FDM_OnInvitationAccepted"));
 		row = panel.FriendsListParent.transform.Find("bob");
@@ -152,7 +138,7 @@ public class ChatFriendsTests
 		bob.Send("AM_LogOut");
 		Engine.Run(0.5f);
 		Assert.Equal("offline", panel.FriendsListParent.transform.Find("bob/Label - Status").GetComponent<UILabel>().text);
-		EventDelegate.Execute(Click(panel.FriendsListParent.transform.Find("bob/Button - Remove")).onClick);
+		Start.Click(panel.FriendsListParent.transform.Find("bob/Button - Remove").gameObject);
 		Engine.Run(0.5f);
 		Assert.Empty(FriendManager.friends);
 		Assert.Empty(bob.profile.friends);
@@ -287,10 +273,5 @@ public class ChatFriendsTests
 		Assert.Empty(lobby.invitations);
 		Assert.True(bob.Got("FDM_OnInvitationDeclined"));
 		Assert.Empty(carl.profile.friends);
-	}
-
-	static UIButton Click(Transform button) {
-		UICamera.selectedObject = button.gameObject;
-		return button.GetComponent<UIButton>();
 	}
 }

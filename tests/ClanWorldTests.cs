@@ -43,13 +43,9 @@ public class ClanWorldTests
 
 		// A request as its client sends it (the operation id last), answered on the next frame.
 		public Result Send(string name, params object[] args) {
-			BitStream stream = new BitStream();
-			foreach (object arg in args.Concat(new object[] { Guid.NewGuid() }))
-				stream.Write(arg);
 			result = (Result)255;
 			world = (WorldResult)255;
-			Server.OnRPC(peer, name, stream);
-			Engine.Step();
+			Start.Send(peer, name, args.Concat(new object[] { Guid.NewGuid() }).ToArray());
 			return result;
 		}
 
@@ -97,12 +93,9 @@ public class ClanWorldTests
 		return parent.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
-	// Clicks a widget as NGUI does: it is the selected object while its onClick list runs.
+	// Clicks a widget and lets the lobby answer.
 	static void Click(GameObject widget) {
-		UICamera.selectedObject = widget;
-		foreach (Component part in widget.GetComponents<Component>())
-			if (part is UIButton || part is UIEventTrigger)
-				EventDelegate.Execute(part is UIButton ? ((UIButton)part).onClick : ((UIEventTrigger)part).onClick);
+		Start.Click(widget);
 		Engine.Run(1);
 	}
 
@@ -326,7 +319,6 @@ public class ClanWorldTests
 		WorldMap.SelectRegion(7);
 		Assert.Equal(Color.grey, colour(7));
 		Assert.Equal(new ushort[] { 5, 7 }, selected);
-		WorldMap.OnSelectRegion -= selected.Add;
 		WorldMap.SetRegionColor(1, Color.green);
 		Assert.Equal(Color.green, colour(1));
 	}

@@ -7,19 +7,14 @@ using uLobby;
 using UnityEngine;
 using Xunit;
 
-// The garage's start panels with the lobby's notifications. The NotificationManager's events outlive a test's
-// engine: a test either leaves a start panel open (the events are then not yet subscribed) or leaves the garage.
+// The garage's start panels with the lobby's notifications.
 public class GarageStartTests
 {
 	// Another player logs in on a peer of its own; gives what the lobby sent it, by name.
 	static List<KeyValuePair<string, uLink.BitStream>> LogIn(string name, string password) {
 		var got = new List<KeyValuePair<string, uLink.BitStream>>();
 		LobbyPeer peer = new LobbyPeer(2) { receive = (n, s) => got.Add(new KeyValuePair<string, uLink.BitStream>(n, s)) };
-		uLink.BitStream stream = new uLink.BitStream();
-		foreach (object arg in new object[] { name, password, Profile.Authenticator.Kind.Password, "device-2" })
-			stream.Write(arg);
-		LobbyServer.Instance.OnRPC(peer, "AM_LogIn", stream);
-		Engine.Step();
+		Start.Send(peer, "AM_LogIn", name, password, Profile.Authenticator.Kind.Password, "device-2");
 		return got;
 	}
 
@@ -80,13 +75,9 @@ public class GarageStartTests
 		Transform item = NotificationMessages.Instance.parent.transform.Find("Notification 0");
 		Assert.Equal("Maintenance", item.Find("Label - Title").GetComponent<UILabel>().text);
 		Assert.Equal("The lobby restarts at noon.", item.Find("Label - Content").GetComponent<UILabel>().text);
-		UICamera.selectedObject = item.Find("Button - Close").gameObject;
-		EventDelegate.Execute(item.Find("Button - Close").GetComponent<UIButton>().onClick);
+		Start.Click(item.Find("Button - Close").gameObject);
 		Engine.Step();
 		Assert.Null(NotificationMessages.Instance.parent.transform.Find("Notification 0"));
-		// Leaving the garage unsubscribes its handlers, as the next test's garage needs.
-		garage.DisconnectedFromLobby();
-		Engine.Run(1);
 	}
 
 	[Fact]

@@ -3,22 +3,13 @@ using System;
 using UnityEngine;
 using Xunit;
 
-public class PropsToolsTests : IDisposable
+public class PropsToolsTests
 {
-	public void Dispose() { OnlineClient.serverInstance = null; }
-
 	// The garage's player enters a battle on a map, as the room the lobby listed sends it there.
 	static void Enter(GameData.GameMap map = GameData.GameMap.Forest) {
 		OnlineClient.serverInstance = new ServerInstance { map = map, roomName = "Room", gameMode = GameData.GameMode.TDM };
 		Application.LoadLevel(2 + (int)map);
 		Engine.Run(1);
-	}
-
-	// The player's unit in a new deathmatch room, as the rooms screen and the game server put it on a map.
-	static UnitData Battle() {
-		RoomTests.Create(RoomTests.Rooms(), "deathmatch", "Arena");
-		Engine.Run(2);
-		return Player.GetLocal().online.unitGameLogic.unitData;
 	}
 
 	[Fact]
@@ -60,7 +51,7 @@ public class PropsToolsTests : IDisposable
 
 	[Fact]
 	public void GamepadMovesThroughTheBattleMenuAndChooses() {
-		Battle();
+		BattleTests.Battle();
 		Input.Press((KeyCode)Preferences.menu);
 		Engine.Step();
 		Assert.True(GameObject.Find("UI Root/Main Menu").activeInHierarchy);
@@ -78,7 +69,7 @@ public class PropsToolsTests : IDisposable
 	[Fact]
 	public void RemoteTuningForNewSendsTheUnitAndAppliesTheSheet() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		unit.SecondaryWeapon = null;
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForNew>();
 		Engine.Step();
@@ -96,7 +87,7 @@ public class PropsToolsTests : IDisposable
 	[Fact]
 	public void RemoteTuningForOldSendsTheUnitThenPollsTheSheet() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		SceneTable.Create("Tuning").AddComponent<RemoteTuningForOld>();
 		Engine.Step();
 		Assert.Equal(unit.GetComponent<Rigidbody>().mass, TuningSheet.Old["p1"]);
@@ -110,7 +101,7 @@ public class PropsToolsTests : IDisposable
 	[Fact]
 	public void EachTuningToolReadsTheSheetInItsOrder() {
 		TuningSheet.Install();
-		UnitData unit = Battle();
+		UnitData unit = BattleTests.Battle().unitData;
 		unit.hasSecondaryWeapon = true;
 		unit.SecondaryWeapon = unit.PrimaryWeapon.gameObject.AddComponent<WeaponController>();
 		GroundChassisController chassis = unit.GetComponent<GroundChassisController>();
@@ -138,7 +129,7 @@ public class PropsToolsTests : IDisposable
 
 	[Fact]
 	public void UnitIntegrityPanelDamagesAndSetsFireOnTheLocalUnit() {
-		Battle();
+		BattleTests.Battle();
 		SceneTable.Create("Debug").AddComponent<UnitIntegrity>();
 		GUI.pressed = "Damage Engine";
 		Engine.Step();

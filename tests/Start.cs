@@ -37,6 +37,13 @@ public static class Start
 
 	// Registers a new account on the login screen, logs in, and waits until the garage is shown.
 	public static Garage Garage(string name = "tanker") {
+		Register(name).OnLoginClick();
+		Engine.Run(3);
+		return global::Garage.Instance;
+	}
+
+	// Scene 0 with a new account registered on its login screen, which then holds it in its login fields.
+	public static Login Register(string name) {
 		Scene0();
 		Engine.Run(1);
 		Login login = Object.FindObjectOfType<Login>();
@@ -47,9 +54,24 @@ public static class Start
 		login.RegistrationPasswordConfirmationInput.value = "secret12";
 		login.OnRegistrationClick();
 		Engine.Run(1);
-		login.OnLoginClick();
-		Engine.Run(3);
-		return global::Garage.Instance;
+		return login;
+	}
+
+	// Another player's client sends a request from its peer; the lobby stand-in answers on the next frame.
+	public static void Send(uLobby.LobbyPeer peer, string request, params object[] args) {
+		uLink.BitStream stream = new uLink.BitStream();
+		foreach (object arg in args)
+			stream.Write(arg);
+		Servers.LobbyServer.Instance.OnRPC(peer, request, stream);
+		Engine.Step();
+	}
+
+	// Clicks a widget as NGUI does: it is the selected object while its onClick list runs.
+	public static void Click(GameObject widget) {
+		UICamera.selectedObject = widget;
+		foreach (Component part in widget.GetComponents<Component>())
+			if (part is UIButton || part is UIEventTrigger)
+				EventDelegate.Execute(part is UIButton ? ((UIButton)part).onClick : ((UIEventTrigger)part).onClick);
 	}
 }
 
