@@ -21,12 +21,21 @@ public static partial class Scenes
 			typeof(Settings).GetField(field).SetValue(settings, list);
 		}
 
-		// Control positions: each control is found by its name when clicked, pressed and released.
+		// Control positions: each control is found by its name when clicked, pressed and released. The scene lays them
+		// out as the defaults put them (x, y, size; the chat window is half as high, night vision 1.244 times lower).
 		GameObject positions = SceneTable.Create("Settings/ControlsPosition", typeof(UIPanel), typeof(SettingsControlsPosition));
 		SettingsControlsPosition position = positions.GetComponent<SettingsControlsPosition>();
 		settings._SettingsControlsPosition = position;
-		foreach (string name in new[] { "firePrimary", "fireSecondary", "cameraMode", "minimap", "leftJoystick", "chat", "chatWindow", "smoke", "nightVision", "radio" }) {
+		string[] names = { "firePrimary", "fireSecondary", "cameraMode", "minimap", "leftJoystick", "chat", "chatWindow", "smoke", "nightVision", "radio" };
+		Vector3[] layout = { new Vector3(-200, 150, 135), new Vector3(-90, 290, 135), new Vector3(-63, 410, 115), new Vector3(0, 0, 250), new Vector3(150, 150, 250),
+			new Vector3(0, 0, 59), new Vector3(10, 0, 400), new Vector3(-180, 378, 100), new Vector3(56, -20, 112), new Vector3(45, 70, 80) };
+		for (int i = 0; i < names.Length; i++) {
+			string name = names[i];
 			GameObject control = SceneTable.Create("Settings/ControlsPosition/" + name, typeof(UISprite), typeof(UIEventTrigger));
+			control.transform.localPosition = new Vector3(layout[i].x, layout[i].y);
+			UISprite sprite = control.GetComponent<UISprite>();
+			sprite.width = (int)layout[i].z;
+			sprite.height = Mathf.RoundToInt(layout[i].z / (name == "chatWindow" ? 2 : name == "nightVision" ? 1.244f : 1));
 			SceneTable.Create("Settings/ControlsPosition/" + name + "/Selected", typeof(UISprite)).GetComponent<UISprite>().enabled = false;
 			UIEventTrigger trigger = control.GetComponent<UIEventTrigger>();
 			EventDelegate.Add(trigger.onClick, position.OnControlButtonClick);

@@ -102,14 +102,17 @@ public class GarageMenuTests
 		SettingsControlsPosition position = garage.GetComponent<Settings>()._SettingsControlsPosition;
 		Do("click SettingsControlsPosition.OnSaveControlsPositionClick");
 		// What the battle's GameMenu reads.
-		Assert.Equal(30f, PlayerPrefs.GetFloat("settings.control.fire_primary.positionX"));
-		Assert.Equal(10f, PlayerPrefs.GetFloat("settings.control.fire_primary.positionY"));
+		Assert.Equal(-170f, PlayerPrefs.GetFloat("settings.control.fire_primary.positionX"));
+		Assert.Equal(160f, PlayerPrefs.GetFloat("settings.control.fire_primary.positionY"));
 		Assert.Equal(150f, PlayerPrefs.GetFloat("settings.control.fire_primary.size"));
+		// A control that was not moved keeps its place in the layout.
+		Assert.Equal(-90f, PlayerPrefs.GetFloat("settings.control.fire_secondary.positionX"));
+		Assert.Equal(135f, PlayerPrefs.GetFloat("settings.control.fire_secondary.size"));
 
 		position.OnLoadDefaultControlParametersClick();
 		Assert.Equal(new Vector3(-200f, 150f, 0f), position.firePrimary.localPosition);
 		position.EnableControlsPosition();
-		Assert.Equal(new Vector3(30f, 10f, 0f), position.firePrimary.localPosition);
+		Assert.Equal(new Vector3(-170f, 160f, 0f), position.firePrimary.localPosition);
 		Assert.Equal(150, position.firePrimary.GetComponent<UISprite>().width);
 	}
 
