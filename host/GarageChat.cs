@@ -9,6 +9,18 @@ public static partial class Scenes
 		garage.panelFriends = SceneTable.Create("UI Root/Friends", typeof(FriendsPanel));
 		Chat chat = garage.panelChat.GetComponent<Chat>();
 
+		// A tab: its name, its blink for new messages, and a close button whose clicked part, two levels under the tab,
+		// plays the tab's scale tween.
+		chat.TabItem = PrefabTable.Create(null, "TabItem", typeof(UISprite), typeof(UIEventTrigger), typeof(TweenColor), typeof(TweenScale));
+		chat.TabItem.GetComponent<TweenColor>().enabled = false;
+		TweenScale close = chat.TabItem.GetComponent<TweenScale>();
+		close.to = Vector3.zero;
+		close.duration = 0.2f;
+		close.enabled = false;
+		PrefabTable.Create(chat.TabItem, "Label - Tabname", typeof(UILabel));
+		PrefabTable.Create(chat.TabItem, "Button - Close", typeof(UISprite));
+		PrefabTable.Create(chat.TabItem, "Button - Close/Background", typeof(UIPlayTween)).GetComponent<UIPlayTween>().tweenTarget = chat.TabItem;
+
 		// The panel that a click on a message opens, with the staff's command panels that Chat shows by level.
 		chat.panelInfo = SceneTable.Create("UI Root/Chat/Info");
 		chat.lblUserID = Widget<UILabel>("UI Root/Chat/Info/Label - User");

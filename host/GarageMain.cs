@@ -13,8 +13,13 @@ public static partial class Scenes
 		research.panelResearch = SceneTable.Create("UI Root/Research", typeof(UIPanel));
 		research.TreeParrent = SceneTable.Create("UI Root/Research/Tree");
 		research.lblTanksName = Widget<UILabel>("UI Root/Research/Label - Name");
-		research.lblPriceSilver = Widget<UILabel>("UI Root/Research/Label - Price Silver");
-		research.lblPriceGold = Widget<UILabel>("UI Root/Research/Label - Price Gold");
+		// The prices sit on the buy buttons, which Research hides for an owned unit.
+		research.btnResearchBuySilver = SceneTable.Create("UI Root/Research/Button - Buy Silver", typeof(UIButton));
+		research.btnResearchBuyGold = SceneTable.Create("UI Root/Research/Button - Buy Gold", typeof(UIButton));
+		EventDelegate.Add(research.btnResearchBuySilver.GetComponent<UIButton>().onClick, research.OnResearchBuySilverClick);
+		EventDelegate.Add(research.btnResearchBuyGold.GetComponent<UIButton>().onClick, research.OnResearchBuyGoldClick);
+		research.lblPriceSilver = Widget<UILabel>("UI Root/Research/Button - Buy Silver/Label - Price Silver");
+		research.lblPriceGold = Widget<UILabel>("UI Root/Research/Button - Buy Gold/Label - Price Gold");
 		research.TreeItem = MainItem("TreeItem", typeof(UIEventTrigger), "Label - Name", "CEI/Level", "Image - Lock", "Background Select");
 		MainBars("UI Root/Research/Parameters/", "Research");
 		// The tweens that slide the research panel and turn its arrow; the scene saved them stopped.

@@ -17,7 +17,8 @@ public static partial class Scenes
 		settings.panelJoystick = SceneTable.Create("Settings/Joystick", typeof(UIPanel), typeof(SettingsJoystick));
 		foreach (string field in new[] { "lstGraphicsQualityTerrain", "lstGraphicsQualitySkys", "lstGraphicsQualityUnits", "lstGraphicsQualityTextures", "lstGraphicsQualityShadows" }) {
 			UIPopupList list = SceneTable.Create("Settings/Graphics/" + field, typeof(UIPopupList)).GetComponent<UIPopupList>();
-			list.items.AddRange(new[] { "low", "medium", "high" });
+			// The textures' index is stored as 2 - index; the others are read as 0 low, 1 the advanced default.
+			list.items.AddRange(field == "lstGraphicsQualityTextures" ? new[] { "low", "medium", "high" } : new[] { "low", "high" });
 			typeof(Settings).GetField(field).SetValue(settings, list);
 		}
 

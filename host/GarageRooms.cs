@@ -8,6 +8,9 @@ public static partial class Scenes
 		// The create-room form's player count, as the scene's label held it before a count is picked.
 		rooms.lblCountPlayers = Widget<UILabel>("UI Root/Online Game/Create Room/Label - Players");
 		rooms.lblCountPlayers.text = "8";
+		// The create-room form's mode list runs OnlineGame's handler when its value changes.
+		rooms.lstTypes = Widget<UIPopupList>("UI Root/Online Game/Create Room/Popup - Type");
+		EventDelegate.Add(rooms.lstTypes.onChange, rooms.OnTypeGameChanged);
 		// The filters start off ("-"), full and unavailable rooms hidden, as OnlineGame.DisableOnlineGame leaves them.
 		rooms.lstFilterTypeGame = Widget<UIPopupList>("UI Root/Online Game/Filter/Popup - Type");
 		rooms.lstFilterPlayers = Widget<UIPopupList>("UI Root/Online Game/Filter/Popup - Players");

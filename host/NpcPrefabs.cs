@@ -19,8 +19,8 @@ public static partial class Scenes
 		return logic != null && logic.player != null ? logic.player.online.currentTeam : -1;
 	}
 
-	// NPCs/Helicopter: its behaviour tree fires the rockets and the cannon at what it detects, and falls
-	// once its working memory says "dead".
+	// NPCs/Helicopter: its behaviour tree fires the rockets and the cannon at what it detects until its working
+	// memory says "dead"; then it falls.
 	static GameObject Helicopter() {
 		GameObject root = PrefabTable.Create(null, "Helicopter", typeof(NPC), typeof(AIRig), typeof(HelicopterController), typeof(Rigidbody), typeof(uLink.NetworkView));
 		root.tag = "Unit";
@@ -30,8 +30,8 @@ public static partial class Scenes
 		AI ai = root.GetComponent<AIRig>().AI;
 		ai.Senses.Range = 400f;
 		ai.Mind.Nodes.Add(new Mind.Node { Action = "Fall", Constraint = "dead" });
-		ai.Mind.Nodes.Add(new Mind.Node { Action = "SecondaryFire", Wait = 2f });
-		ai.Mind.Nodes.Add(new Mind.Node { Action = "TetriaryFire", Wait = 0.5f });
+		ai.Mind.Nodes.Add(new Mind.Node { Action = "SecondaryFire", Constraint = "!dead", Wait = 2f });
+		ai.Mind.Nodes.Add(new Mind.Node { Action = "TetriaryFire", Constraint = "!dead", Wait = 0.5f });
 		return root;
 	}
 

@@ -65,9 +65,11 @@ public static partial class Scenes
 		objects.game = scripts.GetComponent<Game>();
 		SceneTable.Create("UI Root", typeof(UIRoot));
 		UnitHUD hud = SceneTable.Create("UI Root/HUD", typeof(UnitHUD)).GetComponent<UnitHUD>();
+		// The HUD starts with no target highlighted.
+		PrefabTable.KeepNull(hud, "target");
 		GameMenu menu = SceneTable.Create("UI Root/Game Menu", typeof(GameMenu)).GetComponent<GameMenu>();
 		PlayersStatistics statistics = SceneTable.Create("UI Root/Players Statistics", typeof(PlayersStatistics)).GetComponent<PlayersStatistics>();
-		objects.playersStatistics = statistics;
+		objects.game.playersStatistics = objects.playersStatistics = statistics;
 		menu.panelRoundResults = SceneTable.Create("UI Root/Round Results", typeof(RoundResults));
 		// The statistics table is a panel of its own that the game shows and hides, with the team titles it finds by path.
 		Share("UI Root/Players Statistics/Panel", "panelStatistics", statistics);
@@ -84,6 +86,12 @@ public static partial class Scenes
 		foreach (string field in new[] { "minimap", "minimapPanel", "joystick", "touchpad", "btFirePrimary", "btFireSecondary",
 			"btChangeCameraMode", "btShootSmoke", "btNightVision", "btRadio", "imgNightVision" })
 			Share("UI Root/Game Panel/" + field, field, hud, objects);
+		// Each damaged module's indicator holds its repair timer, and both hide when the repair ends.
+		foreach (string module in new[] { "Track", "Engine", "Turret", "Weapon", "Fire" }) {
+			Share("UI Root/Game Panel/objModul" + module, "objModul" + module, objects);
+			Share("UI Root/Game Panel/objModul" + module + "/lblModul" + module, "lblModul" + module, objects);
+			((GameObject)typeof(SceneObjects).GetField("objModul" + module).GetValue(objects)).SetActive(false);
+		}
 		Share("UI Root/Players Statistics/Button - Spawn", "btnSpawn", statistics, objects);
 		Share("UI Root/Players Statistics/Button - Spawn Chat", "btnSpawnChat", statistics, objects);
 		objects.btnSpawn.gameObject.AddComponent<Collider2D>();

@@ -176,7 +176,6 @@ public class ClanWorldTests
 	public void UpgradeIsPaidFromTheClansGold() {
 		Clans clans = CreateOwn(Host(15, 800));
 		clans.OnInvestGoldClick();
-		clans.OnChangeCurrency();
 		clans.inputInvest.value = "400";
 		clans.OnInvestOkClick();
 		Engine.Run(1);
@@ -196,7 +195,6 @@ public class ClanWorldTests
 		Action<bool, string> invest = (gold, amount) => {
 			warning.text = "";
 			if (gold) clans.OnInvestGoldClick(); else clans.OnInvestSilverClick();
-			clans.OnChangeCurrency();
 			clans.inputInvest.value = amount;
 			clans.OnInvestOkClick();
 			Engine.Run(1);
@@ -392,12 +390,10 @@ public class ClanWorldTests
 		// On the screen: with less than the reserve, nothing is sent (the uint subtraction wrapped before).
 		Clans clans = CreateOwn(Host(15, 350, 900));
 		clans.OnInvestGoldClick();
-		clans.OnChangeCurrency();
 		clans.inputInvest.value = "100";
 		clans.OnInvestOkClick();
 		Assert.Equal("invest-clan-error 200 gold-1", MessageInfo.Instance.lblWarningMessage.text);
 		clans.OnInvestSilverClick();
-		clans.OnChangeCurrency();
 		clans.OnInvestOkClick();
 		Assert.Equal("invest-clan-error 1000 silver-1", MessageInfo.Instance.lblWarningMessage.text);
 

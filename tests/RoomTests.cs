@@ -23,7 +23,6 @@ public class RoomTests
 		OnlineGame form = garage.GetComponent<OnlineGame>();
 		form.OnShowCreateRoomClick();
 		form.lstTypes.value = mode;
-		form.OnTypeGameChanged();
 		form.lblRoomName.text = room;
 		form.chkPassword.value = password != "";
 		form.inputPassword.value = password;

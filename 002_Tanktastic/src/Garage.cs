@@ -124,7 +124,15 @@ public class Garage : MonoBehaviour
 
     void OnDestroy()
     {
-
+        uLobby.Lobby.RemoveListener(this);
+        uLobby.ServerRegistry.OnServerAdded -= OnServerAdded;
+        uLobby.ServerRegistry.OnServerRemoved -= OnServerRemoved;
+        uLobby.ServerRegistry.OnServerDataUpdated -= OnServerDataUpdated;
+        Tanktastic.AccountManager.OnAccountSync -= UpdateAccountManager;
+        InventoryManager.OnInventorySync -= UpdateInventoryManager;
+        Tanktastic.NotificationManager.OnDailyRewardNotification -= ShowDayliBonus;
+        Tanktastic.NotificationManager.OnNotification -= OnNotification;
+        Tanktastic.NotificationManager.OnNewRankNotification -= OnNewRankNotification;
     }
 
     void InitializeSizeElements()

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, buttons run their onClick lists when clicked, and triggers hold their onClick (and onPress/onRelease) lists; no input is read.
+// Stand-in for NGUI's controls (UIButton, UIEventTrigger, UIInput, UIToggle, UISlider, UIPopupList, UITextList): they keep their values, buttons run their onClick lists when clicked, popup lists their onChange lists when their value changes, and triggers hold their onClick (and onPress/onRelease) lists; no input is read.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -73,7 +73,18 @@ public class UISlider : MonoBehaviour {
 
 public class UIPopupList : MonoBehaviour {
 	public List<string> items = new List<string>();
-	public string value;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	[SerializeField] string mSelectedItem;
+
+	// As NGUI, a new value runs the onChange list.
+	public string value {
+		get { return mSelectedItem; }
+		set {
+			if (mSelectedItem == value) return;
+			mSelectedItem = value;
+			EventDelegate.Execute(onChange);
+		}
+	}
 }
 
 public class UITextList : MonoBehaviour {

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's tweens (UITweener, TweenColor, TweenScale, TweenPosition, TweenRotation): an enabled tween runs in its own Update over its duration, then calls its finish targets.
+// Stand-in for NGUI's tweens (UITweener, TweenColor, TweenScale, TweenPosition, TweenRotation, UIPlayTween): an enabled tween runs in its own Update over its duration, then calls its finish targets; a clicked UIPlayTween plays its target's tweens.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -86,5 +86,13 @@ public class TweenRotation : UITweener {
 
 	protected override void Sample(float factor) {
 		transform.localRotation = Quaternion.Euler(Vector3.Lerp(from, to, factor));
+	}
+}
+
+public class UIPlayTween : MonoBehaviour {
+	public GameObject tweenTarget;
+
+	void OnClick() {
+		foreach (UITweener tween in tweenTarget.GetComponents<UITweener>()) tween.Play(true);
 	}
 }

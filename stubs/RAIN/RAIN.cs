@@ -1,6 +1,7 @@
 // Stand-in for the RAIN AI library: the AI rig on a body, its AI (working memory, a plain sensor, a mind of custom actions) and the base of custom actions.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace RAIN.Core
@@ -52,7 +53,7 @@ namespace RAIN.Minds
 	using RAIN.Core;
 
 	// The behaviour tree as a list of custom-action nodes, all ticked each frame. A node runs while its
-	// constraint (a working-memory bool; none means always) holds: its action is started once, then
+	// constraint (a working-memory bool, "!name" while it is false; none means always) holds: its action is started once, then
 	// executed each frame while it returns RUNNING. When it ends, the node starts it again on the next frame, or
 	// `Wait` seconds after a success.
 	[Serializable]
@@ -74,7 +75,7 @@ namespace RAIN.Minds
 
 		public void Think(AI ai) {
 			foreach (Node node in Nodes) {
-				if (node.Constraint != null && !ai.WorkingMemory.GetItem<bool>(node.Constraint)) {
+				if (node.Constraint != null && ai.WorkingMemory.GetItem<bool>(node.Constraint.TrimStart('!')) == node.Constraint.StartsWith("!")) {
 					node.running = false;
 					continue;
 				}
@@ -98,7 +99,7 @@ namespace RAIN.Perception.Sensors
 {
 	using RAIN.Core;
 
-	// The plain sensor: puts the nearest unit (tagged "Unit") of another team within Range into working
+	// The plain sensor: puts the nearest unit (tagged "Unit", or "Player" for the local player's) of another team within Range into working
 	// memory as "detected", or null when there is none.
 	[Serializable]
 	public class VisualSensor
@@ -113,7 +114,7 @@ namespace RAIN.Perception.Sensors
 			Vector3 position = ai.Body.transform.position;
 			GameObject detected = null;
 			float nearest = Range;
-			foreach (GameObject unit in GameObject.FindGameObjectsWithTag("Unit")) {
+			foreach (GameObject unit in GameObject.FindGameObjectsWithTag("Unit").Concat(GameObject.FindGameObjectsWithTag("Player"))) {
 				float distance = Vector3.Distance(unit.transform.position, position);
 				if (unit == ai.Body || TeamOf(unit) == team || distance > nearest) continue;
 				detected = unit;

@@ -27,7 +27,7 @@ public class TOD_Weather : MonoBehaviour
 	public enum CloudType { None }
 
 	public CloudType Clouds;
-	public float FadeTime;
+	public float FadeTime = 10f;
 }
 
 // Every frame, after the camera has moved, its position is shared for distance checks (x, z in the 2D one).

@@ -1,6 +1,6 @@
 // Stand-in for the VK (VKontakte) sign-in plugin for Android, the Java class galletix.libs.VkontaktePlugin reached through
-// AndroidJavaClass: it answers authorize through UnitySendMessage with access denied. Only a test's own call (Grant) makes
-// the next authorize answer with an access token and a user id.
+// AndroidJavaClass: it answers authorize through UnitySendMessage with access denied. Only a test's own call (Grant, internal to the
+// stand-ins and the tests) makes the next authorize answer with an access token and a user id.
 using com.unity3d.player;
 
 namespace galletix.libs
@@ -25,7 +25,7 @@ namespace galletix.libs
 		}
 
 		// The user signs in: the next authorize answers with this token and user id.
-		public static void Grant(string accessToken, string userId) {
+		internal static void Grant(string accessToken, string userId) {
 			grantedToken = accessToken;
 			grantedUserId = userId;
 		}
