@@ -9,17 +9,7 @@ public static partial class Scenes
 		garage.panelFriends = SceneTable.Create("UI Root/Friends", typeof(FriendsPanel));
 		Chat chat = garage.panelChat.GetComponent<Chat>();
 
-		// A tab: its name, its blink for new messages, and a close button whose clicked part, two levels under the tab,
-		// plays the tab's scale tween.
-		chat.TabItem = PrefabTable.Create(null, "TabItem", typeof(UISprite), typeof(UIEventTrigger), typeof(TweenColor), typeof(TweenScale));
-		chat.TabItem.GetComponent<TweenColor>().enabled = false;
-		TweenScale close = chat.TabItem.GetComponent<TweenScale>();
-		close.to = Vector3.zero;
-		close.duration = 0.2f;
-		close.enabled = false;
-		PrefabTable.Create(chat.TabItem, "Label - Tabname", typeof(UILabel));
-		PrefabTable.Create(chat.TabItem, "Button - Close", typeof(UISprite));
-		PrefabTable.Create(chat.TabItem, "Button - Close/Background", typeof(UIPlayTween)).GetComponent<UIPlayTween>().tweenTarget = chat.TabItem;
+		chat.TabItem = ChatTabItem();
 
 		// The panel that a click on a message opens, with the staff's command panels that Chat shows by level.
 		chat.panelInfo = SceneTable.Create("UI Root/Chat/Info");
@@ -41,6 +31,21 @@ public static partial class Scenes
 		chat.panelCommandModerator.SetActive(false);
 		chat.panelCommandAdministrator.SetActive(false);
 		chat.panelInfo.SetActive(false);
+	}
+
+	// A chat tab, in the garage's chat and the battle's: its name, its blink for new messages, and a close button
+	// whose clicked part, two levels under the tab, plays the tab's scale tween.
+	static GameObject ChatTabItem() {
+		GameObject tab = PrefabTable.Create(null, "TabItem", typeof(UISprite), typeof(UIEventTrigger), typeof(TweenColor), typeof(TweenScale));
+		tab.GetComponent<TweenColor>().enabled = false;
+		TweenScale close = tab.GetComponent<TweenScale>();
+		close.to = Vector3.zero;
+		close.duration = 0.2f;
+		close.enabled = false;
+		PrefabTable.Create(tab, "Label - Tabname", typeof(UILabel));
+		PrefabTable.Create(tab, "Button - Close", typeof(UISprite));
+		PrefabTable.Create(tab, "Button - Close/Background", typeof(UIPlayTween)).GetComponent<UIPlayTween>().tweenTarget = tab;
+		return tab;
 	}
 
 	static void ChatButton(string path, EventDelegate.Callback onClick) {

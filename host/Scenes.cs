@@ -68,6 +68,10 @@ public static partial class Scenes
 		// The HUD starts with no target highlighted.
 		PrefabTable.KeepNull(hud, "target");
 		GameMenu menu = SceneTable.Create("UI Root/Game Menu", typeof(GameMenu)).GetComponent<GameMenu>();
+		// The battle's chat, saved hidden; the game menu switches it on.
+		menu._Chat = Widget<Chat>("UI Root/Game Menu/_Chat");
+		menu._Chat.TabItem = ChatTabItem();
+		menu._Chat.gameObject.SetActive(false);
 		PlayersStatistics statistics = SceneTable.Create("UI Root/Players Statistics", typeof(PlayersStatistics)).GetComponent<PlayersStatistics>();
 		objects.game.playersStatistics = objects.playersStatistics = statistics;
 		menu.panelRoundResults = SceneTable.Create("UI Root/Round Results", typeof(RoundResults));
