@@ -124,6 +124,12 @@ public class Garage : MonoBehaviour
 
     void OnDestroy()
     {
+        RemoveHandlers();
+    }
+
+    // Takes off the handlers that the garage added to the lobby's and the managers' static events.
+    void RemoveHandlers()
+    {
         uLobby.Lobby.RemoveListener(this);
         uLobby.ServerRegistry.OnServerAdded -= OnServerAdded;
         uLobby.ServerRegistry.OnServerRemoved -= OnServerRemoved;
@@ -905,15 +911,7 @@ public class Garage : MonoBehaviour
 
     IEnumerator LoadScene(string sceneName)
     {
-        uLobby.Lobby.RemoveListener(this);
-        uLobby.ServerRegistry.OnServerAdded -= OnServerAdded;
-        uLobby.ServerRegistry.OnServerRemoved -= OnServerRemoved;
-        uLobby.ServerRegistry.OnServerDataUpdated -= OnServerDataUpdated;
-        Tanktastic.AccountManager.OnAccountSync -= UpdateAccountManager;
-        InventoryManager.OnInventorySync -= UpdateInventoryManager;
-        Tanktastic.NotificationManager.OnDailyRewardNotification -= ShowDayliBonus;
-        Tanktastic.NotificationManager.OnNotification -= OnNotification;
-        Tanktastic.NotificationManager.OnNewRankNotification -= OnNewRankNotification;
+        RemoveHandlers();
         AsyncOperation async = Application.LoadLevelAsync(sceneName);
         yield return async;
     }
