@@ -92,9 +92,9 @@ public static partial class Scenes
 			Share("UI Root/Game Panel/" + field, field, hud, objects);
 		// Each damaged module's indicator holds its repair timer, and both hide when the repair ends.
 		foreach (string module in new[] { "Track", "Engine", "Turret", "Weapon", "Fire" }) {
-			Share("UI Root/Game Panel/objModul" + module, "objModul" + module, objects);
+			GameObject indicator = Share("UI Root/Game Panel/objModul" + module, "objModul" + module, objects);
 			Share("UI Root/Game Panel/objModul" + module + "/lblModul" + module, "lblModul" + module, objects);
-			((GameObject)typeof(SceneObjects).GetField("objModul" + module).GetValue(objects)).SetActive(false);
+			indicator.SetActive(false);
 		}
 		Share("UI Root/Players Statistics/Button - Spawn", "btnSpawn", statistics, objects);
 		Share("UI Root/Players Statistics/Button - Spawn Chat", "btnSpawnChat", statistics, objects);
@@ -114,8 +114,8 @@ public static partial class Scenes
 	}
 
 	// One scene object held in a field of that name (in any case) by several scripts, as a GameObject, a
-	// Transform or the component that the first holder's field names.
-	static void Share(string path, string field, params Component[] holders) {
+	// Transform or the component that the first holder's field names; the object is returned.
+	static GameObject Share(string path, string field, params Component[] holders) {
 		const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
 		Type part = holders[0].GetType().GetField(field, flags).FieldType;
 		GameObject go = part == typeof(GameObject) || part == typeof(Transform) ? SceneTable.Create(path) : SceneTable.Create(path, part);
@@ -123,6 +123,7 @@ public static partial class Scenes
 			FieldInfo f = holder.GetType().GetField(field, flags);
 			f.SetValue(holder, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : (object)go.GetComponent(f.FieldType));
 		}
+		return go;
 	}
 
 	static void Music() {

@@ -53,8 +53,8 @@ namespace RAIN.Minds
 	using RAIN.Core;
 
 	// The behaviour tree as a list of custom-action nodes, all ticked each frame. A node runs while its
-	// constraint (a working-memory bool, "!name" while it is false; none means always) holds: its action is started once, then
-	// executed each frame while it returns RUNNING. When it ends, the node starts it again on the next frame, or
+	// constraint (a working-memory bool, "!name" while it is false; none means always) holds: its action is
+	// started once, then executed each frame while it returns RUNNING. When it ends, the node starts it again on the next frame, or
 	// `Wait` seconds after a success.
 	[Serializable]
 	public class Mind
@@ -99,8 +99,8 @@ namespace RAIN.Perception.Sensors
 {
 	using RAIN.Core;
 
-	// The plain sensor: puts the nearest unit (tagged "Unit", or "Player" for the local player's) of another team within Range into working
-	// memory as "detected", or null when there is none.
+	// The plain sensor: puts the nearest unit (tagged "Unit", or "Player" for the local player's) of another
+	// team within Range into working memory as "detected", or null when there is none.
 	[Serializable]
 	public class VisualSensor
 	{
