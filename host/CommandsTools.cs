@@ -70,7 +70,8 @@ public static partial class Commands
 		if (t.eulerAngles != Vector3.zero) line += " rotation " + t.eulerAngles;
 		foreach (Renderer r in t.GetComponents<Renderer>())
 			line += " " + r.GetType().Name + (r.enabled ? " on" : " off") + (r.sharedMaterial == null ? ""
-				: " " + r.sharedMaterial.name + (r.sharedMaterial.color != Color.white ? " " + r.sharedMaterial.color : ""));
+				: " " + r.sharedMaterial.name + (r.sharedMaterial.color != Color.white ? " " + r.sharedMaterial.color : "")
+				+ (r.sharedMaterial.mainTexture == null ? "" : " " + r.sharedMaterial.mainTexture.name));
 		foreach (MonoBehaviour b in t.GetComponents<MonoBehaviour>()) line += " " + b.GetType().Name;
 		Console.WriteLine(line);
 		foreach (Transform child in t) Tree(child);

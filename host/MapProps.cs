@@ -1,7 +1,7 @@
 // The map's props, one of each kind where a map has them (terrain splats and chunks, LOD buildings, billboards,
 // quality-gated and unit-quality objects, trees, destructibles, a pumpjack, a propeller), each with the materials or
-// renderers that its graphics setting chooses from; the main menu's gamepad buttons with the NGUI camera; and the
-// developer's test scene of world-map regions.
+// renderers that its graphics setting chooses from; the main menu's gamepad buttons with the NGUI camera; the full
+// map's rulers with their cell prefab; the service messages; and the developer's test scene of world-map regions.
 using UnityEngine;
 
 public static partial class Scenes
@@ -81,6 +81,31 @@ public static partial class Scenes
 		friends.primarySelectOnUp = chat;
 		objects.objBtnStatistics = statistics.gameObject;
 		menu.objBtnChat = chat.gameObject;
+
+		// The full map's side rulers (letters along the top, numbers down the left), laid out when the map first opens.
+		GameObject fullMap = objects.fullMapPanel;
+		ConstructFullMapSidePanel grid = fullMap.AddComponent<ConstructFullMapSidePanel>();
+		SceneTable.Create("UI Root/Full Map Panel/Panel");
+		grid.PanelTop = SceneTable.Create("UI Root/Full Map Panel/PanelTop", typeof(UIAnchor));
+		grid.PanelLeft = SceneTable.Create("UI Root/Full Map Panel/PanelLeft", typeof(UIPanel), typeof(UIAnchor));
+		SceneTable.Create("UI Root/Full Map Panel/PanelLeft/MainSideLine");
+		grid.uiviewport = SceneTable.Create("UI Root/Full Map Panel/Viewport", typeof(UIAnchor));
+		grid.uicamera = objects.NGUICamera.GetComponent<Camera>();
+		grid.font = PrefabTable.Create(null, "Font", typeof(UIFont)).GetComponent<UIFont>();
+
+		// The capture lines of the battle's objective.
+		SceneTable.Create("UI Root/Service Messages", typeof(ServiceMessageClient)).GetComponent<ServiceMessageClient>().lblText =
+			Widget<UILabel>("UI Root/Service Messages/Label");
+	}
+
+	// The full map's ruler cell (MinimapSideLineContainer): its sprite and its label, each placed by an anchor.
+	static GameObject SideLine(string rest) {
+		if (rest != "") return null;
+		GameObject cell = PrefabTable.Create(null, "MinimapSideLineContainer", typeof(UIAnchor), typeof(UIPanel));
+		PrefabTable.Create(cell, "MainSprite", typeof(UISprite), typeof(UIStretch));
+		PrefabTable.Create(cell, "LabelContainer", typeof(UIAnchor));
+		PrefabTable.Create(cell, "LabelContainer/Label", typeof(UILabel));
+		return cell;
 	}
 
 	// A renderer of a prop at a place on the map.

@@ -12,6 +12,7 @@ public static partial class Scenes
 			SceneTable.Register(2 + (int)map, map.ToString(), Map);
 		NpcPrefabs();
 		Prefabs.Register();
+		PrefabTable.Register("MinimapSideLineContainer", SideLine);
 		SceneTable.Register(100, "Regions", Regions);
 	}
 
@@ -28,6 +29,14 @@ public static partial class Scenes
 		SceneTable.Create("Scripts", typeof(Garage), typeof(OnlineGame), typeof(ListOfRooms), typeof(Workshop), typeof(Research),
 			typeof(TankParameters), typeof(Clans), typeof(MessageInfo));
 		SceneTable.Create("Main Camera", typeof(Camera), typeof(GarageRotateCamera)).tag = "MainCamera";
+		// The garage building (blank art) with its two textures; NewYear chooses one by the date and shows the snow in the holidays.
+		NewYear newYear = SceneTable.Create("Garage Model", typeof(MeshRenderer), typeof(NewYear)).GetComponent<NewYear>();
+		newYear.garage = newYear.GetComponent<MeshRenderer>();
+		newYear.garage.sharedMaterial = new Material { name = "Garage" };
+		newYear.defaultTexture = new Texture2D { name = "Garage Default" };
+		newYear.snowTexture = new Texture2D { name = "Garage Snow" };
+		newYear.snowGo = SceneTable.Create("Garage Model/Snow");
+		newYear.snowGo.SetActive(false);
 		Music();
 		GarageStart();
 		GarageMain();

@@ -142,8 +142,9 @@ public class BattleTests
 		UnitHUD.Instance.OnNightVisionClick();
 		Assert.True(NightVision.Instance.enabled);
 		Input.Press((KeyCode)Preferences.map);
-		Engine.Step();
+		Engine.Run(0.2f);
 		Assert.True(Game.Instance.fullMapPanel.activeSelf);
+		Assert.Equal("A B C D E F G H 8 7 6 5 4 3 2 1", string.Join(" ", Game.Instance.fullMapPanel.GetComponentsInChildren<UILabel>().Select(l => l.text)));
 		Input.Press((KeyCode)Preferences.map);
 		Engine.Step();
 		Assert.False(Game.Instance.fullMapPanel.activeSelf);

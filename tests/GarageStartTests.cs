@@ -64,14 +64,17 @@ public class GarageStartTests
 		Assert.Equal(Player.goldAwards[1].ToString(), garage.lblUserGoldCoins.text);
 	}
 
-	// Nothing in the lobby stand-in sends NNM_Notify yet: the test puts a notification in the client's buffer.
 	[Fact]
-	public void BufferedNotificationsAreListedAndCloseByTheirButton() {
-		Garage garage = Start.Garage();
-		NotificationManager.notifications.Add(new Notification("", "Maintenance", "The lobby restarts at noon."));
-		garage.panelTutorial.GetComponent<Tutorial>().OnChatCloseClick();
-		garage.OnCloseDayliBonusCick();
-		NotificationManager.notifications.Clear();
+	public void LobbyNotificationsAreListedAndCloseByTheirButton() {
+		Start.Scene0();
+		PlayerPrefs.SetInt("tutorial.garage", 1);
+		Engine.Run(1);
+		Login login = UnityEngine.Object.FindObjectOfType<Login>();
+		login.LoginEmailInput.value = "dragon";
+		login.LoginPasswordInput.value = "dragon12";
+		login.OnLoginClick();
+		Engine.Run(3);
+		Garage.Instance.OnCloseDayliBonusCick();
 		Transform item = NotificationMessages.Instance.parent.transform.Find("Notification 0");
 		Assert.Equal("Maintenance", item.Find("Label - Title").GetComponent<UILabel>().text);
 		Assert.Equal("The lobby restarts at noon.", item.Find("Label - Content").GetComponent<UILabel>().text);

@@ -1,4 +1,5 @@
-// Map props and the garage's graphics settings in a battle, gamepad menus, and the developer tools started in a scene.
+// Map props and the garage's graphics settings in a battle, its service messages, gamepad menus, and the developer tools
+// started in a scene.
 using System;
 using UnityEngine;
 using Xunit;
@@ -138,6 +139,19 @@ public class PropsToolsTests
 		Engine.Step();
 		Assert.True(SceneObjects.Instance.objModulEngine.activeSelf);
 		Assert.True(SceneObjects.Instance.objModulFire.activeSelf);
+	}
+
+	[Fact]
+	public void ServiceMessageReplacesTheLastAndGoesAfterItsTime() {
+		Start.Scene0();
+		Enter();
+		ServiceMessageClient messages = ServiceMessageClient.Instance;
+		messages.MessageTakeoverTarget();
+		Assert.Equal("TakeoverTarget\n", messages.lblText.text);
+		messages.MessageTargetLost();
+		Assert.Equal("TargetLost\n", messages.lblText.text);
+		Engine.Run(3);
+		Assert.Equal("", messages.lblText.text);
 	}
 
 	[Fact]

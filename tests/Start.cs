@@ -24,13 +24,15 @@ public static class Start
 	}
 
 	// As in a new process: the game's static events hold no handler of an earlier test's screens (Engine.Reset
-	// runs no OnDestroy), and the managers' static channels, invitations, clan and room are empty.
+	// runs no OnDestroy), and the managers' static channels, invitations, notifications, clan and room are empty.
 	static void ForgetStatics() {
 		foreach (Type type in typeof(Garage).Assembly.GetTypes())
 			foreach (EventInfo e in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				type.GetField(e.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
 		ChatManager.Channels.Clear();
 		FriendManager.invitations.Clear();
+		NotificationManager.Reset();
+		NotificationManager.ranknotifications.Clear();
 		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
 		OnlineClient.serverInstance = null;
 	}

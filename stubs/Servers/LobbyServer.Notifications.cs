@@ -1,6 +1,9 @@
-// Stand-in for the lobby server's notifications: the daily reward on the first login of a server day, and the
-// new rank (with its gold award) when an account's experience passes the next rank's threshold.
+// Stand-in for the lobby server's notifications: the daily reward on the first login of a server day, the
+// new rank (with its gold award) when an account's experience passes the next rank's threshold, and at each login
+// the general notices of its data file (notifications.json) that name the account.
 using System;
+using System.IO;
+using System.Text.Json;
 using Tanktastic;
 using uLobby;
 
@@ -12,6 +15,11 @@ namespace Servers
 		{
 			DailyReward(peer, profile);
 			CheckRank(peer, profile);
+			using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "notifications.json"))))
+				foreach (JsonElement item in document.RootElement.EnumerateArray())
+					if (string.Equals(item.GetProperty("username").GetString(), profile.username, StringComparison.OrdinalIgnoreCase))
+						Lobby.SendTo(peer, "NNM_Notify", new Notification(item.GetProperty("icon").GetString(),
+							item.GetProperty("title").GetString(), item.GetProperty("content").GetString()));
 		}
 
 		// The next day continues the series (after its last day it starts again), a gap restarts it, the same day gives nothing.

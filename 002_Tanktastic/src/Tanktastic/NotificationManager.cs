@@ -87,5 +87,20 @@ namespace Tanktastic {
 			this.title = title;
 			this.content = content;
 		}
+
+		public static void Serializer(uLink.BitStream stream, object value, params object[] codecOptions) {
+			Notification notification = (Notification)value;
+			stream.WriteString(notification.icon);
+			stream.WriteString(notification.title);
+			stream.WriteString(notification.content);
+		}
+
+		public static object Deserializer(uLink.BitStream stream, params object[] codecOptions) {
+			return new Notification {
+				icon = stream.ReadString(),
+				title = stream.ReadString(),
+				content = stream.ReadString()
+			};
+		}
 	}
 }

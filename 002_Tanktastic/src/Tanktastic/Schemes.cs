@@ -19,6 +19,7 @@ namespace Tanktastic
             BitStreamCodec.AddAndMakeArray<Order>(Order.Deserializer, Order.Serializer);
             BitStreamCodec.AddAndMakeArray<Message>(Message.Deserializer, Message.Serializer);
             BitStreamCodec.AddAndMakeArray<News>(News.Deserializer, News.Serializer);
+            BitStreamCodec.AddAndMakeArray<Notification>(Notification.Deserializer, Notification.Serializer);
             BitStreamCodec.AddAndMakeArray<Profile>(Profile.Deserializer, Profile.Serializer);
             BitStreamCodec.AddAndMakeArray<Unit>(Unit.Deserializer, Unit.Serializer);
             BitStreamCodec.AddAndMakeArray<Administrator>(Administrator.Deserializer, Administrator.Serializer);
