@@ -83,8 +83,7 @@ public static partial class Scenes
 		menu.objBtnChat = chat.gameObject;
 
 		// The full map's side rulers (letters along the top, numbers down the left), laid out when the map first opens.
-		GameObject fullMap = objects.fullMapPanel;
-		ConstructFullMapSidePanel grid = fullMap.AddComponent<ConstructFullMapSidePanel>();
+		ConstructFullMapSidePanel grid = objects.fullMapPanel.AddComponent<ConstructFullMapSidePanel>();
 		SceneTable.Create("UI Root/Full Map Panel/Panel");
 		grid.PanelTop = SceneTable.Create("UI Root/Full Map Panel/PanelTop", typeof(UIAnchor));
 		grid.PanelLeft = SceneTable.Create("UI Root/Full Map Panel/PanelLeft", typeof(UIPanel), typeof(UIAnchor));
