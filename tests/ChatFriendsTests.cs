@@ -67,6 +67,15 @@ public class ChatFriendsTests
 		string line = Assert.Single(Lines(chat.MessagesParrent));
 		Assert.StartsWith("[00ff00][", line);
 		Assert.EndsWith("] tanker:[-] [ffc600]hello {all}[-]", line);
+		// The lobby tab, selected and closed, hands the selection to the tab left.
+		GameObject lobby = chat.TabsParrent.transform.Find("TabItem lobby").gameObject;
+		Start.Click(lobby);
+		UICamera.selectedObject = lobby.transform.Find("Button - Close/Background").gameObject;
+		UICamera.selectedObject.SendMessage("OnClick");
+		Engine.Run(1);
+		Say(chat, "again");
+		Engine.Run(0.5f);
+		Assert.Equal(2, Lines(chat.MessagesParrent).Count);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -43,12 +43,14 @@ public class GarageMenuTests
 		Garage garage = Start.Garage();
 		garage.OnPlayerProfileClick();
 		PlayerProfile profile = garage.panelProfile.GetComponent<PlayerProfile>();
+		string saved = PlayerPrefs.GetString("password");
 		profile.OnShowChangePasswordClick();
 		profile.password.value = profile.repassword.value = "newpass12";
 		profile.OnSaveChangePasswordClick();
 		Engine.Run(1);
 		Assert.Equal("password-changed-success", MessageInfo.Instance.lblWarningMessage.text);
-		Assert.Equal("newpass12", PlayerPrefs.GetString("password"));
+		Assert.NotEqual(saved, PlayerPrefs.GetString("password"));
+		Assert.NotEqual("newpass12", PlayerPrefs.GetString("password"));
 		Assert.Equal("newpass12", LobbyServer.Instance.Find("tanker").Authenticators[0].key);
 
 		// The form refuses a bad password itself; one that reaches the lobby is refused there.

@@ -108,7 +108,8 @@ public class LoginTests
 		LogIn(login, "T@Example.org ", "secret1");
 		Assert.Equal("Garage", Application.loadedLevelName);
 		Assert.Equal("T@Example.org ", PlayerPrefs.GetString("username"));
-		Assert.Equal("secret1", PlayerPrefs.GetString("password"));
+		Assert.NotEqual("secret1", PlayerPrefs.GetString("password"));
+		Assert.NotEmpty(PlayerPrefs.GetString("password"));
 		Assert.Equal("tanker", Tanktastic.AccountManager.loggedInAccount.username);
 		Assert.Empty(Engine.errors);
 	}

@@ -95,6 +95,12 @@ public class RoomTests
 		Assert.True(screen.panelRoomInfo.activeSelf);
 		Assert.Equal("City", screen.lblInfoMapName.text);
 		Assert.Equal("Desert", garage.GetComponent<ListOfRooms>().selectedServerInstance.roomName);
+		// A player joins: the row and the selection hold the room's new data.
+		Join(LobbyServer.Instance.rooms[0], Account("a"), 100, new List<string>());
+		Engine.Run(1);
+		Assert.Equal("1[8]", row.transform.Find("Label - Players Count").GetComponent<UILabel>().text);
+		Assert.Equal(1, row.GetComponent<RoomItem>().serverInstance.numPlayers);
+		Assert.Equal(1, garage.GetComponent<ListOfRooms>().selectedServerInstance.numPlayers);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -422,10 +422,11 @@ public class Chat : MonoBehaviour
             // Destroy takes effect at the end of the frame, so the grid is repositioned slightly
             // later to skip the removed tab.
             Invoke("WaiteForReposition", 0.01f);
-            // Closing the selected tab falls back to the lobby tab.
-            if (tabName == selectedTabName)
+            // Closing the selected tab falls back to the lobby tab, or to the first tab left when the
+            // lobby tab is the one closed.
+            if (tabName == selectedTabName && dTabs.Count > 0)
             {
-                SelectTab(Localization.Get("lobby"));
+                SelectTab(dTabs.ContainsKey(Localization.Get("lobby")) ? Localization.Get("lobby") : dTabs.Keys.First());
             }
             if (tabsCount < 6)
             {

@@ -699,9 +699,10 @@ public class Clans : MonoBehaviour
 
 	public void OnInvestOkClick()
 	{
-		uint amount = (uint)Convert.ToInt32(inputInvest.value);
+		uint amount;
+		uint.TryParse(inputInvest.value, out amount);
 		
-		// The amount is unsigned, so only zero is stopped here.
+		// An empty or unreadable amount reads as zero, which is stopped here.
 		if (amount <= 0)
 			return;
 		

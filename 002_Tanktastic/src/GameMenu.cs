@@ -269,8 +269,7 @@ public class GameMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// nowShowing is not set here, so a second click re-enables statistics and a later disablePanel
-    /// does not close them.
+    /// nowShowing is set by EnablePanelStatistics, so a later disablePanel closes the statistics.
     /// </summary>
     public void OnPlayersStatisticsClick()
     {

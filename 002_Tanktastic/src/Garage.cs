@@ -337,7 +337,7 @@ public class Garage : MonoBehaviour
         if (result == true)
         {
 
-            PlayerPrefs.SetString("password", _newpass);
+            Preferences.SavePassword(_newpass);
             showWarningMessage(Localization.Get("password-changed-success"), 5);
             Debug.Log("Password Successfully Changed");
         }

@@ -185,8 +185,12 @@ public class ListOfRooms : MonoBehaviour {
 			CreateRoom(game);
 			return;
 		}
+		if (selectedServerInstance != null && selectedServerInstance.instanceId == game.instanceId) {
+			selectedServerInstance = game;
+		}
 		if (ShowingRooms.ContainsKey(game.instanceId)) { // Комната отображается
 			GameObject room = ShowingRooms[game.instanceId];
+			room.GetComponent<RoomItem>().serverInstance = game;
 			(room.transform.Find("Label - Room Name")).GetComponent<UILabel>().text = game.roomName;
 			(room.transform.Find("Label - Players Count")).GetComponent<UILabel>().text = game.numPlayers + "[" + game.maxPlayers + "]";
 			(room.transform.Find("Label - Tanks Levels")).GetComponent<UILabel>().text = game.minlevel + "-" + game.maxlevel;

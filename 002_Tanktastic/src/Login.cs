@@ -436,7 +436,7 @@ public class Login : uLink.MonoBehaviour
 	{
 		//Save data about logged in user.
 		PlayerPrefs.SetString("username", LoginEmailInput.value);
-		PlayerPrefs.SetString("password", LoginPasswordInput.value);
+		Preferences.SavePassword(LoginPasswordInput.value);
 
 		//Remove all the callbacks and links before call a garage scene. Scene change will remove all the rest.
 		Lobby.RemoveListener(this);
@@ -529,7 +529,7 @@ public class Login : uLink.MonoBehaviour
 		if (success)
 		{
 			ShowErrorMessage(Localization.Get("check-email"), 5);
-			PlayerPrefs.SetFloat("reset-password-date", (float)DateTime.Now.Ticks);
+			PlayerPrefs.SetString("reset-password-date", DateTime.Now.Ticks.ToString());
 		}
 	}
 

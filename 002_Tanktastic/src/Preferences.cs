@@ -11,6 +11,12 @@ public static class Preferences
 	}
 
 	public static int targetFrameRate = 30;
+
+	// The account password is kept as its SHA-256 hash, never in plain text.
+	public static void SavePassword(string password)
+	{
+		PlayerPrefs.SetString("password", System.Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(password))));
+	}
 	public static float silverModificator = 1f;
 	public static ushort assetsVersion;
 	public static uint assetsCrc;

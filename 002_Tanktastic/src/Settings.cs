@@ -185,8 +185,9 @@ public class Settings : MonoBehaviour
 		
 		Preferences.DynamicJoystick = chkDynamicJoystick.value ? 0 : 1;
 		
-		// Removes the dot at index 2 from "NN.NNN" and clamps to 39000 to 60000. Text without that
-		// format can make Convert throw.
+		// A field left unsubmitted is first put into "NN.NNN" form as a submit does; then the dot at
+		// index 2 is removed and the value clamped to 39000 to 60000.
+		OnSubmitFrequency();
 		PlayerPrefs.SetInt("settings.radio.frequency", Mathf.Clamp(Convert.ToInt32(inputFrequency.value.Remove(2, 1)), 39000, 60000));
 		
 		DisableSettings();
@@ -232,8 +233,8 @@ public class Settings : MonoBehaviour
 	public void OnBackSettingsClick ()
 	{
 		// Back throws away live volume changes by reloading the saved values.
-		// NGUITools.soundVolume is not restored here.
 		AudioListener.volume = PlayerPrefs.GetFloat ("settings.sound.volume", 1f);
+		NGUITools.soundVolume = PlayerPrefs.GetFloat ("settings.sound.volume", 1f);
 		if (_music != null) {
 			_music.volume = PlayerPrefs.GetFloat ("settings.music.volume", 1);
 		}

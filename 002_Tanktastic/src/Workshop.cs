@@ -695,9 +695,9 @@ public class Workshop : MonoBehaviour
 			AddCamouflageItem(i);
 		}
 		clippedBottomPanel.GetComponent<UIScrollView>().ResetPosition();
-		// Assumes the item named after the equipped camouflage exists. Items are 143 apart, and
-		// the row is scrolled when that item lies within 140 of the right edge.
-		var offset = GameObject.Find(InventoryManager.currentUnit.camouflage.ToString()).transform.localPosition.x;
+		// AddCamouflageItem keeps the equipped camouflage's new item in selectedCamouflage. Items are
+		// 143 apart, and the row is scrolled when that item lies within 140 of the right edge.
+		var offset = selectedCamouflage.localPosition.x;
 		if (offset > backgroundBottomPanel.width - 140)
 		{
 			var moveSizeX = offset - backgroundBottomPanel.width + 145;
