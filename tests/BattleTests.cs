@@ -141,6 +141,12 @@ public class BattleTests
 		Assert.Equal(GameData.Vehicles.CameraViewType.FPS, UnitHUD.CameraMode);
 		UnitHUD.Instance.OnNightVisionClick();
 		Assert.True(NightVision.Instance.enabled);
+		// A key-up set through InputManager counts for one frame only.
+		InputManager.SetKeyUp((KeyCode)Preferences.nightVision, true);
+		Engine.Step();
+		bool vision = NightVision.Instance.enabled;
+		Engine.Step();
+		Assert.Equal(vision, NightVision.Instance.enabled);
 		Input.Press((KeyCode)Preferences.map);
 		Engine.Run(0.2f);
 		Assert.True(Game.Instance.fullMapPanel.activeSelf);

@@ -174,6 +174,25 @@ public class PropsToolsTests
 		Assert.Null(GameObject.Find("Cube"));
 	}
 
+	// The developer's Get Chunks command on 36 terrain tiles with their LOD1 and LOD2 meshes, then play.
+	[Fact]
+	public void SimpleTerrainGetChunksShowsEachTileAtItsLevel() {
+		Start.Scene0();
+		SimpleTerrain terrain = SceneTable.Create("Chunks", typeof(SimpleTerrain)).GetComponent<SimpleTerrain>();
+		terrain.lod1Distance = 150f;
+		terrain.lod2Distance = 300f;
+		for (int lod = 0; lod < 3; lod++)
+			for (int i = 0; i < 36; i++)
+				SceneTable.Create("Chunks/LOD" + lod + "/Tile" + i, typeof(MeshRenderer)).transform.position = new Vector3(100f * i, 0f, 0f);
+		typeof(SimpleTerrain).GetMethod("GetChunks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(terrain, null);
+		TOD_Camera.cameraPos2D = Vector2.zero;
+		Engine.Step();
+		Assert.Empty(Engine.errors);
+		Assert.Equal(new[] { true, false, false }, Array.ConvertAll(terrain.chunks[0].renderers, r => r.enabled));
+		Assert.Equal(new[] { false, true, false }, Array.ConvertAll(terrain.chunks[2].renderers, r => r.enabled));
+		Assert.Equal(new[] { false, false, true }, Array.ConvertAll(terrain.chunks[5].renderers, r => r.enabled));
+	}
+
 	[Fact]
 	public void HelicopterControlDrivesTheControllerOnItsAxes() {
 		Start.Scene0();

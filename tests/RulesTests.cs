@@ -15,5 +15,6 @@ public class RulesTests
 		Assert.Equal(Species.type59, GameRegion.GetFreeUnit("CN"));
 		Assert.Equal(Species.m26pershing, GameRegion.GetFreeUnit("JP"));
 		Assert.Equal(Species.kpz3485m, GameRegion.GetFreeUnit("PL"));
+		Assert.Equal(Species.centurion, GameRegion.GetFreeUnit("GB"));
 	}
 }

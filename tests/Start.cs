@@ -32,7 +32,6 @@ public static class Start
 		ChatManager.Channels.Clear();
 		FriendManager.invitations.Clear();
 		NotificationManager.Reset();
-		NotificationManager.ranknotifications.Clear();
 		typeof(ClanManager).GetProperty("clan").SetValue(null, null);
 		OnlineClient.serverInstance = null;
 	}

@@ -368,7 +368,7 @@ public static class GameData
                 {
                     int length = Enum.GetValues(typeof(Species)).Length;
                     _SpeciesConformity = new Dictionary<string, Species>(length);
-                    for (int speciesInt = 1; speciesInt <= length; speciesInt++)
+                    for (int speciesInt = 1; speciesInt < length; speciesInt++)
                     {
                         _SpeciesConformity.Add(((Species)speciesInt).ToString(), (Species)speciesInt);
                     }

@@ -22,10 +22,8 @@ public class GameRegion {
         // The region default comes first, and the switch then overrides it for listed countries;
         // "JP" is ASIA (type59) but ends as m26pershing.
         Species FreeUnit = RegionFreeUnit[GetRegion(country)];
-        // Upper-cased here, but GetRegion compares case-sensitively, so "jp" reaches this switch
-        // with the NATO default.
         switch(country.ToUpper()) {
-        case "UK": FreeUnit = Species.centurion; break;
+        case "GB": FreeUnit = Species.centurion; break;
         case "IN": FreeUnit = Species.centurion; break;
         case "CA": FreeUnit = Species.centurion; break;
         case "AU": FreeUnit = Species.centurion; break;
@@ -51,6 +49,7 @@ public class GameRegion {
     public static Region GetRegion(string country) {
         // USSR is checked before ASIA; any code in neither list, listed elsewhere or not, maps to
         // NATO.
+        country = country.ToUpper();
         if (ussr.Any(country.Equals))
             return Region.USSR;
         if (asia.Any(country.Equals))

@@ -122,6 +122,7 @@ public class InputManager : MonoBehaviour {
 		foreach (var key in ButtonKeys)
 		{
 			ButtonsDown[key] = false;
+			ButtonsUp[key] = false;
 		}
 	}
 	/// <summary>

@@ -237,10 +237,10 @@ public class InventoryManager : MonoBehaviour
 
         var action = _operation.action as Action<Operation.Result>;
 
+        _operation = null;
+
         if (action != null)
             action(result);
-        
-        _operation = null;
     }
 
     static private Guid SetAction(object callback, Operation.Type type)
@@ -261,9 +261,11 @@ public class InventoryManager : MonoBehaviour
         if (_operation == null || _operation.guid != guid)
             yield break;
 
-        _operation.Timeout();
+        var operation = _operation;
 
         _operation = null;
+
+        operation.Timeout();
     }
 
     static private void Reset()

@@ -37,7 +37,7 @@ public class MeshDeformator: MonoBehaviour
 
         }
 
-        if (GUI.Button(new Rect(10, 10, 100, 50), "Deform"))
+        if (cube && GUI.Button(new Rect(10, 10, 100, 50), "Deform"))
         {
             var cs = tank.sharedMesh;
 

@@ -28,7 +28,7 @@ public class NightVision : PostProcessBase {
 
 	}
 	
-	void OnRenderImage (Texture source, RenderTexture destination) {
+	void OnRenderImage (RenderTexture source, RenderTexture destination) {
 		// Material values are set again on every frame, so changes made in the inspector take
 		// effect immediately.
 		material.SetFloat("_BrightenFactor", brightenFactor);

@@ -565,9 +565,9 @@ public class Player
         {
             players.Remove(player.online.networkPlayer.id);
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            Debug.Log("Remove Player Error: " + player.online.networkPlayer.id);
+            Debug.Log("Remove Player Error: " + e.Message);
         }
     }
 

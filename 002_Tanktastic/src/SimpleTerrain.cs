@@ -52,6 +52,8 @@ public class SimpleTerrain : MonoBehaviour
                           new LOD(0.5f, new MeshRenderer[1] { lod1 }),
                           new LOD(0.02f, new MeshRenderer[1] { lod2 }),
                       });
+
+            chunks[i] = new Chunk(new[] { lod0, lod1, lod2 }, new Vector2(lod0.bounds.center.x, lod0.bounds.center.z), t.collider as MeshCollider);
         } 
     }
 

@@ -92,6 +92,11 @@ public class WorldMap : MonoBehaviour
                 _bResizing = false;
             }
         }
+        else if (Input.touchCount < 2)
+        {
+            // A pinch cancelled or ended with a third finger down leaves no Ended with two touches.
+            _bResizing = false;
+        }
 
         if (Input.GetMouseButtonDown(0))
         {

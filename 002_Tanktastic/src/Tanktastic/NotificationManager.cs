@@ -36,6 +36,7 @@ namespace Tanktastic {
 		public static void Reset() {
 			notifications.Clear();
 			dailynotifications.Clear();
+			ranknotifications.Clear();
 		}
 		#endregion
 		#region RPCs
