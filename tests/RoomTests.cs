@@ -101,6 +101,14 @@ public class RoomTests
 		Assert.Equal("1[8]", row.transform.Find("Label - Players Count").GetComponent<UILabel>().text);
 		Assert.Equal(1, row.GetComponent<RoomItem>().serverInstance.numPlayers);
 		Assert.Equal(1, garage.GetComponent<ListOfRooms>().selectedServerInstance.numPlayers);
+		// With eleven rooms, scrolling one full row down recycles the top row once, for the eleventh room.
+		for (int i = 1; i <= 10; i++) {
+			RoomsManager.StartServer("R" + i, 1, 8, (byte)GameData.GameMap.City, true, "", 600, 50, garage.tankCEI, 1, true, "x", r => { });
+			Engine.Run(0.2f);
+		}
+		garage.GetComponent<ListOfRooms>().clippedPanel.localPosition = new Vector3(0, 207 + 74);
+		Engine.Run(0.2f);
+		Assert.Equal("R10", row.transform.Find("Label - Room Name").GetComponent<UILabel>().text);
 		Assert.Empty(Engine.errors);
 	}
 

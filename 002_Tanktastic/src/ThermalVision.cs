@@ -58,7 +58,7 @@ public class ThermalVision : PostProcessBase {
 		Instance = null;
 	}
 	
-	protected void OnRenderImage (Texture source, RenderTexture destination) {
+	protected void OnRenderImage (RenderTexture source, RenderTexture destination) {
 		material.SetTexture("_ThermalTex", thermalTex);
 
 		Graphics.Blit(source, destination, material);
