@@ -71,6 +71,34 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void WheelsSteerForwardBrakeWithoutDriveAndRegainGripUpright() {
+		Battle();
+		GameObject car = PrefabTable.Create(null, "Car", typeof(Rigidbody), typeof(ChassisAnimator), typeof(WheelChassisController));
+		WheelChassisController chassis = car.GetComponent<WheelChassisController>();
+		chassis.master = true;
+		chassis.leftPhysicalWheels = new[] { PrefabTable.Create(car, "Left", typeof(WheelCollider)).GetComponent<WheelCollider>() };
+		chassis.rightPhysicalWheels = new[] { PrefabTable.Create(car, "Right", typeof(WheelCollider)).GetComponent<WheelCollider>() };
+		chassis.leftPhysicalWheels[0].sidewaysFriction.stiffness = chassis.rightPhysicalWheels[0].sidewaysFriction.stiffness = 1f;
+		car = (GameObject)Object.Instantiate(car);
+		WheelCollider wheel = car.GetComponent<WheelChassisController>().rightPhysicalWheels[0];
+		Input.SetAxis("Horizontal", 1);
+		Engine.Step();
+		Assert.True(wheel.motorTorque > 0);
+		Input.SetAxis("Horizontal", 0);
+		Engine.Step();
+		Assert.Equal(0f, wheel.motorTorque);
+		Assert.True(wheel.brakeTorque > 0);
+		Input.SetAxis("Vertical", 1);
+		car.transform.rotation = Quaternion.Euler(0f, 0f, 40f);
+		Engine.Step();
+		Assert.Equal(0.1f, wheel.sidewaysFriction.stiffness);
+		car.transform.rotation = Quaternion.identity;
+		Engine.Step();
+		Assert.Equal(1f, wheel.sidewaysFriction.stiffness);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
 	public void TeamChoiceFollowsAutoBalanceAndRespawnPutsTheUnitAtItsTeamsSpawner() {
 		UnitGameLogic_owner unit = Battle("team deathmatch", true);
 		GameServer server = LobbyServer.Instance.rooms[0];

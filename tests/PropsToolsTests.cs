@@ -186,6 +186,11 @@ public class PropsToolsTests
 		Engine.Step();
 		HelicopterController controller = helicopter.GetComponent<HelicopterController>();
 		Assert.Equal(new[] { 0.25f, -0.5f, -1f, 0.75f }, new[] { controller.RollInput, controller.PitchInput, controller.YawInput, controller.ThrottleInput });
+		helicopter.GetComponent<HelicopterControl>().enabled = false;
+		Engine.Step();
+		Assert.Equal(-0.5f, controller.PitchInput);
+		Engine.Step();
+		Assert.Equal(0f, controller.PitchInput);
 	}
 
 	[Fact]

@@ -391,11 +391,11 @@ public class ChassisAnimator : MonoBehaviour
 
 	private void UpdateDust()
 	{
-		if (!particlesEnabled || dustTransform == null || !this.dirty)
+		if (!particlesEnabled || dustTransform == null)
 		{
 			return;
 		}
-		// Dust rate is averageRPM / 50, capped at 2.
+		// Dust rate is averageRPM / 50, capped at 2, and 0 off the terrain.
 		dust.emissionRate = Mathf.Clamp(grounded && this.dirty ? (averageRPM / 50) : 0, 0, 2);
 		dustTransform.position = transform.position;
 	}

@@ -51,10 +51,9 @@ public abstract class ChassisController : MonoBehaviour
         else
         {
             delta.Set(InputManager.GetAxis(Preferences.horizontalAxis), InputManager.GetAxis(Preferences.verticalAxis) * Preferences.InvertVertical);
-            // Input longer than 1 is scaled to unit length; only smaller nonzero input records
-            // activity.
+            // Input longer than 1 is scaled to unit length; any nonzero input records activity.
             if (delta.sqrMagnitude > 1f) delta.Normalize();
-            else if (delta.sqrMagnitude > 0f) Game.Instance.lastActivity = Time.time;
+            if (delta.sqrMagnitude > 0f) Game.Instance.lastActivity = Time.time;
         }
     }
 

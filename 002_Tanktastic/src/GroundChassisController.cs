@@ -171,7 +171,7 @@ public abstract class GroundChassisController : ChassisController
 		}
 		// When any wheel touches the ground, only the grounded wheels are averaged, so airborne
 		// wheels do not skew the reading.
-		float rpm = groundedWheels.Count == 0 ? rpmSum1 / w.Count : (0.5f + rpmSum2) / groundedWheels.Count;
+		float rpm = groundedWheels.Count == 0 ? rpmSum1 / w.Count : rpmSum2 / groundedWheels.Count;
 		return rpm;
 	}
 

@@ -21,6 +21,7 @@ public class HelicopterController : MonoBehaviour
 	public float PitchInput;
 	public float YawInput;
 	public float ThrottleInput;
+	private int moveFrame;
 	
 	public float MinAltitude = 20;
 	public float MaxAltitude = 60;
@@ -89,16 +90,21 @@ public class HelicopterController : MonoBehaviour
 		if (Mathf.Abs(RollInput) < 0.1)
 			rigidbody.AddTorque(-transform.forward * rollRecenterTorque * turningTorques.z * rollangle);
 
-		// Inputs last one physics step; Move must be called again before the next FixedUpdate.
-		RollInput = 0;
-		PitchInput = 0;
-		YawInput = 0;
-		ThrottleInput = 0;
+		// Callers set the inputs once a frame, so they hold through the physics steps of the next
+		// frame and are cleared only once a frame has passed without Move.
+		if (Time.frameCount > moveFrame + 1)
+		{
+			RollInput = 0;
+			PitchInput = 0;
+			YawInput = 0;
+			ThrottleInput = 0;
+		}
 	}
 
 
 	public void Move(float ri, float pi, float yi, float ti)
 	{
+		moveFrame = Time.frameCount;
 		RollInput = Mathf.Clamp(ri, -1, 1);
 		PitchInput = Mathf.Clamp(pi, -1, 1);
 		YawInput = Mathf.Clamp(yi, -1, 1);

@@ -19,6 +19,7 @@ public class WheelChassisController : GroundChassisController
 
     private float deltay_brake = 0.35f;
     public float tmp = 1;
+    private float leftStiffness, rightStiffness;
 	
 	#endregion
 
@@ -39,6 +40,8 @@ public class WheelChassisController : GroundChassisController
 		base.Start();
 		if(!master)
 			return;
+        leftStiffness = leftPhysicalWheels[0].sidewaysFriction.stiffness;
+        rightStiffness = rightPhysicalWheels[0].sidewaysFriction.stiffness;
 	}
 	
 	protected override void Update()
@@ -91,10 +94,16 @@ public class WheelChassisController : GroundChassisController
         {
             // Если нажат тормоз или не нажата педаль газа
             foreach (WheelCollider wheelCollider in leftPhysicalWheels)
+            {
+                wheelCollider.motorTorque = 0;
                 wheelCollider.brakeTorque = brakeMove * 4;
+            }
 
             foreach (WheelCollider wheelCollider in rightPhysicalWheels)
+            {
+                wheelCollider.motorTorque = 0;
                 wheelCollider.brakeTorque = brakeMove * 4;
+            }
         }
         else
         {
@@ -108,7 +117,7 @@ public class WheelChassisController : GroundChassisController
             }
             else if (a < 0.5f && b > 0.5f)
                 {
-                    if (accel > 0)
+                    if (accel >= 0)
                         accel = b;
                     else
                         accel = -1f * b;
@@ -127,10 +136,13 @@ public class WheelChassisController : GroundChassisController
                 {
                     wheelCollider.motorTorque = accel * forwardTorque * nMotorTorque - xAngle * angleParam;
                 }
-                // When rolled more than 26°, grip drops to 0.1, the same as on tracks.
+                // When rolled more than 26°, grip drops to 0.1, the same as on tracks, and comes
+                // back to the wheel's own grip once upright.
                 if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > 26
                 ||transform.eulerAngles.z > 180 && transform.eulerAngles.z < 334)
                     sf.stiffness = 0.1f;
+                else
+                    sf.stiffness = leftStiffness;
                 wheelCollider.sidewaysFriction = sf;
                 // Input against the current wheel spin applies the braking torque over the zero
                 // set above.
@@ -155,6 +167,8 @@ public class WheelChassisController : GroundChassisController
                 if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > 26
                 || transform.eulerAngles.z > 180 && transform.eulerAngles.z < 334)
                     sf.stiffness = 0.1f;
+                else
+                    sf.stiffness = rightStiffness;
                 wheelCollider.sidewaysFriction = sf;
                 if ((wheelCollider.rpm > 0 && accel < -0.3) || (wheelCollider.rpm < 0 && accel > 0.3))
                 {
