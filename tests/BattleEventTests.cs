@@ -160,8 +160,20 @@ public class BattleEventTests
 		float front = b.server.Damage(b.other, b.me, false, new Vector3(0, 1, 3), 0, UpgradesInfo.GetAmmoTypeByName(WeaponController.AmmoName.ShellAP01), 3);
 		float rear = b.server.Damage(b.other, b.me, false, new Vector3(0, 1, -3), 0, UpgradesInfo.GetAmmoTypeByName(WeaponController.AmmoName.ShellAP01), -3);
 		Assert.True(0 < front && front < rear);
+		// A front armour upgrade takes from the damage of a front hit.
+		WithEffect(b.me.unit.species, UpgradesInfo.EffectType.DefenceFront, () => Assert.True(b.server.Damage(b.other, b.me, false, new Vector3(0, 1, 3), 0, UpgradesInfo.GetAmmoTypeByName(WeaponController.AmmoName.ShellAP01), 3) < front));
 		Engine.Run(1);
 		Assert.Equal(b.unit.totalHealth, b.unit.health);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void ARemoteShotLaunchesWithTheLastByteOfItsStream() {
+		Battle b = new Battle("deathmatch");
+		b.Send(RPCs.Shoot, RPCMode.Others, (byte)0, new Vector3(0, 2, 0), Quaternion.identity, new Vector3(0, 2, 100), Vector3.up, (byte)Ammo.Hit.Ground, -1, false, (byte)WeaponController.AmmoName.ShellAP01, (byte)0x5A);
+		Engine.Step();
+		Shell shell = Object.FindObjectOfType<Shell>();
+		Assert.Equal((byte)0x5A, typeof(Ammo).GetField("random", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shell));
 		Assert.Empty(Engine.errors);
 	}
 

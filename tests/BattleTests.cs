@@ -129,9 +129,18 @@ public class BattleTests
 		List<string> got = new List<string>();
 		RoomTests.Join(LobbyServer.Instance.rooms[0], RoomTests.Account("other"), 100, got);
 
+		Input.SetAxis("Right Horizontal", 1);
+		Engine.Run(2);
+		Input.SetAxis("Right Horizontal", 0);
+		Engine.Run(3);
 		Input.Press((KeyCode)Preferences.smoke);
 		Engine.Step();
 		Assert.Contains("R:ShootSmoke", got);
+		// The smoke lands ahead of the turret, turned away from the hull.
+		Engine.Run(0.1f);
+		Vector3 smoke = Object.FindObjectsOfType<Transform>().Single(t => t.name == "Smoke").position - unit.turret.position;
+		Assert.True(Vector3.Angle(new Vector3(smoke.x, 0, smoke.z), new Vector3(unit.turret.forward.x, 0, unit.turret.forward.z)) < 2);
+		Assert.True(smoke.magnitude > 1);
 		WeaponController.AmmoName ammo = unit.PrimaryWeapon.ammo;
 		Input.Press((KeyCode)Preferences.changeWeapon);
 		Engine.Step();

@@ -209,9 +209,8 @@ public abstract class Ammo : MonoBehaviour {
     }
 
     private static int RaycastHitComparator(RaycastHit foo, RaycastHit bar) {
-        // Sorts descending by distance; it never returns 0, so equal distances are ordered
-        // arbitrarily.
-        return foo.distance > bar.distance ? -1 : 1;
+        // Sorts descending by distance.
+        return bar.distance.CompareTo(foo.distance);
     }
 
     public delegate void OnFire (Vector3 endPosition, Vector3 endNormal, Ammo.Hit hit, Transform target);

@@ -61,6 +61,7 @@ public class ServiceMessageClient : MonoBehaviour {
 	private void RemoveMessage(MessageTypes id) {
 		_dmessageItems.Remove((byte)id);
 		StopCoroutine("RemoveMessage" + id.ToString());
+		ShowMessages();
 	}
 
 	private IEnumerator RemoveMessageTakeoverTarget(MessageTypes id) {

@@ -1038,7 +1038,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
 
     public float ShootSmoke()
     {
-        Vector3 direction = turret.TransformDirection(Quaternion.Euler(-30, 0, 0) * turret.localRotation * Vector3.forward);
+        Vector3 direction = turret.TransformDirection(Quaternion.Euler(-30, 0, 0) * Vector3.forward);
         Vector3 initalPoint = turret.position;
 
         RaycastHit hit;

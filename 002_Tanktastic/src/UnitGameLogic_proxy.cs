@@ -212,7 +212,7 @@ public class UnitGameLogic_proxy : UnitGameLogic
         byte weaponLevel = 0;
         try
         {
-            stream.ReadByte();
+            weaponLevel = stream.ReadByte();
         }
         catch (System.Exception) { }
 

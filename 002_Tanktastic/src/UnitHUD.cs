@@ -1372,9 +1372,8 @@ public class UnitHUD : MonoBehaviour
 					if (Physics.Raycast(_weaponController.transform.position, (_weaponController.transform.rotation) * Vector3.forward, out aimingHit, 400, Preferences.raycastMaskWithoutLocalBonusWallsIR)) {
 						artilleryHitPoint.Set(aimingHit.point.x, aimingHit.point.z);
 					} else {
-						// A miss uses this object's own transform, not the gun's, to find the 400
-						// m fallback point.
-						var ray = new Ray(transform.position, (transform.rotation) * Vector3.forward);
+						// A miss takes the point 400 m down the barrel.
+						var ray = new Ray(_weaponController.transform.position, (_weaponController.transform.rotation) * Vector3.forward);
 						var outofrangepoint = ray.GetPoint(400);
 						artilleryHitPoint.Set(outofrangepoint.x, outofrangepoint.z);
 					}

@@ -972,8 +972,8 @@ public class UpgradesInfo : ScriptableObject
         {
             float forwardPartitioning = (hitPointLocalZ/0.6f - backEdge)/(forwardEdge - backEdge);
 
-            float forwardEfficiency = 1 - forwardPartitioning;
-            float backEfficiency = forwardPartitioning;
+            float forwardEfficiency = forwardPartitioning;
+            float backEfficiency = 1 - forwardPartitioning;
 
             // Each weight is clamped to 0..1, so hits outside the edges get the full front or back
             // bonus rather than an extrapolated one.
