@@ -1,4 +1,4 @@
-// The game's own tag component (missing from the first commit): holds the clan id on a clan-list row's "Background".
+// Tag component: holds the clan id on a clan-list row's "Background".
 using MongoDB.Bson;
 using UnityEngine;
 

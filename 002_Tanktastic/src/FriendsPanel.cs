@@ -1,4 +1,4 @@
-// The game's own friends screen (missing from the first commit): lists FriendManager's invitations and friends with their online state.
+// Friends screen: lists FriendManager's invitations and friends with their online state.
 using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson;

@@ -1,4 +1,4 @@
-// The game's own loading screen (missing from the first commit): Close covers the screen, Open uncovers it, each then calls back.
+// Loading screen: Close covers the screen, Open uncovers it, each then calls back.
 using System;
 using System.Collections;
 using UnityEngine;

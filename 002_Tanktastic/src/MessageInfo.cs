@@ -1,4 +1,4 @@
-// The game's own message box component on "Scripts" (missing from the first commit): timed info/error/warning messages and the "please wait" block.
+// Message box component on "Scripts": timed info/error/warning messages and the "please wait" block.
 using UnityEngine;
 
 public class MessageInfo : MonoBehaviour

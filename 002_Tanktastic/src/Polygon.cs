@@ -1,4 +1,4 @@
-// The game's own world-map region shape (missing from the first commit): a flat region mesh in the XY plane, hit-tested and coloured.
+// World-map region shape: a flat region mesh in the XY plane, hit-tested and coloured.
 using UnityEngine;
 
 public class Polygon

@@ -1,4 +1,4 @@
-// The game's own settings class (missing from the first commit): player settings kept in PlayerPrefs, plus fixed game constants.
+// Settings class: player settings kept in PlayerPrefs, plus fixed game constants.
 using UnityEngine;
 
 public static class Preferences

@@ -1,4 +1,4 @@
-// The game's own vehicle catalogue entry (missing from the first commit): the asset Resources/UnitDatabase/<species> with a unit's prices and parameters.
+// Vehicle catalogue entry: the asset Resources/UnitDatabase/<species> with a unit's prices and parameters.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The game's own helper class (missing from the first commit): input validation, rounding, and the object pools behind Spawn/Despawn.
+// Helper class: input validation, rounding, and the object pools behind Spawn/Despawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The game's own world-map asset (missing from the first commit): Resources/World, the static data of the 24 regions by index.
+// World-map asset: Resources/World, the static data of the 24 regions by index.
 using System.Collections.Generic;
 using UnityEngine;
 

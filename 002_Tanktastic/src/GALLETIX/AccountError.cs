@@ -1,4 +1,4 @@
-// The game's own account error codes (missing from the first commit): why a login or registration failed.
+// Account error codes: why a login or registration failed.
 namespace GALLETIX {
 	public enum AccountError : byte {
 		Unknown,

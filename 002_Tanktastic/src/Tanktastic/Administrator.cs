@@ -1,4 +1,4 @@
-// The game's own staff record (missing from the first commit): an account with chat and room powers, sent by the lobby.
+// Staff record: an account with chat and room powers, sent by the lobby.
 using MongoDB.Bson;
 using uLink;
 

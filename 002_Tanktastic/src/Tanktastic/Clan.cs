@@ -1,4 +1,4 @@
-// The game's own clan record (missing from the first commit): a clan with its leader, members, applicants, treasury and ratings.
+// Clan record: a clan with its leader, members, applicants, treasury and ratings.
 using System;
 using System.Collections.Generic;
 using MongoDB.Bson;

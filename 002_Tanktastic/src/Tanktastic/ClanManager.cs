@@ -1,4 +1,4 @@
-// The game's own clan manager (missing from the first commit): the client side of the lobby's clan requests, after AccountManager.
+// Clan manager: the client side of the lobby's clan requests, after AccountManager.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The game's own shop manager (missing from the first commit): in-app purchases and the share bonus, asked of the lobby, which asks the store's billing.
+// Shop manager: in-app purchases and the share bonus, asked of the lobby, which asks the store's billing.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The game's own friend request (missing from the first commit): one player asking another to be friends.
+// Friend request: one player asking another to be friends.
 using System;
 using MongoDB.Bson;
 using uLink;

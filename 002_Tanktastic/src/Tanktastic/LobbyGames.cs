@@ -1,4 +1,4 @@
-// The game's own team numbers (missing from the first commit): a player's team is a byte, 0 while in none.
+// Team numbers: a player's team is a byte, 0 while in none.
 namespace Tanktastic.LobbyGames {
 	public static class GameTeam {
 		public const byte None = 0;

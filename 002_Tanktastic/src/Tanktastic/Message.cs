@@ -1,4 +1,4 @@
-// The game's own chat message (missing from the first commit): what ChatManager sends and the lobby passes on.
+// Chat message: what ChatManager sends and the lobby passes on.
 using System;
 using MongoDB.Bson;
 using uLink;

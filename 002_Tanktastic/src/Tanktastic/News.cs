@@ -1,4 +1,4 @@
-// The game's own news item (missing from the first commit): one entry of the news list shown on the login screen.
+// News item: one entry of the news list shown on the login screen.
 using System;
 using uLink;
 

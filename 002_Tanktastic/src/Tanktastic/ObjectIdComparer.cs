@@ -1,4 +1,4 @@
-// The game's own id comparer (missing from the first commit): ObjectId keys for dictionaries, the counterpart of GuidComparer.
+// Id comparer: ObjectId keys for dictionaries, the counterpart of GuidComparer.
 using System.Collections.Generic;
 using MongoDB.Bson;
 

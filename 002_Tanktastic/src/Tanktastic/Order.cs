@@ -1,4 +1,4 @@
-// The game's own shop order (missing from the first commit): one in-app purchase, sent by CommerceManager to the lobby.
+// Shop order: one in-app purchase, sent by CommerceManager to the lobby.
 using System;
 using MongoDB.Bson;
 using uLink;

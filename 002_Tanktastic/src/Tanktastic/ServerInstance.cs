@@ -1,4 +1,4 @@
-// The game's own room record (missing from the first commit): a game server as the lobby's registry lists it, read from its ServerInfo data.
+// Room record: a game server as the lobby's registry lists it, read from its ServerInfo data.
 using MongoDB.Bson;
 using uLink;
 using static GameData;

@@ -1,4 +1,4 @@
-// The game's own list orders (missing from the first commit): how the lobby sorts clans and players it returns.
+// List orders: how the lobby sorts clans and players it returns.
 namespace Tanktastic {
 	public enum Sort : byte {
 		Date,

@@ -1,4 +1,4 @@
-// The game's own owned-vehicle record (missing from the first commit): a player's unit with its camouflages and modifications.
+// Owned-vehicle record: a player's unit with its camouflages and modifications.
 using System.Collections.Generic;
 using MongoDB.Bson;
 using uLink;
