@@ -23,9 +23,9 @@ public class MeshDeformator: MonoBehaviour
     {
         if (GUI.Button(new Rect(10, 70, 100, 50), "Find Poses"))
         {
-            var cs = tank.sharedMesh;
+            var tankMesh = tank.sharedMesh;
 
-            var poses = cs.bindposes.ToList();
+            var poses = tankMesh.bindposes.ToList();
 
             foreach (var pose in poses)
             {
@@ -39,30 +39,30 @@ public class MeshDeformator: MonoBehaviour
 
         if (cube && GUI.Button(new Rect(10, 10, 100, 50), "Deform"))
         {
-            var cs = tank.sharedMesh;
+            var tankMesh = tank.sharedMesh;
 
-            var boneWeights = cs.boneWeights.ToList();
+            var boneWeights = tankMesh.boneWeights.ToList();
 
-            var verts = cs.vertices.ToList();
+            var verts = tankMesh.vertices.ToList();
 
-            var uv = cs.uv.ToList();
-            var uv1 = cs.uv1.ToList();
-            var uv2 = cs.uv2.ToList();
+            var uv = tankMesh.uv.ToList();
+            var uv1 = tankMesh.uv1.ToList();
+            var uv2 = tankMesh.uv2.ToList();
 
-            var tris = cs.triangles.ToList();
+            var tris = tankMesh.triangles.ToList();
 
-            var csp = cube.mesh;
+            var cubeMesh = cube.mesh;
 
 
-            var boneWeightsP = csp.boneWeights.ToList();
+            var boneWeightsP = cubeMesh.boneWeights.ToList();
 
-            var vertsP = csp.vertices.ToList();
+            var vertsP = cubeMesh.vertices.ToList();
 
-            var uvP = csp.uv.ToList();
-            var uv1P = csp.uv1.ToList();
-            var uv2P = csp.uv2.ToList();
+            var uvP = cubeMesh.uv.ToList();
+            var uv1P = cubeMesh.uv1.ToList();
+            var uv2P = cubeMesh.uv2.ToList();
 
-            var trisP = csp.triangles.ToList();
+            var trisP = cubeMesh.triangles.ToList();
 
             // Offset before the vertices are appended, so cube index 0 points at the first
             // appended vertex; with 500 tank vertices it becomes 500.
@@ -81,16 +81,16 @@ public class MeshDeformator: MonoBehaviour
 
             // Vertices are assigned first so the appended triangle indices and bone weights match
             // the new vertex count.
-            cs.vertices = verts.ToArray();
-            cs.boneWeights = boneWeights.ToArray();
-            cs.triangles = tris.ToArray();
+            tankMesh.vertices = verts.ToArray();
+            tankMesh.boneWeights = boneWeights.ToArray();
+            tankMesh.triangles = tris.ToArray();
 
 
-            cs.uv = uv.ToArray();
-            cs.uv1 = uv1.ToArray();
-            cs.uv2 = uv2.ToArray();
+            tankMesh.uv = uv.ToArray();
+            tankMesh.uv1 = uv1.ToArray();
+            tankMesh.uv2 = uv2.ToArray();
 
-            tank.sharedMesh = cs;
+            tank.sharedMesh = tankMesh;
 
             Destroy(cube.gameObject);
         }
