@@ -57,7 +57,7 @@ public class Minimap : MonoBehaviour
     private readonly Dictionary<int, Mark> _marks = new Dictionary<int, Mark>(16);
     private readonly List<int> _unusedMarksIndexes = new List<int>();
 
-    private float _k = 1.2f;
+    private float _markSize = 1.2f;
 
     /// <summary>
     /// A second Minimap destroys its own GameObject and keeps the first as Instance.
@@ -87,7 +87,7 @@ public class Minimap : MonoBehaviour
 
         // Mark size shrinks linearly as the divider grows: a divider of 10 gives 1.2, 20 gives
         // 0.8, and 30 or more gives 0.4.
-        _k = Mathf.Clamp((30 - _ownDivider)*0.040000003f + 0.4f, 0.4f, 1.2f);
+        _markSize = Mathf.Clamp((30 - _ownDivider)*0.040000003f + 0.4f, 0.4f, 1.2f);
 
         InvokeRepeating("ClearUnusedMarks", 2, 2);
     }
@@ -109,26 +109,26 @@ public class Minimap : MonoBehaviour
         int i = 0;
         foreach (Mark mark in _marks.Values)
         {
-            Vector3 point3 = Vector3.zero;
-            Vector3 n = Vector3.zero, n2 = Vector3.zero;
+            Vector3 center = Vector3.zero;
+            Vector3 forward = Vector3.zero, side = Vector3.zero;
             // Hidden marks keep their slot as a zero-size quad at the origin so vertex indices
             // stay aligned with the arrays.
             if (mark.visible)
             {
-                point3 = new Vector3(mark.position.x/_marksDivider, 0.2f, mark.position.z/_marksDivider);
-                n = (Quaternion.Euler(0, mark.rotation, 0))*Vector3.forward/4f;
-                n2 = Vector3.Cross(n, Vector3.up);
+                center = new Vector3(mark.position.x/_marksDivider, 0.2f, mark.position.z/_marksDivider);
+                forward = (Quaternion.Euler(0, mark.rotation, 0))*Vector3.forward/4f;
+                side = Vector3.Cross(forward, Vector3.up);
             }
             int j = 4 * i;
             int k = 6 * i;
 
             // The full map always uses the largest mark size, ignoring the zoom-based factor.
-            float k1 = Game.Instance.fullMapPanel.activeSelf ? 1.2f : _k;
+            float markSize = Game.Instance.fullMapPanel.activeSelf ? 1.2f : _markSize;
 
-            verts[j] = point3 + (n - n2)*k1;
-            verts[j + 1] = point3 + (n + n2)*k1;
-            verts[j + 2] = point3 + (-n + n2)*k1;
-            verts[j + 3] = point3 + (-n - n2)*k1;
+            verts[j] = center + (forward - side)*markSize;
+            verts[j + 1] = center + (forward + side)*markSize;
+            verts[j + 2] = center + (-forward + side)*markSize;
+            verts[j + 3] = center + (-forward - side)*markSize;
             uv[j] = new Vector2(0, 1);
             uv[j + 1] = new Vector2(1, 1);
             uv[j + 2] = new Vector2(1, 0);
