@@ -201,8 +201,8 @@ public class OnlineGame : UnityEngine.MonoBehaviour
             // This switch does not re-enable the team-balance and aviation toggles for team modes;
             // OnTypeGameChanged is what turns them back on.
             case "deathmatch":
-                ((Component)chkAutoTeamBalance).gameObject.SetActive(false);
-                ((Component)chkAviation).gameObject.SetActive(false);
+                chkAutoTeamBalance.gameObject.SetActive(false);
+                chkAviation.gameObject.SetActive(false);
                 lblRoundGoal.text = GameData.GoalsDM[curIndexOfGoal];
                 break;
             case "team deathmatch":
@@ -225,22 +225,22 @@ public class OnlineGame : UnityEngine.MonoBehaviour
         switch (lstTypes.value)
         {
             case "deathmatch":
-                ((Component)chkAutoTeamBalance).gameObject.SetActive(false);
-                ((Component)chkAviation).gameObject.SetActive(false);
+                chkAutoTeamBalance.gameObject.SetActive(false);
+                chkAviation.gameObject.SetActive(false);
                 imgRoundGoal.spriteName = "frags";
                 lblRoundGoal.text = GameData.GoalsDM[2];
                 curIndexOfGoal = 2;
                 break;
             case "team deathmatch":
-                ((Component)chkAutoTeamBalance).gameObject.SetActive(true);
-                ((Component)chkAviation).gameObject.SetActive(true);
+                chkAutoTeamBalance.gameObject.SetActive(true);
+                chkAviation.gameObject.SetActive(true);
                 imgRoundGoal.spriteName = "frags";
                 lblRoundGoal.text = GameData.GoalsTDM[2];
                 curIndexOfGoal = 2;
                 break;
             case "capture the flag":
-                ((Component)chkAutoTeamBalance).gameObject.SetActive(true);
-                ((Component)chkAviation).gameObject.SetActive(true);
+                chkAutoTeamBalance.gameObject.SetActive(true);
+                chkAviation.gameObject.SetActive(true);
                 imgRoundGoal.spriteName = "type_flags";
                 lblRoundGoal.text = GameData.GoalsCTF[2];
                 curIndexOfGoal = 2;
