@@ -122,10 +122,8 @@ public class OnlineGame : UnityEngine.MonoBehaviour
     {
         lstTimeOfDay.items.Clear();
 
-        List<string> times = GameData.TimeOfDay;
-
         byte i = 0;
-        foreach (string key in times)
+        foreach (string key in GameData.TimeOfDay)
         {
             lstTimeOfDay.items.Add(Localization.Get(key));
             // Keyed by the localized text, because that is the value the popup reports back.
@@ -343,8 +341,7 @@ public class OnlineGame : UnityEngine.MonoBehaviour
 
         lstMaps.items.Clear();
 
-        string key = type + players;
-        List<string> maps = GameData.MapsList[key];
+        List<string> maps = GameData.MapsList[type + players];
         foreach (var val in maps)
         {
             lstMaps.items.Add(val);
