@@ -337,7 +337,7 @@ public class OnlineGame : UnityEngine.MonoBehaviour
     void ReplaceMapsList(string type, string players)
     {
         string curMap = lstMaps.value;
-        bool statusReplaced = false;
+        bool curMapListed = false;
 
         lstMaps.items.Clear();
 
@@ -346,12 +346,12 @@ public class OnlineGame : UnityEngine.MonoBehaviour
         {
             lstMaps.items.Add(val);
             if (val.Equals(curMap))
-                statusReplaced = true;
+                curMapListed = true;
         }
 
         // The current map stays selected when the new list still has it; otherwise the first map
         // is picked.
-        if (statusReplaced)
+        if (curMapListed)
         {
             lstMaps.value = curMap;
         }
