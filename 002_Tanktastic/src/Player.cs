@@ -452,7 +452,7 @@ public class Player
         private static Color? _EnemyTeamColor;
         private static Color? _ShowHealingColor;
         private static Color? _ShowDamageColor;
-        private static Color? _ShowScoreColor;
+        private static Color? _ShowExpColor;
 
         public static Color SelfColor
         {
@@ -481,7 +481,7 @@ public class Player
 
         public static Color ShowExpColor
         {
-            get { return (Color)(_ShowScoreColor ?? (_ShowScoreColor = ColorFromHex(ShowExp))); }
+            get { return (Color)(_ShowExpColor ?? (_ShowExpColor = ColorFromHex(ShowExp))); }
         }
 
         /// <summary>
