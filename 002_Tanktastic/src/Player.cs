@@ -504,14 +504,14 @@ public class Player
     /// </summary>
     private static readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
 
-    public static bool Contains(int i)
+    public static bool Contains(int id)
     {
-        return players.ContainsKey(i);
+        return players.ContainsKey(id);
     }
 
-    public static Player Get(int i)
+    public static Player Get(int id)
     {
-        return players.ContainsKey(i) ? players[i] : null;
+        return players.ContainsKey(id) ? players[id] : null;
     }
 
     /// <summary>
@@ -549,10 +549,10 @@ public class Player
         return players.Count;
     }
 
-    public static void Remove(int i)
+    public static void Remove(int id)
     {
-        if (players.ContainsKey(i))
-            players.Remove(i);
+        if (players.ContainsKey(id))
+            players.Remove(id);
     }
 
     /// <summary>
