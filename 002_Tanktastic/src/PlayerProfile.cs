@@ -77,7 +77,7 @@ public class PlayerProfile : UnityEngine.MonoBehaviour
 
         // At the top rank there is no next threshold, so the bar is shown full; this also keeps
         // ranks[rank + 1] from going past the end of the array.
-        if ((int)AccountManager.loggedInAccount.rank >= Player.ranks.Length - 1)
+        if (AccountManager.loggedInAccount.rank >= Player.ranks.Length - 1)
         {  
             slrUserScore.value = 1.0f;
         }
@@ -85,7 +85,7 @@ public class PlayerProfile : UnityEngine.MonoBehaviour
         {
             // Progress within the current rank. For example, with thresholds of 1000 and 3000 and
             // 2000 experience, the bar sits at (2000-1000)/(3000-1000) = 0.5.
-            slrUserScore.value = ((float)AccountManager.loggedInAccount.experience - (float)Player.ranks[(int)AccountManager.loggedInAccount.rank]) / ((float)Player.ranks[AccountManager.loggedInAccount.rank + 1] - (float)Player.ranks[(int)AccountManager.loggedInAccount.rank]);
+            slrUserScore.value = ((float)AccountManager.loggedInAccount.experience - (float)Player.ranks[AccountManager.loggedInAccount.rank]) / ((float)Player.ranks[AccountManager.loggedInAccount.rank + 1] - (float)Player.ranks[AccountManager.loggedInAccount.rank]);
             lblPlayerScore.text += "/" + Player.ranks[AccountManager.loggedInAccount.rank + 1];
         }
 
