@@ -217,9 +217,9 @@ public class PlayersStatistics : MonoBehaviour {
 	string _selectedPlayerName = string.Empty;
 
 	public void OnPlayersClick() {
-		Transform go = UICamera.selectedObject.transform;
-		int height = go.Find("Image - Background").GetComponent<UISprite>().height;
-		string usernameItem = go.Find("Label - Nickname").GetComponent<UILabel>().text;
+		Transform row = UICamera.selectedObject.transform;
+		int height = row.Find("Image - Background").GetComponent<UISprite>().height;
+		string usernameItem = row.Find("Label - Nickname").GetComponent<UILabel>().text;
 		if(usernameItem.Length <= 0)
 			return;
 
@@ -254,7 +254,7 @@ public class PlayersStatistics : MonoBehaviour {
 		if(_adminType == Administrator.Type.None) {
 			// The menu is placed at the clicked row, then moved down by half the row height in
 			// local space.
-			contexMenuPlayer.transform.position = new Vector3(go.position.x, go.position.y, go.position.z);
+			contexMenuPlayer.transform.position = new Vector3(row.position.x, row.position.y, row.position.z);
 			contexMenuPlayer.transform.localPosition = new Vector3(contexMenuPlayer.transform.localPosition.x, contexMenuPlayer.transform.localPosition.y - height / 2, contexMenuPlayer.transform.localPosition.z);
 			contexMenuPlayer.SetActive(true);
 		} else {
