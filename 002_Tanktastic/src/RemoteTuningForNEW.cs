@@ -17,7 +17,7 @@ public class RemoteTuningForNew : MonoBehaviour {
 	private Rigidbody rbody;
 	private JointSpring js_left;
 	private JointSpring js_right;
-	float secondaRyrecoilingForce;
+	float secondaryRecoilingForce;
 
 	private string urlSet = "https://script.google.com/macros/s/NEW_SET_SCRIPT_ID/exec";
 	private string urlGet = "https://script.google.com/macros/s/NEW_GET_SCRIPT_ID/exec";
@@ -63,9 +63,9 @@ public class RemoteTuningForNew : MonoBehaviour {
 				// Set before the query is built, so an exception further on still stops any retry.
 				i++;
 				if( Player.GetLocal ().online.unitGameLogic.unitData.hasSecondaryWeapon){
-					secondaRyrecoilingForce = Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
+					secondaryRecoilingForce = Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
 				}
-				Debug.Log("PrimaryWeapon: "+Player.GetLocal ().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce+" SecondaryWeapon: "+secondaRyrecoilingForce);
+				Debug.Log("PrimaryWeapon: "+Player.GetLocal ().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce+" SecondaryWeapon: "+secondaryRecoilingForce);
 				string p = 
 					"p1=" + rbody.mass.ToString()
 						+"&p2=" + _controller.maxBrakeTorque.ToString()
@@ -96,7 +96,7 @@ public class RemoteTuningForNew : MonoBehaviour {
 						+ "&p22y=" + _controller.leftPhysicalWheels[2].suspensionDistance.ToString()
 						+ "&p22z=" + _controller.leftPhysicalWheels[3].suspensionDistance.ToString()
 						+ "&p23=" + Player.GetLocal ().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce.ToString()
-						+ "&p24=" + secondaRyrecoilingForce.ToString();
+						+ "&p24=" + secondaryRecoilingForce.ToString();
 				// Every dot becomes a comma, so decimals go out with a comma separator, for
 				// example 1.5 is sent as 1,5.
 				p = p.Replace('.',',');
@@ -142,10 +142,10 @@ public class RemoteTuningForNew : MonoBehaviour {
 		// Derived from the values just applied; for example forwardTorque 100, minForwardTorque 40
 		// and maxXAngle 30 give 2. A maxXAngle of 0 gives infinity or NaN.
 		_controller.angleParam = (_controller.forwardTorque - _controller.minForwardTorque) / _controller.maxXAngle;
-		secondaRyrecoilingForce = float.Parse (arr [30]);
+		secondaryRecoilingForce = float.Parse (arr [30]);
 		// A zero or negative value leaves the secondary weapon's recoil unchanged.
-		if (secondaRyrecoilingForce > 0 && Player.GetLocal ().online.unitGameLogic.unitData.hasSecondaryWeapon) {
-			Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce = secondaRyrecoilingForce;
+		if (secondaryRecoilingForce > 0 && Player.GetLocal ().online.unitGameLogic.unitData.hasSecondaryWeapon) {
+			Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce = secondaryRecoilingForce;
 		}
 
 		for(int j=0; j<4; j++){

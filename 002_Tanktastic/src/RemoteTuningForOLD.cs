@@ -18,7 +18,7 @@ public class RemoteTuningForOld : MonoBehaviour {
 	private Rigidbody rbody;
 	private JointSpring js_left;
 	private JointSpring js_right;
-	private float secondaRyrecoilingForce;
+	private float secondaryRecoilingForce;
 	private int sendArgCounter;
 	private float lastGetTime;
 
@@ -72,7 +72,7 @@ public class RemoteTuningForOld : MonoBehaviour {
 				sendState = SendState.Sending;
 
 				if(Player.GetLocal().online.unitGameLogic.unitData.hasSecondaryWeapon)
-					secondaRyrecoilingForce = Player.GetLocal().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
+					secondaryRecoilingForce = Player.GetLocal().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
 
 				string p =
 					Next("Mass")            + rbody.mass.ToString()
@@ -104,7 +104,7 @@ public class RemoteTuningForOld : MonoBehaviour {
 					+ Next("Suspension Distance", "y") + _controller.leftPhysicalWheels[2].suspensionDistance.ToString()
 					+ Next("Suspension Distance", "z") + _controller.leftPhysicalWheels[3].suspensionDistance.ToString()
 					+ Next("Primary Recoiling Force") + Player.GetLocal().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce.ToString()
-					+ Next("Secondary Recoiling Force") + secondaRyrecoilingForce.ToString();
+					+ Next("Secondary Recoiling Force") + secondaryRecoilingForce.ToString();
 				// Only spaces are escaped. The names contain no other characters that need
 				// escaping, and numbers keep the current culture's decimal mark.
 				p = p.Replace(" ", "%20");
@@ -161,10 +161,10 @@ public class RemoteTuningForOld : MonoBehaviour {
 		// Worked example: forwardTorque 100, minForwardTorque 40 and maxXAngle 30 give 2; a
 		// maxXAngle of 0 gives infinity or NaN.
 		_controller.angleParam = (_controller.forwardTorque - _controller.minForwardTorque) / _controller.maxXAngle;
-		secondaRyrecoilingForce = float.Parse (arr[29]);
+		secondaryRecoilingForce = float.Parse (arr[29]);
 
 		if (Player.GetLocal().online.unitGameLogic.unitData.hasSecondaryWeapon) {
-			Player.GetLocal().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce = secondaRyrecoilingForce;
+			Player.GetLocal().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce = secondaryRecoilingForce;
 		}
 
 		for(int j=0; j<4; j++){
