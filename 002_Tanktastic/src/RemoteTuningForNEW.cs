@@ -10,7 +10,7 @@ public class RemoteTuningForNew : MonoBehaviour {
 	/// Stays 0 until the first send has been built; it gates both the send in Update and the
 	/// applying of responses in WaitForRequest.
 	/// </summary>
-	int i = 0;
+	int sendCount = 0;
 	string[] arr;
 	private GroundChassisController _controller;
 	private ChassisAnimator chassis;
@@ -42,9 +42,9 @@ public class RemoteTuningForNew : MonoBehaviour {
 			// index.
 			arr = www.text.Split (',');
 
-			// The reply to the first send is also parsed here, because i is already 1 by then, so
+			// The reply to the first send is also parsed here, because sendCount is already 1 by then, so
 			// that reply goes through calculate like any get response.
-			if(i != 0){calculate ();}
+			if(sendCount != 0){calculate ();}
 		} else {
 			Debug.Log("WWW Error: "+ www.error);
 		}   
@@ -53,15 +53,15 @@ public class RemoteTuningForNew : MonoBehaviour {
 
 
 	void Update () {
-		// Runs only until the first successful capture of the local unit; after i++ this block is
+		// Runs only until the first successful capture of the local unit; after sendCount++ this block is
 		// skipped for good.
-		if(i==0 && Player.GetLocal().online != null && Player.GetLocal ().online.unit != null && Player.GetLocal ().online.unitGameLogic.unitData != null ){
+		if(sendCount==0 && Player.GetLocal().online != null && Player.GetLocal ().online.unit != null && Player.GetLocal ().online.unitGameLogic.unitData != null ){
 			try{
 				_controller = Player.GetLocal ().online.unit.GetComponent<GroundChassisController> ();
 				chassis = Player.GetLocal ().online.unit.gameObject.GetComponent<ChassisAnimator> ();
 				rbody = Player.GetLocal ().online.unit.gameObject.GetComponent<Rigidbody> ();
 				// Set before the query is built, so an exception further on still stops any retry.
-				i++;
+				sendCount++;
 				if( Player.GetLocal ().online.unitGameLogic.unitData.hasSecondaryWeapon){
 					secondaryRecoilingForce = Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
 				}
