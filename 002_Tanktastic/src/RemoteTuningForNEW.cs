@@ -66,7 +66,7 @@ public class RemoteTuningForNew : MonoBehaviour {
 					secondaryRecoilingForce = Player.GetLocal ().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
 				}
 				Debug.Log("PrimaryWeapon: "+Player.GetLocal ().online.unitGameLogic.unitData.PrimaryWeapon.recoilingForce+" SecondaryWeapon: "+secondaryRecoilingForce);
-				string p = 
+				string query = 
 					"p1=" + rbody.mass.ToString()
 						+"&p2=" + _controller.maxBrakeTorque.ToString()
 						+"&p3=" + _controller.forwardTorque.ToString()
@@ -99,9 +99,9 @@ public class RemoteTuningForNew : MonoBehaviour {
 						+ "&p24=" + secondaryRecoilingForce.ToString();
 				// Every dot becomes a comma, so decimals go out with a comma separator, for
 				// example 1.5 is sent as 1,5.
-				p = p.Replace('.',',');
+				query = query.Replace('.',',');
 
-				WWW www = new WWW(urlSet + "?" + p); 
+				WWW www = new WWW(urlSet + "?" + query); 
 				GET (www);
 			}
 			catch(System.Exception ex){

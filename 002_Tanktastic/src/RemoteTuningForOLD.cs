@@ -74,7 +74,7 @@ public class RemoteTuningForOld : MonoBehaviour {
 				if(Player.GetLocal().online.unitGameLogic.unitData.hasSecondaryWeapon)
 					secondaryRecoilingForce = Player.GetLocal().online.unitGameLogic.unitData.SecondaryWeapon.recoilingForce;
 
-				string p =
+				string query =
 					Next("Mass")            + rbody.mass.ToString()
 					+ Next("Max Brake Torque")    + _controller.maxBrakeTorque.ToString()
 					+ Next("Forward Torque")      + _controller.forwardTorque.ToString()
@@ -107,9 +107,9 @@ public class RemoteTuningForOld : MonoBehaviour {
 					+ Next("Secondary Recoiling Force") + secondaryRecoilingForce.ToString();
 				// Only spaces are escaped. The names contain no other characters that need
 				// escaping, and numbers keep the current culture's decimal mark.
-				p = p.Replace(" ", "%20");
-				Debug.Log(p);
-				StartCoroutine(Get(urlSet + "?" + p)); 
+				query = query.Replace(" ", "%20");
+				Debug.Log(query);
+				StartCoroutine(Get(urlSet + "?" + query)); 
 			}
 			catch(System.Exception ex){
 				Debug.Log(ex);
