@@ -239,8 +239,8 @@ public class Research : MonoBehaviour
 	/// </summary>
 	void ChangeRegionUnits (GameData.Vehicles.RegionType region)
 	{
-		GameData.Vehicles.Species[] AllSpecies = (GameData.Vehicles.Species[])System.Enum.GetValues(typeof(GameData.Vehicles.Species));
-		foreach (GameData.Vehicles.Species curSpecies in AllSpecies) {
+		GameData.Vehicles.Species[] allSpecies = (GameData.Vehicles.Species[])System.Enum.GetValues(typeof(GameData.Vehicles.Species));
+		foreach (GameData.Vehicles.Species curSpecies in allSpecies) {
 			if (curSpecies == GameData.Vehicles.Species.Default) continue;
 			var unitDatabase = ListUnitDatabase.GetUnitDatabase(curSpecies);
 			if (unitDatabase != null && region == unitDatabase.speciesRegion)
@@ -256,19 +256,19 @@ public class Research : MonoBehaviour
 	/// </summary>
 	void AddTreeItem (GameData.Vehicles.Species species, bool unlock, bool bought)
 	{
-		Transform Item = NGUITools.AddChild (TreeParrent, TreeItem).transform;
-		EventDelegate.Add (Item.GetComponent < UIEventTrigger>().onClick, OnResearchUnitClick);
+		Transform item = NGUITools.AddChild (TreeParrent, TreeItem).transform;
+		EventDelegate.Add (item.GetComponent < UIEventTrigger>().onClick, OnResearchUnitClick);
 		// E.g. cell (3,2) lands at x = 540, y = -220.
-		Item.localPosition = new Vector3(180f * _TreeItemPosition[species.ToString()].x, -110 * _TreeItemPosition [species.ToString()].y, 0);
+		item.localPosition = new Vector3(180f * _TreeItemPosition[species.ToString()].x, -110 * _TreeItemPosition [species.ToString()].y, 0);
 		
 		// Seteo de los parametros
-		Item.Find ("Label - Name").GetComponent <UILabel> ().text = Localization.Get (species.ToString());
-		Item.GetComponent <UISprite>().spriteName = species.ToString ();
-		Item.Find ("CEI/Level").GetComponent <UILabel> ().text = Mathf.RoundToInt (UpgradesInfo.GetCEIl (species, null, null)).ToString ();
-		Item.GetComponent <UISprite>().color = bought ? new Color(1,1,1,1) : new Color(1,1,1,0.5f);
+		item.Find ("Label - Name").GetComponent <UILabel> ().text = Localization.Get (species.ToString());
+		item.GetComponent <UISprite>().spriteName = species.ToString ();
+		item.Find ("CEI/Level").GetComponent <UILabel> ().text = Mathf.RoundToInt (UpgradesInfo.GetCEIl (species, null, null)).ToString ();
+		item.GetComponent <UISprite>().color = bought ? new Color(1,1,1,1) : new Color(1,1,1,0.5f);
 		// The lock icon shows only when the unit is neither owned nor unlocked by rank.
-		Item.Find("Image - Lock").GetComponent <UISprite> ().enabled = !(unlock || bought);
-		Item.name = species.ToString();
+		item.Find("Image - Lock").GetComponent <UISprite> ().enabled = !(unlock || bought);
+		item.name = species.ToString();
 	}
 	
 	/// <summary>
