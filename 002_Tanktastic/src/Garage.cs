@@ -644,10 +644,10 @@ public class Garage : MonoBehaviour
             return;
         }
         string roomName = _OnlineGame.lblRoomName.text;
-        foreach (uLobby.ServerInfo si in uLobby.ServerRegistry.GetServers())
+        foreach (uLobby.ServerInfo server in uLobby.ServerRegistry.GetServers())
         {
-            ServerInstance si2 = new ServerInstance(si.data, si.host, si.port);
-            if (si2.roomName.ToLower().Equals(roomName.ToLower()))
+            ServerInstance si = new ServerInstance(server.data, server.host, server.port);
+            if (si.roomName.ToLower().Equals(roomName.ToLower()))
             {
                 showWarningMessage(Localization.Get("room-already-exists"), 4);
                 return;
@@ -663,10 +663,10 @@ public class Garage : MonoBehaviour
             byte timeMode = _OnlineGame.dTimeOfDay[_OnlineGame.lstTimeOfDay.value];
             bool gameBalance = _OnlineGame.lstTypes.value == "deathmatch" ? false : _OnlineGame.chkAutoTeamBalance.value;
             bool gameAviation = _OnlineGame.lstTypes.value == "deathmatch" ? false : _OnlineGame.chkAviation.value;
-            ushort TimeLimitandWinScore = (ushort)(System.Convert.ToInt16(_OnlineGame.lblRoundTime.text) * 60);
+            ushort TimeLimit = (ushort)(System.Convert.ToInt16(_OnlineGame.lblRoundTime.text) * 60);
             curPassword = _OnlineGame.chkPassword.value ? _OnlineGame.inputPassword.value : string.Empty;
             ushort TargetScore = (ushort)System.Convert.ToInt16(_OnlineGame.lblRoundGoal.text);
-            RoomsManager.StartServer(roomName, dTypeGame[_OnlineGame.lstTypes.value], MaxPlayersInRoom, gameMapValue, gameBalance, curPassword, TimeLimitandWinScore, TargetScore, tankCEI, timeMode, gameAviation, Tanktastic.AccountManager.loggedInAccount.Id.ToString(), delegate(RoomsManager.Operation.Result result) { Debug.Log("Server Start Result: " + result); });
+            RoomsManager.StartServer(roomName, dTypeGame[_OnlineGame.lstTypes.value], MaxPlayersInRoom, gameMapValue, gameBalance, curPassword, TimeLimit, TargetScore, tankCEI, timeMode, gameAviation, Tanktastic.AccountManager.loggedInAccount.Id.ToString(), delegate(RoomsManager.Operation.Result result) { Debug.Log("Server Start Result: " + result); });
             Invoke("OnRoomCreationTimeout", 20);
         });
     }
