@@ -912,8 +912,7 @@ public class Garage : MonoBehaviour
     IEnumerator LoadScene(string sceneName)
     {
         RemoveHandlers();
-        AsyncOperation async = Application.LoadLevelAsync(sceneName);
-        yield return async;
+        yield return Application.LoadLevelAsync(sceneName);
     }
 
     public void showErrorMessage(string text, int delaySec)
@@ -971,8 +970,7 @@ public class Garage : MonoBehaviour
         var upgradesEffectInfos = UpgradesInfo.GetEffectsSummary(unit.species, unit.installedModifications);
         tankCEI = (byte)Mathf.RoundToInt(UpgradesInfo.GetCEIl(unit.species, unit.installedModifications, upgradesEffectInfos));
 
-        UnitDatabase _unitDb = ListUnitDatabase.GetUnitDatabase(unit.species);
-        tankPlunging = _unitDb.cameraModes.Contains(GameData.Vehicles.CameraViewType.Plunging);
+        tankPlunging = ListUnitDatabase.GetUnitDatabase(unit.species).cameraModes.Contains(GameData.Vehicles.CameraViewType.Plunging);
         CheckTankConformity();
     }
 
