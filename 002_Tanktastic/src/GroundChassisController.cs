@@ -150,28 +150,28 @@ public abstract class GroundChassisController : ChassisController
 		this.speedStep[2] = this.speedStep[1] + step;
 	}
 	
-	private float CalculateSmoothRpm(ICollection<WheelCollider> w)
+	private float CalculateSmoothRpm(ICollection<WheelCollider> wheels)
 	{
 		groundedWheels.Clear();
-		foreach (WheelCollider wheelCollider in w.Where(wheelCollider => wheelCollider.isGrounded))
+		foreach (WheelCollider wheelCollider in wheels.Where(wheelCollider => wheelCollider.isGrounded))
 		{
 			groundedWheels.Add(wheelCollider);
 		}
 
-		float rpmSum1 = 0f;
-		foreach (WheelCollider wheelCollider in w)
+		float rpmSum = 0f;
+		foreach (WheelCollider wheelCollider in wheels)
 		{
-			rpmSum1 += wheelCollider.rpm;
+			rpmSum += wheelCollider.rpm;
 		}
 
-		float rpmSum2 = 0f;
+		float groundedRpmSum = 0f;
 		foreach (WheelCollider wheelCollider in groundedWheels)
 		{
-			rpmSum2 += wheelCollider.rpm;
+			groundedRpmSum += wheelCollider.rpm;
 		}
 		// When any wheel touches the ground, only the grounded wheels are averaged, so airborne
 		// wheels do not skew the reading.
-		float rpm = groundedWheels.Count == 0 ? rpmSum1 / w.Count : rpmSum2 / groundedWheels.Count;
+		float rpm = groundedWheels.Count == 0 ? rpmSum / wheels.Count : groundedRpmSum / groundedWheels.Count;
 		return rpm;
 	}
 
