@@ -171,8 +171,7 @@ public abstract class GroundChassisController : ChassisController
 		}
 		// When any wheel touches the ground, only the grounded wheels are averaged, so airborne
 		// wheels do not skew the reading.
-		float rpm = groundedWheels.Count == 0 ? rpmSum / wheels.Count : groundedRpmSum / groundedWheels.Count;
-		return rpm;
+		return groundedWheels.Count == 0 ? rpmSum / wheels.Count : groundedRpmSum / groundedWheels.Count;
 	}
 
 	/// <summary>
