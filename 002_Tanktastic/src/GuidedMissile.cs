@@ -36,11 +36,11 @@ public class GuidedMissile : Missile {
         }
 
         if (constraint.target != null && target != null) {
-            float tg = Vector2.Distance(new Vector2(transform.position.x, transform.position.z), new Vector2(target.position.x, target.position.z));
+            float flat_dist = Vector2.Distance(new Vector2(transform.position.x, transform.position.z), new Vector2(target.position.x, target.position.z));
 
             // Within 13 units horizontally it aims at the target itself and pitches toward it at
             // 120 degrees per second.
-            if (tg < 13) {
+            if (flat_dist < 13) {
                 beacon.position = target.position;
               
                 float ang_miss = Vector3.Angle(transform.forward, Vector3.up);
@@ -53,11 +53,11 @@ public class GuidedMissile : Missile {
             } else {
                 Vector3 perp_st = Vector3.Cross(target.position - startPosition, Vector3.up).normalized;
                 Vector3 perp_miss = Vector3.Cross(perp_st, target.position - startPosition).normalized;
-                float tm = Vector3.Dot(transform.position - startPosition, perp_miss);
+                float line_offset = Vector3.Dot(transform.position - startPosition, perp_miss);
 
                 // Further out, an offset under 5 units from the launch line at over 50 units away
                 // aims 10 units above the target, otherwise 5, to give a climbing path.
-                if (tm < 5 && tg > 50) {
+                if (line_offset < 5 && flat_dist > 50) {
                     beacon.position = target.position + new Vector3(0, 10, 0);
                 } else {
                     beacon.position = target.position + new Vector3(0, 5, 0);
