@@ -116,13 +116,13 @@ public class HelicopterChassisController : ChassisController
 
         Vector3 localVelocity = transform.InverseTransformDirection(rigidbody.velocity);
         // Drag grows with speed squared, with a separate coefficient on each local axis.
-        Vector3 driggingForce = -Vector3.Scale(localVelocity, drag) * rigidbody.velocity.magnitude;
-        rigidbody.AddForce(transform.TransformDirection(driggingForce));
+        Vector3 dragForce = -Vector3.Scale(localVelocity, drag) * rigidbody.velocity.magnitude;
+        rigidbody.AddForce(transform.TransformDirection(dragForce));
 
-        float velocityEstimation = groundHeight + rigidbody.velocity.y * 2;
+        float heightEstimation = groundHeight + rigidbody.velocity.y * 2;
         // This maps the height error after a 2 s lookahead onto 0..1, so 0.5 means hover. At 2
         // units short the clamp gives 0.5 + 0.5 = 1.
-        float errorToGroundEstimation = 0.5f + Mathf.Clamp(targetHeight - velocityEstimation, -0.5f, 0.5f);
+        float errorToGroundEstimation = 0.5f + Mathf.Clamp(targetHeight - heightEstimation, -0.5f, 0.5f);
         rotorPower = Mathf.Lerp(rotorPower, errorToGroundEstimation, Time.deltaTime * 20);
         // Near the ground, lift can reach three times engineForce.
         rigidbody.AddForce(transform.up * engineForce * (1 + 2 * groundEffect) * rotorPower);
@@ -131,8 +131,8 @@ public class HelicopterChassisController : ChassisController
         float curPitch = Mathf.Asin(transform.forward.y);
         // This fades pitch input to zero as the nose nears vertical in the direction being pushed.
         // At 45° it keeps half the torque.
-        float f = 1 - Mathf.Clamp01(-curPitch * Mathf.Sign(delta.y) / (Mathf.PI / 2));
-        rigidbody.AddTorque(transform.right * turningTorques.x * delta.y * f); 
+        float pitchFactor = 1 - Mathf.Clamp01(-curPitch * Mathf.Sign(delta.y) / (Mathf.PI / 2));
+        rigidbody.AddTorque(transform.right * turningTorques.x * delta.y * pitchFactor); 
         rigidbody.AddTorque(transform.right * pitchRecenterTorque * turningTorques.x * curPitch);
 
         //Roll
