@@ -2,11 +2,11 @@ using UnityEngine;
 
 public class HelicopterControl : MonoBehaviour
 {
-    private HelicopterController helicoterController;
+    private HelicopterController helicopterController;
 
     protected void Awake()
     {
-        helicoterController = GetComponent<HelicopterController>();
+        helicopterController = GetComponent<HelicopterController>();
     }
 
 
@@ -22,6 +22,6 @@ public class HelicopterControl : MonoBehaviour
         float YawInput = Input.GetAxis("Right Horizontal");
 
         // Move takes (roll, pitch, yaw, throttle).
-        helicoterController.Move(RollInput, PitchInput, YawInput, ThrottleInput);
+        helicopterController.Move(RollInput, PitchInput, YawInput, ThrottleInput);
     }
 }
