@@ -43,16 +43,16 @@ public class HelicopterController : MonoBehaviour
 
 		// Drag grows with speed squared: local velocity times per-axis coefficients times speed,
 		// applied against the motion.
-		Vector3 squaredVel = -Vector3.Scale(vel, Drag) * rigidbody.velocity.magnitude;
+		Vector3 dragForce = -Vector3.Scale(vel, Drag) * rigidbody.velocity.magnitude;
 
-		rigidbody.AddForce(transform.TransformDirection(squaredVel));
+		rigidbody.AddForce(transform.TransformDirection(dragForce));
 
 		// Altitude predicted 2 s ahead from vertical speed, so the hold reacts before it
 		// overshoots.
-		float altitudeChange = Altitude + 2f * rigidbody.velocity.y;
+		float predictedAltitude = Altitude + 2f * rigidbody.velocity.y;
 		// Lift ranges from 0 to 1 with 0.5 as neutral. An error over 0.5 m saturates, e.g. a
 		// target 3 m above the prediction gives 1.
-		float error = 0.5f + Mathf.Clamp(TargetAltitude - altitudeChange, -0.5f, 0.5f);
+		float error = 0.5f + Mathf.Clamp(TargetAltitude - predictedAltitude, -0.5f, 0.5f);
 
 		RotorPower = Mathf.Lerp(RotorPower, error, Time.deltaTime * 20);
 
@@ -102,13 +102,13 @@ public class HelicopterController : MonoBehaviour
 	}
 
 
-	public void Move(float ri, float pi, float yi, float ti)
+	public void Move(float roll, float pitch, float yaw, float throttle)
 	{
 		moveFrame = Time.frameCount;
-		RollInput = Mathf.Clamp(ri, -1, 1);
-		PitchInput = Mathf.Clamp(pi, -1, 1);
-		YawInput = Mathf.Clamp(yi, -1, 1);
-		ThrottleInput = Mathf.Clamp(ti, -1, 1);
+		RollInput = Mathf.Clamp(roll, -1, 1);
+		PitchInput = Mathf.Clamp(pitch, -1, 1);
+		YawInput = Mathf.Clamp(yaw, -1, 1);
+		ThrottleInput = Mathf.Clamp(throttle, -1, 1);
 	}
 
 	void CalculateAltitude()
