@@ -64,7 +64,7 @@ public class InventoryManager : MonoBehaviour
 
     static private InventoryManager _instance;
 
-    static public Dictionary<Species, UnitDatabase> dic;
+    static public Dictionary<Species, UnitDatabase> unitDatabases;
 
     static public event Action<List<Unit>, Unit> OnInventorySync;
 
@@ -107,7 +107,7 @@ public class InventoryManager : MonoBehaviour
                 break;
             
             case LobbyPeerType.GameClient:
-                dic = Enum.GetValues(typeof(Species)).Cast<Species>().ToDictionary(species => species, species => (UnitDatabase)Resources.Load("UnitDatabase/" + species, typeof(UnitDatabase)));
+                unitDatabases = Enum.GetValues(typeof(Species)).Cast<Species>().ToDictionary(species => species, species => (UnitDatabase)Resources.Load("UnitDatabase/" + species, typeof(UnitDatabase)));
 
                 break;
         }
