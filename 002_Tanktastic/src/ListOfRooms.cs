@@ -64,23 +64,23 @@ public class ListOfRooms : MonoBehaviour {
 		if (ShowingRooms.ContainsKey(idTempRoom)) {
 			ShowingRooms.Remove(idTempRoom); // Удаляем из хеш-таблицы
 		}
-		int thisDirrection = 1; // Направление : (+)Top->Bottom, (-)Bottom->Top  
-		int f = 0; // На сколько элементов новый элемент должен быть выше или ниже по списку
+		int direction = 1; // Направление : (+)Top->Bottom, (-)Bottom->Top  
+		int offset = 0; // На сколько элементов новый элемент должен быть выше или ниже по списку
 		// When scrolling up, the new row takes the room 11 places above the bottom index, which is
 		// the one just above the current top. For example, with bottom index 15 that is room 4.
 		if (TopToBottom == false) {
-			f = 11;
-			thisDirrection = -1;
+			offset = 11;
+			direction = -1;
 		}	
 		// Add throws if that room id is already a key, so the row's old id has to be removed
 		// above.
-		ShowingRooms.Add(_ServerInstancesList[_indexBottomRoom - f], room); // Добавляем обновленные данные
-		ReplaceRoomInfo(_ServerInstances[_ServerInstancesList[_indexBottomRoom - f]], room); // Заменяем информацию у элемента
-		room.transform.localPosition = new Vector3(0, -73 * (_iRoom - f)); // Размещаем
-		_indexBottomRoom += thisDirrection;
-		_iRoom += thisDirrection;
-		prevPanelPosition += thisDirrection * 73; // Фиксируем расстояние, насколько скроллим
-		numFirstRoom += thisDirrection;
+		ShowingRooms.Add(_ServerInstancesList[_indexBottomRoom - offset], room); // Добавляем обновленные данные
+		ReplaceRoomInfo(_ServerInstances[_ServerInstancesList[_indexBottomRoom - offset]], room); // Заменяем информацию у элемента
+		room.transform.localPosition = new Vector3(0, -73 * (_iRoom - offset)); // Размещаем
+		_indexBottomRoom += direction;
+		_iRoom += direction;
+		prevPanelPosition += direction * 73; // Фиксируем расстояние, насколько скроллим
+		numFirstRoom += direction;
 					
 		if (numFirstRoom < 0) {
 			numFirstRoom = 9;
@@ -89,7 +89,7 @@ public class ListOfRooms : MonoBehaviour {
 			numFirstRoom = 0;
 		}
 					
-		numLastRoom += thisDirrection;
+		numLastRoom += direction;
 		if (numLastRoom < 0) {
 			numLastRoom = 9;
 		}
@@ -158,13 +158,13 @@ public class ListOfRooms : MonoBehaviour {
 		if (serverInstances == null) {
 			return; // НЕ получать игры
 		}
-		foreach (ServerInstance temp in serverInstances) {
+		foreach (ServerInstance serverInstance in serverInstances) {
 			// Rooms are keyed by instanceId, and duplicates in the input are skipped.
-			if (_ServerInstances.ContainsKey(temp.instanceId)) { // Если комната уже создана, до пропускаем её
+			if (_ServerInstances.ContainsKey(serverInstance.instanceId)) { // Если комната уже создана, до пропускаем её
 				continue;
 			} else {
-				_ServerInstancesList.Add(temp.instanceId); // Добавляем в список ключей
-				_ServerInstances.Add(temp.instanceId, temp); // СОЗДАЕМ ИХ И БОЙ ИХ
+				_ServerInstancesList.Add(serverInstance.instanceId); // Добавляем в список ключей
+				_ServerInstances.Add(serverInstance.instanceId, serverInstance); // СОЗДАЕМ ИХ И БОЙ ИХ
 			}
 		}
 		// A row is created for each of the first 10 rooms. The rest show only when rows are
@@ -301,8 +301,8 @@ public class ListOfRooms : MonoBehaviour {
 			} else {
 				// An off-screen room above the window moves the window's indices up by one. A room
 				// below it leaves them as they are.
-				int f = _ServerInstancesList.FindIndex(item => item == instanceID);
-				if (f < _indexBottomRoom) {
+				int index = _ServerInstancesList.FindIndex(item => item == instanceID);
+				if (index < _indexBottomRoom) {
 					_indexBottomRoom--;
 				}
 				_ServerInstancesList.Remove(instanceID);
