@@ -332,7 +332,7 @@ public class ListOfRooms : MonoBehaviour {
 	
 	public void AddRoomItem(ServerInstance game, int number) {
 		//Добавить в список
-		GameObject room = NGUITools.AddChild(RoomListParrent, ButtonItem) as GameObject;
+		GameObject room = NGUITools.AddChild(RoomListParrent, ButtonItem);
 		// The click handler reads the room through UICamera.selectedObject, so a RoomItem has to
 		// be on this same object.
 		EventDelegate.Add(room.GetComponent<UIEventTrigger>().onClick, OnSelectRoomClick);
