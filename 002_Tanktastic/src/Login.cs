@@ -46,7 +46,7 @@ public class Login : uLink.MonoBehaviour
 	bool updateAvailable;
 
 	//Dictionary to validate nickname when user makes a registration.
-	static Dictionary<string, int> nc;
+	static Dictionary<string, int> nicknames;
 
 	/**
 	 * Called when this scene is loaded. Initialize everything.
@@ -565,21 +565,21 @@ public class Login : uLink.MonoBehaviour
 
 				//We have to clone default news object. Tricky way.
 				//NewsParent is parent of news. So we clone news object to his parent.
-				GameObject o = NGUITools.AddChild(NewsParent, NewsItem);
-				o.SetActive(true);
+				GameObject newsObject = NGUITools.AddChild(NewsParent, NewsItem);
+				newsObject.SetActive(true);
 				//Adjust its positions coordinates.
-				o.transform.localPosition = new Vector3(0, -24 - 50 * iNews, 0);
+				newsObject.transform.localPosition = new Vector3(0, -24 - 50 * iNews, 0);
 			
 				//Assign size.
-				o.transform.Find("Background").GetComponent<UISprite>().width = backgroundNews.width - 10;
-				o.transform.Find("Background").GetComponent<UISprite>().height = 30;
+				newsObject.transform.Find("Background").GetComponent<UISprite>().width = backgroundNews.width - 10;
+				newsObject.transform.Find("Background").GetComponent<UISprite>().height = 30;
 			
 				//Put some news.
-				o.transform.Find("Background/Label - Title").GetComponent<UILabel>().text = news.title;
-				o.transform.Find("Tween/Label - Description").GetComponent<UILabel>().text = news.content;
-				o.transform.Find("Tween/Label - Description").GetComponent<UILabel>().width = Mathf.RoundToInt(backgroundNews.width - 20);
+				newsObject.transform.Find("Background/Label - Title").GetComponent<UILabel>().text = news.title;
+				newsObject.transform.Find("Tween/Label - Description").GetComponent<UILabel>().text = news.content;
+				newsObject.transform.Find("Tween/Label - Description").GetComponent<UILabel>().width = Mathf.RoundToInt(backgroundNews.width - 20);
 				//Give a name for this object.
-				o.name = "News" + iNews;
+				newsObject.name = "News" + iNews;
 
 				iNews++;
 			}
