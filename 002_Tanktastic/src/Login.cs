@@ -94,8 +94,7 @@ public class Login : uLink.MonoBehaviour
 		Tanktastic.AccountManager.OnRegisterFailed += OnRegistrationFailed;
 
 		//Determine language, based on system's setting of player.
-		string lang = Application.systemLanguage.ToString();
-		switch (lang)
+		switch (Application.systemLanguage.ToString())
 		{
 			case "Russian":
 			case "German":
