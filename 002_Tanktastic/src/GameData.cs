@@ -83,7 +83,7 @@ public static class GameData
     /// maps; lists with 16 leave out DemoMap and Industrial. A key built from any other mode or
     /// number throws KeyNotFoundException.
     /// </summary>
-    public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> MapsList = new Dictionary<string, List<string>>
+    public static Dictionary<string, List<string>> MapsList = new Dictionary<string, List<string>>
     {
         {"deathmatch4", new List<string> { "DemoMap", "Military", "Industrial", "Village"}},
         {"deathmatch8", new List<string> { "DemoMap", "Military", "City", "Forest", "OilField", "Winter", "Industrial", "Jungle", "Village"}},
