@@ -164,7 +164,7 @@ public class GameMenu : MonoBehaviour
 
         // A DynamicJoystick value of 0 makes the stick follow the touch, and such a stick is
         // hidden while idle; any other value keeps it fixed and visible.
-        SceneObjects.Instance.joystick.positionAtTouchLocation = (Preferences.DynamicJoystick == 0) ? true : false;
+        SceneObjects.Instance.joystick.positionAtTouchLocation = Preferences.DynamicJoystick == 0;
         SceneObjects.Instance.joystick.visibleWhenNotActive = !SceneObjects.Instance.joystick.positionAtTouchLocation;
 
         // Chat
