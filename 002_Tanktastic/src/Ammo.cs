@@ -208,9 +208,9 @@ public abstract class Ammo : MonoBehaviour {
         return hitContainers;
     }
 
-    private static int RaycastHitComparator(RaycastHit foo, RaycastHit bar) {
+    private static int RaycastHitComparator(RaycastHit first, RaycastHit second) {
         // Sorts descending by distance.
-        return bar.distance.CompareTo(foo.distance);
+        return second.distance.CompareTo(first.distance);
     }
 
     public delegate void OnFire (Vector3 endPosition, Vector3 endNormal, Ammo.Hit hit, Transform target);
@@ -316,8 +316,8 @@ public abstract class Ammo : MonoBehaviour {
         float yt = Trajectory.yt(VELOCITY, ang, time - flStart);
         Vector3 forward = stRot * Vector3.forward;
         forward.y = 0;
-        Vector3 cMove = stPos + xt * forward.normalized;
-        cMove.y += yt;
-        return cMove;
+        Vector3 point = stPos + xt * forward.normalized;
+        point.y += yt;
+        return point;
     }
 }

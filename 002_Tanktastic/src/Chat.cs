@@ -187,18 +187,18 @@ public class Chat : MonoBehaviour
         {
             return;
         }
-        ChatManager.Channel CM = ChatManager.Channels[channel];
+        ChatManager.Channel chatChannel = ChatManager.Channels[channel];
 
-        foreach (Message message in CM.messages)
+        foreach (Message message in chatChannel.messages)
         {
-            string c = DeterminingColor(message.sender, ChatManager.Administrators.Any(e => e.Id == message.sender && (e.type == Administrator.Type.Administrator || e.type == Administrator.Type.Developer)), message.channel);
+            string color = DeterminingColor(message.sender, ChatManager.Administrators.Any(e => e.Id == message.sender && (e.type == Administrator.Type.Administrator || e.type == Administrator.Type.Developer)), message.channel);
             StringBuilder displayText = new StringBuilder("[", 29 + message.time.ToString("HH:mm").Length + message.username.Length + message.text.Length);
-            displayText.Append(c).Append("][").Append(message.time.ToLocalTime().ToString("HH:mm] ")).Append(message.username).Append(":[-] [ffc600]").Append(message.text).Append("[-]");
+            displayText.Append(color).Append("][").Append(message.time.ToLocalTime().ToString("HH:mm] ")).Append(message.username).Append(":[-] [ffc600]").Append(message.text).Append("[-]");
             AddMessageItem(displayText.ToString(), message.sender, message.username);
         }
 
         // With more than 13 lines, pivot to the bottom so the newest messages are visible.
-        if (CM.messages.Count > 13)
+        if (chatChannel.messages.Count > 13)
         {
             clippedPanelMessages.contentPivot = UIWidget.Pivot.BottomLeft;
         }
@@ -410,14 +410,14 @@ public class Chat : MonoBehaviour
     }
     private void RemoveTab(string tab)
     {
-        GameObject tmp;
-        if (dTabs.TryGetValue(tab, out tmp))
+        GameObject tmpTab;
+        if (dTabs.TryGetValue(tab, out tmpTab))
         {
-            string tabName = tmp.transform.Find("Label - Tabname").GetComponent<UILabel>().text;
+            string tabName = tmpTab.transform.Find("Label - Tabname").GetComponent<UILabel>().text;
             dTabs.Remove(tabName);
             dChannels.Remove(dTabChannels[tabName]);
             dTabChannels.Remove(tabName);
-            Destroy(tmp.gameObject);
+            Destroy(tmpTab.gameObject);
             tabsCount--;
             // Destroy takes effect at the end of the frame, so the grid is repositioned slightly
             // later to skip the removed tab.
@@ -567,16 +567,16 @@ public class Chat : MonoBehaviour
             }
             sendTimes.Add(Time.realtimeSinceStartup);
 
-            byte tmpSendPerSecondCount = (byte)sendTimes.Count;
+            byte tmpSendCount = (byte)sendTimes.Count;
             // Each earlier send i is checked against the newest one. FloodPeriods[k] is the
             // longest span, in seconds, that k+2 consecutive sends may fit into before counting as
             // flooding. With 10 entries the indices run from 0 to 8. For example, i = count-2
             // compares the last two sends against FloodPeriods[0].
-            for (int i = tmpSendPerSecondCount-2; i >= 0; i--)
+            for (int i = tmpSendCount-2; i >= 0; i--)
             {
-                byte tmpMaxTime = Preferences.FloodPeriods[tmpSendPerSecondCount - i-2];
-                float tmp2 = sendTimes[tmpSendPerSecondCount - 1] - sendTimes[i];
-                if (tmp2 <= tmpMaxTime)
+                byte tmpMaxTime = Preferences.FloodPeriods[tmpSendCount - i-2];
+                float tmpElapsed = sendTimes[tmpSendCount - 1] - sendTimes[i];
+                if (tmpElapsed <= tmpMaxTime)
                 {
                     // A flooding sender mutes themselves for 15 instead of sending the text. The
                     // input is cleared so the message is not resent.

@@ -570,13 +570,13 @@ public class Clans : MonoBehaviour
 		if (_selectedListItem != null)
 			_selectedListItem.spriteName = "friendslist_item_background";
 		
-		GameObject obj = UICamera.selectedObject;
-		_selectedListItem = obj.GetComponent<UISprite>();
+		GameObject item = UICamera.selectedObject;
+		_selectedListItem = item.GetComponent<UISprite>();
 		_selectedListItem.spriteName = "friendslist_item_select";
 
 		Account account;
  		// The hidden "Key" label holds the account id string, which is the dictionary key.
- 		if (dPlayerAccounts.TryGetValue(obj.transform.Find("Key").GetComponent<UILabel>().text, out account))
+ 		if (dPlayerAccounts.TryGetValue(item.transform.Find("Key").GetComponent<UILabel>().text, out account))
 			ShowMemberProfile(account);	
 	}
 	

@@ -26,12 +26,12 @@ public class Explosion : UnityEngine.MonoBehaviour
         
         Utils.Despawn(transform, lifeTime);
         
-        // && binds tighter than ||, so the 10-unit test applies only in FPS view. When playEffect
+        // && binds tighter than ||, so the 10-unit test applies only in FPS view. When hideEffect
         // is true emission is turned off; IR Decoy explosions always keep it.
-        bool playEffect = gameObject.layer != LayerMask.NameToLayer("IR Decoy") && (disabled || UnitHUD.CameraMode == GameData.Vehicles.CameraViewType.FPS && Vector3.Distance(TOD_Camera.cameraPos3D, transform.position) < 10f);
+        bool hideEffect = gameObject.layer != LayerMask.NameToLayer("IR Decoy") && (disabled || UnitHUD.CameraMode == GameData.Vehicles.CameraViewType.FPS && Vector3.Distance(TOD_Camera.cameraPos3D, transform.position) < 10f);
         foreach (var system in systems)
         {
-            system.enableEmission = !playEffect;
+            system.enableEmission = !hideEffect;
         }
     }
 }

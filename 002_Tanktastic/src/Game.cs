@@ -992,8 +992,8 @@ public class Game : MonoBehaviour {
 		{
 			// In modes other than deathmatch a player with team 0 has not chosen a side and is
 			// shown in white.
-			bool _isFFA=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == 0;
-			if (_isFFA)
+			bool noTeamChosen=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == 0;
+			if (noTeamChosen)
 				playerColor = "ffffff";
 			else // Is it teammate ?
 				playerColor = (Player.CompareTeams(player) ? "0064ff" : "ff0000");
