@@ -634,7 +634,7 @@ public class Clans : MonoBehaviour
 		btnUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
 		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
 		lblUpgradeClanPrice.text = 
-			_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt((int)ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
+			_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt(ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
 	}
 
 	public void OnClanUpgradeOkClick()
@@ -657,7 +657,7 @@ public class Clans : MonoBehaviour
 			GetComponent<MessageInfo>().CloseBlockMessage();
 			ShowOperationResult("OnClanUpgradeOkClick", result);
 			lblUpgradeClanPrice.text = 
-				_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt((int)ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
+				_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt(ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
 		});
 	}
 	
@@ -710,13 +710,13 @@ public class Clans : MonoBehaviour
 		// at most 300 can be invested.
 		if (_currencyInvest == Currency.Gold && AccountManager.loggedInAccount.gold < amount + 200)
 		{
-			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)200) + " " + Localization.Get("gold-1"), 4);
+			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + 200 + " " + Localization.Get("gold-1"), 4);
 			return;
 		}
 		
 		if (_currencyInvest == Currency.Silver && AccountManager.loggedInAccount.silver < amount + 1000)
 		{
-			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)1000) + " " + Localization.Get("silver-1"), 4);
+			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + 1000 + " " + Localization.Get("silver-1"), 4);
 			return;
 		}
 		

@@ -8,7 +8,7 @@ public class CloudsSettings : MonoBehaviour
   {
     // A missing key reads as 1, and only 0 changes anything. The byte cast keeps the low 8 bits,
     // so a stored 256 also counts as low.
-    switch ((byte)PlayerPrefs.GetInt("settings.graphics.skys", (int)1))
+    switch ((byte)PlayerPrefs.GetInt("settings.graphics.skys", 1))
     {
       case 0: // Low.
         weather.enabled = true;

@@ -57,7 +57,7 @@ public class ConstructFullMapSidePanel : MonoBehaviour {
             else
             {
                 LabelContainer.transform.Find("Label").GetComponent<UILabel>().transform.localRotation = Quaternion.Euler(new Vector3(0, 0, -90));
-                LabelContainer.transform.Find("Label").GetComponent<UILabel>().text = ((int)count - i).ToString(); 
+                LabelContainer.transform.Find("Label").GetComponent<UILabel>().text = (count - i).ToString(); 
             }
 
 			// Reparenting keeps the world transform, so the local scale, position and rotation are

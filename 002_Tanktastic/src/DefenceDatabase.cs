@@ -113,7 +113,7 @@ public class DefenceDatabase : ScriptableObject
 	
 	public static DefenceInfo GetAbout(byte species)
 	{
-		return GetAbout((Species)(int)species);
+		return GetAbout((Species)species);
 	}
 	
 	public static DefenceInfo GetAbout(int species)

@@ -141,7 +141,7 @@ public class Game : MonoBehaviour {
 		if(AccountManager.loggedInAccount.rank >= Player.ranks.Length-1)
 			slrUserScore.value = 1;
 		else
-			slrUserScore.value = (float)((long)AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
+			slrUserScore.value = (float)(AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
 
 		// Get component references
 		loadingPanel = sceneObjects.loadingPanel;
@@ -967,7 +967,7 @@ public class Game : MonoBehaviour {
 		if(AccountManager.loggedInAccount.rank >= Player.ranks.Length-1)
 			slrUserScore.value = 1;
 		else 
-			slrUserScore.value = (float)((long)AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
+			slrUserScore.value = (float)(AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
 	}
 	
 	public void showchatMessage(string text, int delaySec)
