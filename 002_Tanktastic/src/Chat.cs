@@ -343,8 +343,7 @@ public class Chat : MonoBehaviour
         tmpTabItem.transform.FindChild("Button - Close").GetComponent<UISprite>().height = Mathf.RoundToInt(backgroundTabs.height * 0.75f);
         tmpTabItem.transform.FindChild("Button - Close").GetComponent<UISprite>().width = Mathf.RoundToInt(backgroundTabs.height * 0.75f);
 
-        Transform tmpTabNameLabel = tmpTabItem.transform.Find("Label - Tabname");
-        tmpTabNameLabel.GetComponent<UILabel>().text = tab;
+        tmpTabItem.transform.Find("Label - Tabname").GetComponent<UILabel>().text = tab;
 
         tmpTabItem.name = "TabItem " + tab;
 
@@ -438,8 +437,7 @@ public class Chat : MonoBehaviour
     {
         // The close button is assumed to sit two levels below the tab root that holds the name
         // label.
-        string tmpTabName = UICamera.selectedObject.transform.parent.parent.Find("Label - Tabname").GetComponent<UILabel>().text;
-        RemoveTab(tmpTabName);
+        RemoveTab(UICamera.selectedObject.transform.parent.parent.Find("Label - Tabname").GetComponent<UILabel>().text);
     }
 
     /// <summary>
@@ -450,8 +448,7 @@ public class Chat : MonoBehaviour
     /// </summary>
     private string DeterminingColor(ObjectId id, bool isAdmin, string channel)
     {
-        ObjectId tmpobjectId = AccountManager.loggedInAccount.Id;
-        if (tmpobjectId.Equals(id))
+        if (AccountManager.loggedInAccount.Id.Equals(id))
         {
             return "00ff00";
         }
@@ -471,8 +468,7 @@ public class Chat : MonoBehaviour
         {
             foreach (Player player in Player.GetAllExceptLocal())
             {
-                ObjectId tmpId = player.profile.Id;
-                if (tmpId.Equals(id))
+                if (player.profile.Id.Equals(id))
                 {
                     if (player.online.currentTeam == Tanktastic.LobbyGames.GameTeam.None || Player.GetLocal().online.currentTeam == Tanktastic.LobbyGames.GameTeam.None)
                     {

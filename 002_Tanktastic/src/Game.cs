@@ -830,8 +830,7 @@ public class Game : MonoBehaviour {
 		// dispatched to objects of the unloading scene; Awake of the battle scene turns it back
 		// on.
 		uLink.Network.isMessageQueueRunning = false;
-		AsyncOperation async = Application.LoadLevelAsync( scene );
-		yield return async;
+		yield return Application.LoadLevelAsync( scene );
 	}
 
 	public void showTeamScore()
