@@ -234,8 +234,8 @@ public abstract class Ammo : MonoBehaviour {
             angle = angle > 180f ? 360f - angle : -angle;
             float flightTime = Trajectory.FlightTime(VELOCITY, angle);
             
-            Vector3[] parabolka = new Vector3[5];
-            for (int i = 0; i < 5; i++) {
+            Vector3[] parabolka = new Vector3[PLUNGING_ACCURACY];
+            for (int i = 0; i < PLUNGING_ACCURACY; i++) {
                 // Samples at equal time steps: with flight time 8 s, points fall at 0, 2, 4, 6 and
                 // 8 s.
                 float xt = Trajectory.xt(VELOCITY, angle, flightTime/(PLUNGING_ACCURACY - 1) * i);

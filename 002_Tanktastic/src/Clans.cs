@@ -490,7 +490,7 @@ public class Clans : MonoBehaviour
 		}
 		
 		// 128 is the capacity ceiling. At or above it the upgrade button is disabled.
-		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 		lblControlClanGold.text = ClanManager.clan.gold.ToString();
 		lblControlClanSilver.text = ClanManager.clan.silver.ToString();
 
@@ -631,8 +631,8 @@ public class Clans : MonoBehaviour
 	{
 		CloseAllPanel();
 		panelClanUpgrade.SetActive(true);
-		btnUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
-		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+		btnUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
+		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 		lblUpgradeClanPrice.text = 
 			_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt(ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
 	}
@@ -652,8 +652,8 @@ public class Clans : MonoBehaviour
 		{
 			// The button states and price are refreshed after the reply, since the capacity may
 			// have changed.
-			btnUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
-			btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+			btnUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
+			btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 			GetComponent<MessageInfo>().CloseBlockMessage();
 			ShowOperationResult("OnClanUpgradeOkClick", result);
 			lblUpgradeClanPrice.text = 

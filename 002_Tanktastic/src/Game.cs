@@ -991,7 +991,7 @@ public class Game : MonoBehaviour {
 		{
 			// In modes other than deathmatch a player with team 0 has not chosen a side and is
 			// shown in white.
-			bool noTeamChosen=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == 0;
+			bool noTeamChosen=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == Tanktastic.LobbyGames.GameTeam.None;
 			if (noTeamChosen)
 				playerColor = "ffffff";
 			else // Is it teammate ?
