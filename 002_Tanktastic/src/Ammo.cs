@@ -208,9 +208,9 @@ public abstract class Ammo : MonoBehaviour {
         return hitContainers;
     }
 
-    private static int RaycastHitComparator(RaycastHit foo, RaycastHit bar) {
+    private static int RaycastHitComparator(RaycastHit first, RaycastHit second) {
         // Sorts descending by distance.
-        return bar.distance.CompareTo(foo.distance);
+        return second.distance.CompareTo(first.distance);
     }
 
     public delegate void OnFire (Vector3 endPosition, Vector3 endNormal, Ammo.Hit hit, Transform target);
@@ -234,8 +234,8 @@ public abstract class Ammo : MonoBehaviour {
             angle = angle > 180f ? 360f - angle : -angle;
             float flightTime = Trajectory.FlightTime(VELOCITY, angle);
             
-            Vector3[] parabolka = new Vector3[5];
-            for (int i = 0; i < 5; i++) {
+            Vector3[] parabolka = new Vector3[PLUNGING_ACCURACY];
+            for (int i = 0; i < PLUNGING_ACCURACY; i++) {
                 // Samples at equal time steps: with flight time 8 s, points fall at 0, 2, 4, 6 and
                 // 8 s.
                 float xt = Trajectory.xt(VELOCITY, angle, flightTime/(PLUNGING_ACCURACY - 1) * i);
@@ -316,8 +316,8 @@ public abstract class Ammo : MonoBehaviour {
         float yt = Trajectory.yt(VELOCITY, ang, time - flStart);
         Vector3 forward = stRot * Vector3.forward;
         forward.y = 0;
-        Vector3 cMove = stPos + xt * forward.normalized;
-        cMove.y += yt;
-        return cMove;
+        Vector3 point = stPos + xt * forward.normalized;
+        point.y += yt;
+        return point;
     }
 }

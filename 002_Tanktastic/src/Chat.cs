@@ -187,18 +187,18 @@ public class Chat : MonoBehaviour
         {
             return;
         }
-        ChatManager.Channel CM = ChatManager.Channels[channel];
+        ChatManager.Channel chatChannel = ChatManager.Channels[channel];
 
-        foreach (Message message in CM.messages)
+        foreach (Message message in chatChannel.messages)
         {
-            string c = DeterminingColor(message.sender, ChatManager.Administrators.Any(e => e.Id == message.sender && (e.type == Administrator.Type.Administrator || e.type == Administrator.Type.Developer)), message.channel);
+            string color = DeterminingColor(message.sender, ChatManager.Administrators.Any(e => e.Id == message.sender && (e.type == Administrator.Type.Administrator || e.type == Administrator.Type.Developer)), message.channel);
             StringBuilder displayText = new StringBuilder("[", 29 + message.time.ToString("HH:mm").Length + message.username.Length + message.text.Length);
-            displayText.Append(c).Append("][").Append(message.time.ToLocalTime().ToString("HH:mm] ")).Append(message.username).Append(":[-] [ffc600]").Append(message.text).Append("[-]");
+            displayText.Append(color).Append("][").Append(message.time.ToLocalTime().ToString("HH:mm] ")).Append(message.username).Append(":[-] [ffc600]").Append(message.text).Append("[-]");
             AddMessageItem(displayText.ToString(), message.sender, message.username);
         }
 
         // With more than 13 lines, pivot to the bottom so the newest messages are visible.
-        if (CM.messages.Count > 13)
+        if (chatChannel.messages.Count > 13)
         {
             clippedPanelMessages.contentPivot = UIWidget.Pivot.BottomLeft;
         }
@@ -343,8 +343,7 @@ public class Chat : MonoBehaviour
         tmpTabItem.transform.FindChild("Button - Close").GetComponent<UISprite>().height = Mathf.RoundToInt(backgroundTabs.height * 0.75f);
         tmpTabItem.transform.FindChild("Button - Close").GetComponent<UISprite>().width = Mathf.RoundToInt(backgroundTabs.height * 0.75f);
 
-        Transform tmpTabNameLabel = tmpTabItem.transform.Find("Label - Tabname");
-        tmpTabNameLabel.GetComponent<UILabel>().text = tab;
+        tmpTabItem.transform.Find("Label - Tabname").GetComponent<UILabel>().text = tab;
 
         tmpTabItem.name = "TabItem " + tab;
 
@@ -410,14 +409,14 @@ public class Chat : MonoBehaviour
     }
     private void RemoveTab(string tab)
     {
-        GameObject tmp;
-        if (dTabs.TryGetValue(tab, out tmp))
+        GameObject tmpTab;
+        if (dTabs.TryGetValue(tab, out tmpTab))
         {
-            string tabName = tmp.transform.Find("Label - Tabname").GetComponent<UILabel>().text;
+            string tabName = tmpTab.transform.Find("Label - Tabname").GetComponent<UILabel>().text;
             dTabs.Remove(tabName);
             dChannels.Remove(dTabChannels[tabName]);
             dTabChannels.Remove(tabName);
-            Destroy(tmp.gameObject);
+            Destroy(tmpTab.gameObject);
             tabsCount--;
             // Destroy takes effect at the end of the frame, so the grid is repositioned slightly
             // later to skip the removed tab.
@@ -438,8 +437,7 @@ public class Chat : MonoBehaviour
     {
         // The close button is assumed to sit two levels below the tab root that holds the name
         // label.
-        string tmpTabName = UICamera.selectedObject.transform.parent.parent.Find("Label - Tabname").GetComponent<UILabel>().text;
-        RemoveTab(tmpTabName);
+        RemoveTab(UICamera.selectedObject.transform.parent.parent.Find("Label - Tabname").GetComponent<UILabel>().text);
     }
 
     /// <summary>
@@ -450,8 +448,7 @@ public class Chat : MonoBehaviour
     /// </summary>
     private string DeterminingColor(ObjectId id, bool isAdmin, string channel)
     {
-        ObjectId tmpobjectId = AccountManager.loggedInAccount.Id;
-        if (tmpobjectId.Equals(id))
+        if (AccountManager.loggedInAccount.Id.Equals(id))
         {
             return "00ff00";
         }
@@ -471,8 +468,7 @@ public class Chat : MonoBehaviour
         {
             foreach (Player player in Player.GetAllExceptLocal())
             {
-                ObjectId tmpId = player.profile.Id;
-                if (tmpId.Equals(id))
+                if (player.profile.Id.Equals(id))
                 {
                     if (player.online.currentTeam == Tanktastic.LobbyGames.GameTeam.None || Player.GetLocal().online.currentTeam == Tanktastic.LobbyGames.GameTeam.None)
                     {
@@ -567,16 +563,16 @@ public class Chat : MonoBehaviour
             }
             sendTimes.Add(Time.realtimeSinceStartup);
 
-            byte tmpSendPerSecondCount = (byte)sendTimes.Count;
+            byte tmpSendCount = (byte)sendTimes.Count;
             // Each earlier send i is checked against the newest one. FloodPeriods[k] is the
             // longest span, in seconds, that k+2 consecutive sends may fit into before counting as
             // flooding. With 10 entries the indices run from 0 to 8. For example, i = count-2
             // compares the last two sends against FloodPeriods[0].
-            for (int i = tmpSendPerSecondCount-2; i >= 0; i--)
+            for (int i = tmpSendCount-2; i >= 0; i--)
             {
-                byte tmpMaxTime = Preferences.FloodPeriods[tmpSendPerSecondCount - i-2];
-                float tmp2 = sendTimes[tmpSendPerSecondCount - 1] - sendTimes[i];
-                if (tmp2 <= tmpMaxTime)
+                byte tmpMaxTime = Preferences.FloodPeriods[tmpSendCount - i-2];
+                float tmpElapsed = sendTimes[tmpSendCount - 1] - sendTimes[i];
+                if (tmpElapsed <= tmpMaxTime)
                 {
                     // A flooding sender mutes themselves for 15 instead of sending the text. The
                     // input is cleared so the message is not resent.

@@ -490,7 +490,7 @@ public class Clans : MonoBehaviour
 		}
 		
 		// 128 is the capacity ceiling. At or above it the upgrade button is disabled.
-		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 		lblControlClanGold.text = ClanManager.clan.gold.ToString();
 		lblControlClanSilver.text = ClanManager.clan.silver.ToString();
 
@@ -570,13 +570,13 @@ public class Clans : MonoBehaviour
 		if (_selectedListItem != null)
 			_selectedListItem.spriteName = "friendslist_item_background";
 		
-		GameObject obj = UICamera.selectedObject;
-		_selectedListItem = obj.GetComponent<UISprite>();
+		GameObject item = UICamera.selectedObject;
+		_selectedListItem = item.GetComponent<UISprite>();
 		_selectedListItem.spriteName = "friendslist_item_select";
 
 		Account account;
  		// The hidden "Key" label holds the account id string, which is the dictionary key.
- 		if (dPlayerAccounts.TryGetValue(obj.transform.Find("Key").GetComponent<UILabel>().text, out account))
+ 		if (dPlayerAccounts.TryGetValue(item.transform.Find("Key").GetComponent<UILabel>().text, out account))
 			ShowMemberProfile(account);	
 	}
 	
@@ -631,10 +631,10 @@ public class Clans : MonoBehaviour
 	{
 		CloseAllPanel();
 		panelClanUpgrade.SetActive(true);
-		btnUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
-		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+		btnUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
+		btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 		lblUpgradeClanPrice.text = 
-			_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt((int)ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
+			_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt(ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
 	}
 
 	public void OnClanUpgradeOkClick()
@@ -652,12 +652,12 @@ public class Clans : MonoBehaviour
 		{
 			// The button states and price are refreshed after the reply, since the capacity may
 			// have changed.
-			btnUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
-			btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < 128;
+			btnUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
+			btnShowUpgradeClan.isEnabled = ClanManager.clan.capacity < Clan.MAX_CAPACITY;
 			GetComponent<MessageInfo>().CloseBlockMessage();
 			ShowOperationResult("OnClanUpgradeOkClick", result);
 			lblUpgradeClanPrice.text = 
-				_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt((int)ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
+				_clanUpgradePrice[Mathf.Clamp(Mathf.RoundToInt(ClanManager.clan.capacity / 16 - 1), 0, 6)].ToString();
 		});
 	}
 	
@@ -710,13 +710,13 @@ public class Clans : MonoBehaviour
 		// at most 300 can be invested.
 		if (_currencyInvest == Currency.Gold && AccountManager.loggedInAccount.gold < amount + 200)
 		{
-			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)200) + " " + Localization.Get("gold-1"), 4);
+			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + 200 + " " + Localization.Get("gold-1"), 4);
 			return;
 		}
 		
 		if (_currencyInvest == Currency.Silver && AccountManager.loggedInAccount.silver < amount + 1000)
 		{
-			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + ((ushort)1000) + " " + Localization.Get("silver-1"), 4);
+			_Garage.showWarningMessage(Localization.Get("invest-clan-error") + " " + 1000 + " " + Localization.Get("silver-1"), 4);
 			return;
 		}
 		

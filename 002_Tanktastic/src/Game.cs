@@ -141,7 +141,7 @@ public class Game : MonoBehaviour {
 		if(AccountManager.loggedInAccount.rank >= Player.ranks.Length-1)
 			slrUserScore.value = 1;
 		else
-			slrUserScore.value = (float)((long)AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
+			slrUserScore.value = (float)(AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
 
 		// Get component references
 		loadingPanel = sceneObjects.loadingPanel;
@@ -830,8 +830,7 @@ public class Game : MonoBehaviour {
 		// dispatched to objects of the unloading scene; Awake of the battle scene turns it back
 		// on.
 		uLink.Network.isMessageQueueRunning = false;
-		AsyncOperation async = Application.LoadLevelAsync( scene );
-		yield return async;
+		yield return Application.LoadLevelAsync( scene );
 	}
 
 	public void showTeamScore()
@@ -967,7 +966,7 @@ public class Game : MonoBehaviour {
 		if(AccountManager.loggedInAccount.rank >= Player.ranks.Length-1)
 			slrUserScore.value = 1;
 		else 
-			slrUserScore.value = (float)((long)AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
+			slrUserScore.value = (float)(AccountManager.loggedInAccount.experience - Player.ranks[AccountManager.loggedInAccount.rank]) / (Player.ranks[AccountManager.loggedInAccount.rank + 1] - Player.ranks[AccountManager.loggedInAccount.rank]);
 	}
 	
 	public void showchatMessage(string text, int delaySec)
@@ -992,8 +991,8 @@ public class Game : MonoBehaviour {
 		{
 			// In modes other than deathmatch a player with team 0 has not chosen a side and is
 			// shown in white.
-			bool _isFFA=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == 0;
-			if (_isFFA)
+			bool noTeamChosen=OnlineClient.serverInstanceNotNull && OnlineClient.serverInstance.gameModeIsNotDM && player.online.currentTeam == Tanktastic.LobbyGames.GameTeam.None;
+			if (noTeamChosen)
 				playerColor = "ffffff";
 			else // Is it teammate ?
 				playerColor = (Player.CompareTeams(player) ? "0064ff" : "ff0000");
