@@ -5,7 +5,7 @@ public class Rocket : Missile {
     private float angle;
     private float flightStart;
     private float distanceToTarget;
-    private Vector2 d;
+    private Vector2 endPosition2D;
     private float acceleration;
 
     public override void Update() {
@@ -23,7 +23,7 @@ public class Rocket : Missile {
         } else {
             transform.position = GetPoint(angle, startPosition, startRotation, flightStart, Time.time + acceleration);
             Vector2 p = new Vector2(transform.position.x, transform.position.z);
-            float newDistance = Vector2.Distance(p, d);
+            float newDistance = Vector2.Distance(p, endPosition2D);
             // A plunging rocket flies while its horizontal distance to the target keeps shrinking
             // and detonates as soon as it stops.
             if (newDistance < distanceToTarget) {
@@ -48,8 +48,8 @@ public class Rocket : Missile {
             angle = angle > 180 ? 360 - angle : -angle;
             this.flightStart = Time.time;
             Vector2 p = new Vector2(startPosition.x, startPosition.z);
-            this.d = new Vector2(endPosition.x, endPosition.z);
-            distanceToTarget = Vector2.Distance(p, d);
+            this.endPosition2D = new Vector2(endPosition.x, endPosition.z);
+            distanceToTarget = Vector2.Distance(p, endPosition2D);
             acceleration = 0;
         }
     }

@@ -20,7 +20,7 @@ public class Shell : Ammo
     /// <summary>
     /// Vector2 of final position
     /// </summary>
-    private Vector2 d;
+    private Vector2 endPosition2D;
     
     /// <summary>
     /// Plunging flight acceleration
@@ -47,12 +47,12 @@ public class Shell : Ammo
             // another 0.13 s.
             transform.position = Ammo.GetPoint(angle, startPosition, startRotation, flightStart, Time.time + acceleration);
             Vector2 v = new Vector2(transform.position.x, transform.position.z);
-            float d = Vector2.Distance(v, this.d);
+            float newDistance = Vector2.Distance(v, endPosition2D);
             // The arc seldom hits the target exactly, so the shell detonates on the first frame
             // the horizontal gap stops shrinking.
-            if (d < distanceToTarget)
+            if (newDistance < distanceToTarget)
             {
-                distanceToTarget = d;
+                distanceToTarget = newDistance;
                 acceleration += 0.13f;
                 return;
             }
@@ -74,8 +74,8 @@ public class Shell : Ammo
                 angle = (angle > 180) ? (360 - angle) : (-angle);
                 flightStart = Time.time;
                 Vector2 v = new Vector2(startPosition.x, startPosition.z);
-                d = new Vector2(endPosition.x, endPosition.z);
-                distanceToTarget = Vector2.Distance(v, d);
+                endPosition2D = new Vector2(endPosition.x, endPosition.z);
+                distanceToTarget = Vector2.Distance(v, endPosition2D);
                 acceleration = 0;
         }
         else
