@@ -10,7 +10,7 @@ public class SimpleDestruction : DamageReceiver
 
   // ---------------------------------------------------
 
-  public delegate void DestructEventHandler(SimpleDestruction index);
+  public delegate void DestructEventHandler(SimpleDestruction destruction);
 
   public event DestructEventHandler OnDestruct;
 
