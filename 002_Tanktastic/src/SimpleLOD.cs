@@ -32,36 +32,36 @@ public class SimpleLOD : MonoBehaviour
 	{
 		// Checks run from the top level down, so the lowest empty level sets the cap. An empty
 		// Lod1 caps at First even when Lod2 has renderers.
-		foreach (var z in lods)
+		foreach (var lod in lods)
 		{
-			if (z.Lod2Renderers.Length == 0)
+			if (lod.Lod2Renderers.Length == 0)
 			{
-				z.maxLodLevel = LODLevel.Second;
+				lod.maxLodLevel = LODLevel.Second;
 			}
 
-			if (z.Lod1Renderers.Length == 0)
+			if (lod.Lod1Renderers.Length == 0)
 			{
-				z.maxLodLevel = LODLevel.First;
+				lod.maxLodLevel = LODLevel.First;
 			}
 
-			if (z.Lod0Renderers.Length == 0)
+			if (lod.Lod0Renderers.Length == 0)
 			{
-				z.maxLodLevel = LODLevel.None;
+				lod.maxLodLevel = LODLevel.None;
 			}
 
 			// Everything starts hidden while currentLodLevel is None, so the first Update enables
 			// exactly one level.
-			foreach (var n in z.Lod0Renderers)
+			foreach (var n in lod.Lod0Renderers)
 				n.enabled = false;
-			foreach (var n in z.Lod1Renderers)
+			foreach (var n in lod.Lod1Renderers)
 				n.enabled = false;
-			foreach (var n in z.Lod2Renderers)
+			foreach (var n in lod.Lod2Renderers)
 				n.enabled = false;
 
 			// Distance is measured from the first Lod0 renderer. Without Lod0 renderers the
 			// serialized position is kept.
-			if (z.Lod0Renderers.Length > 0)
-				z.position = z.Lod0Renderers[0].transform.position;
+			if (lod.Lod0Renderers.Length > 0)
+				lod.position = lod.Lod0Renderers[0].transform.position;
 		}
 	}
 
