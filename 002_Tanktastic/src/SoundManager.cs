@@ -14,7 +14,7 @@ public class SoundManager : MonoBehaviour
     /// A per-frame report. Distance is taken against the camera position at the moment of
     /// reporting.
     /// </summary>
-    private struct Huy
+    private struct EngineReport
     {
         public string name;
         public Vector3 position;
@@ -22,7 +22,7 @@ public class SoundManager : MonoBehaviour
         public float rpm;
     }
     
-    private static List<Huy> huys = new List<Huy>();
+    private static List<EngineReport> engineReports = new List<EngineReport>();
 
     private static AudioSource engineIdle;
 	private static Transform engineIdlexform;
@@ -35,7 +35,7 @@ public class SoundManager : MonoBehaviour
 	/// </summary>
 	public static void TrackTankEnginePosition(Vector3 position, float averageRPM, string name)
 	{
-	    huys.Add(new Huy()
+	    engineReports.Add(new EngineReport()
 	    {
 	        name = name,
 	        position = position,
@@ -48,9 +48,9 @@ public class SoundManager : MonoBehaviour
 	{
 	}
 
-    private int HuyComparison(Huy huy1, Huy huy2)
+    private int DistanceComparison(EngineReport report1, EngineReport report2)
     {
-        return huy1.distance.CompareTo(huy2.distance);
+        return report1.distance.CompareTo(report2.distance);
     }
 
     protected void Start()
@@ -73,27 +73,27 @@ public class SoundManager : MonoBehaviour
 
 	protected void Update()
 	{
-        huys.Sort(HuyComparison);
+        engineReports.Sort(DistanceComparison);
 
 	    // The idle loop follows the nearest tank, and the three running loops follow the three
 	    // nearest.
-	    engineIdlexform.position = huys.Count == 0 ? Vector3.up * 10000f : huys[0].position;
+	    engineIdlexform.position = engineReports.Count == 0 ? Vector3.up * 10000f : engineReports[0].position;
 
         for (int i = 0; i < 3; i++)
         {
-            if (i >= huys.Count)
+            if (i >= engineReports.Count)
             {
 				enginerunningxformArray[i].position = Vector3.up * 10000f;
     	        enginerunningArray[i].pitch = 1f;
     	        continue;
             }
             
-            enginerunningxformArray[i].position = huys[i].position;
+            enginerunningxformArray[i].position = engineReports[i].position;
             // Pitch scales with rpm up to 600. For example, 300 rpm gives 0.5, and 600 or more
             // gives 1.
-            enginerunningArray[i].pitch = Mathf.Clamp01(huys[i].rpm / 600f);
+            enginerunningArray[i].pitch = Mathf.Clamp01(engineReports[i].rpm / 600f);
         }
 
-        huys.Clear();
+        engineReports.Clear();
 	}
 }
