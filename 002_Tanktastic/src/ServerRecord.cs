@@ -42,9 +42,7 @@ public class ServerRecord
     /// </summary>
     public static object JsonDeserializer(JsonReader reader)
     {
-        ServerRecord mocl = new ServerRecord();
-
-        return mocl;
+        return new ServerRecord();
     }
 
     /// <summary>
@@ -53,30 +51,30 @@ public class ServerRecord
     /// </summary>
     public static void JsonSerializer(global::Jboy.JsonWriter writer, object o)
     {
-        ServerRecord mocl = (ServerRecord)o;
+        ServerRecord record = (ServerRecord)o;
         writer.WriteObjectStart();
         writer.WritePropertyName("key");
-        writer.WriteString(mocl.key);
+        writer.WriteString(record.key);
         writer.WritePropertyName("creator_id");
-        writer.WriteString(mocl.creator_id);
+        writer.WriteString(record.creator_id);
         writer.WritePropertyName("creator_cei");
-        writer.WriteNumber(mocl.creator_cei);
+        writer.WriteNumber(record.creator_cei);
         writer.WritePropertyName("start_utc");
         // The time is written in 24-hour form with no zone or fractions. For example, 2:05:09 PM
         // on 3 March becomes "yyyy-03-03 14:05:09" with the year filled in.
-        writer.WriteString(mocl.start_utc.ToString("yyyy-MM-dd HH:mm:ss"));
+        writer.WriteString(record.start_utc.ToString("yyyy-MM-dd HH:mm:ss"));
         writer.WritePropertyName("map");
-        writer.WriteNumber(mocl.map);
+        writer.WriteNumber(record.map);
         writer.WritePropertyName("mode");
-        writer.WriteNumber(mocl.mode);
+        writer.WriteNumber(record.mode);
         writer.WritePropertyName("max_players");
-        writer.WriteNumber(mocl.max_players);
+        writer.WriteNumber(record.max_players);
         writer.WritePropertyName("gole");
-        writer.WriteNumber(mocl.gole);
+        writer.WriteNumber(record.gole);
         writer.WritePropertyName("time_limit");
-        writer.WriteNumber(mocl.time_limit);
+        writer.WriteNumber(record.time_limit);
         writer.WritePropertyName("passworded");
-        writer.WriteBoolean(mocl.passworded);
+        writer.WriteBoolean(record.passworded);
         writer.WriteObjectEnd();
     }
 }
