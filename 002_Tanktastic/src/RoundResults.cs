@@ -96,12 +96,12 @@ public class RoundResults : MonoBehaviour {
 		playerPrize.text = awardSilverSum.ToString();
 
 		// At most five entries are shown; extra entries in topList are ignored.
-		for (int i = 0; i < topList.Count && i < 5; i++) {
+		for (int i = 0; i < topList.Count && i < countOfWinners; i++) {
 			AddWinnerAtTable(topList[i], i);
 		}
 
 		// Unused rows are cleared when fewer than five players are listed.
-		for (int i = topList.Count; i < 5; i++) {
+		for (int i = topList.Count; i < countOfWinners; i++) {
 			winners[i].Prize.text = string.Empty;
 			winners[i].Nickname.text = string.Empty;
 			winners[i].Rank.enabled = false;
