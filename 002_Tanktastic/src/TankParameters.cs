@@ -288,7 +288,7 @@ public class TankParameters : MonoBehaviour
 		isRunningParam = true;
 		// Number of frames in the animation; each per-frame step is the difference divided by
 		// this.
-		float time = 30;
+		float frameCount = 30;
 
 		UnitDatabase unitDatabase 	= ListUnitDatabase.GetUnitDatabase(tank);
 
@@ -330,13 +330,13 @@ public class TankParameters : MonoBehaviour
 		newTurretRotation 	= (float)System.Math.Round((Mathf.Clamp(modTurretRotation, 1f, dMaxParameters["TurretRotationSpeed"])) / dMaxParameters["TurretRotationSpeed"], 3);
 
 		// вычисляем кол-во новых значений на кадр
-		float speed_Health 	= (newHealth - lastHealth) / time;
+		float speed_Health 	= (newHealth - lastHealth) / frameCount;
 		// Example: going from 0.5 to 0.8 gives a step of 0.01 per frame.
-		float speed_Armor 	= (newArmor - lastArmor) / time;
-		float speed_Damage 	= (newDamage - lastDamage) / time;
-		float speed_Speed 	= (newSpeed - lastSpeed) / time;
-		float speed_Reloading	= (newReloading - lastReloading) / time;
-		float speed_TurretRotation = (newTurretRotation - lastTurretRotation) / time;
+		float speed_Armor 	= (newArmor - lastArmor) / frameCount;
+		float speed_Damage 	= (newDamage - lastDamage) / frameCount;
+		float speed_Speed 	= (newSpeed - lastSpeed) / frameCount;
+		float speed_Reloading	= (newReloading - lastReloading) / frameCount;
+		float speed_TurretRotation = (newTurretRotation - lastTurretRotation) / frameCount;
 
 		// добавляем текстовые данные
 		lblHealth.text 			= modHealth.ToString("0.#");
