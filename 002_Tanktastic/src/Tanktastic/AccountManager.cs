@@ -11,14 +11,14 @@ namespace Tanktastic
 {
     public class GuidComparer : IEqualityComparer<Guid>
     {
-        public bool Equals(Guid b1, Guid b2)
+        public bool Equals(Guid a, Guid b)
         {
-            return (b1.CompareTo(b2) == 0);
+            return (a.CompareTo(b) == 0);
         }
 
-        public int GetHashCode(Guid bx)
+        public int GetHashCode(Guid guid)
         {
-            return bx.GetHashCode();
+            return guid.GetHashCode();
         }
     }
 
