@@ -274,7 +274,7 @@ namespace Tanktastic
         }
 
         [RPC]
-        protected void AM_ResultMany(Guid guid, Operation.Result result, Profile[] profile)
+        protected void AM_ResultMany(Guid guid, Operation.Result result, Profile[] profiles)
         {
             if (!_operations.ContainsKey(guid))
                 return;
@@ -282,7 +282,7 @@ namespace Tanktastic
             var action = _operations[guid].action as Action<Operation.Result, List<Profile>>;
 
             if (action != null)
-                action(result, profile.ToList());
+                action(result, profiles.ToList());
             
             _operations.Remove(guid);
         }
