@@ -11,14 +11,14 @@ namespace Tanktastic
 {
     public class GuidComparer : IEqualityComparer<Guid>
     {
-        public bool Equals(Guid b1, Guid b2)
+        public bool Equals(Guid a, Guid b)
         {
-            return (b1.CompareTo(b2) == 0);
+            return (a.CompareTo(b) == 0);
         }
 
-        public int GetHashCode(Guid bx)
+        public int GetHashCode(Guid guid)
         {
-            return bx.GetHashCode();
+            return guid.GetHashCode();
         }
     }
 
@@ -274,7 +274,7 @@ namespace Tanktastic
         }
 
         [RPC]
-        protected void AM_ResultMany(Guid guid, Operation.Result result, Profile[] profile)
+        protected void AM_ResultMany(Guid guid, Operation.Result result, Profile[] profiles)
         {
             if (!_operations.ContainsKey(guid))
                 return;
@@ -282,7 +282,7 @@ namespace Tanktastic
             var action = _operations[guid].action as Action<Operation.Result, List<Profile>>;
 
             if (action != null)
-                action(result, profile.ToList());
+                action(result, profiles.ToList());
             
             _operations.Remove(guid);
         }
