@@ -66,7 +66,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
         // throws if none exists.
         if(GUI.Button(new Rect(40, 40, 100, 30), "Damage Left Track"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)ModuleType.LeftTrack);
             stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
@@ -74,7 +74,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
 
         if(GUI.Button(new Rect(40, 80, 100, 30), "Damage Right Track"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)ModuleType.RightTrack);
             stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
@@ -82,7 +82,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
 
         if(GUI.Button(new Rect(40, 120, 100, 30), "Damage Engine"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)ModuleType.Engine);
             stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
@@ -90,7 +90,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
 
         if(GUI.Button(new Rect(40, 160, 100, 30), "Damage Turret"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)ModuleType.Turret);
             stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
@@ -98,7 +98,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
 
         if(GUI.Button(new Rect(40, 200, 100, 30), "Damage Weapon"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)ModuleType.Weapon);
             stream.WriteSingle(10f);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).DamageModule(stream);
@@ -106,7 +106,7 @@ public class UnitIntegrity : UnityEngine.MonoBehaviour
 
         if(GUI.Button(new Rect(40, 240, 100, 30), "Fire"))
         {
-            BitStream stream = new BitStream(((Network.defaultRPCFlags & ((NetworkFlags)16)) == ((NetworkFlags)0)));
+            BitStream stream = new BitStream((Network.defaultRPCFlags & NetworkFlags.TypeUnsafe) == NetworkFlags.Normal);
             stream.WriteByte((byte)10);
             ((UnitGameLogic_owner)FindObjectOfType(typeof(UnitGameLogic_owner))).Fire(stream);
         }
