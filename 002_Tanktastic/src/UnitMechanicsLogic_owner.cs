@@ -11,7 +11,7 @@ public class UnitMechanicsLogic_owner : UnitMechanicsLogic {
     private void Awake () {
         // Fetched in Awake so asOwner is available before Start and before other components'
         // Start.
-        unitGameLogic = GetComponent<UnitGameLogic_owner>() as UnitGameLogic;
+        unitGameLogic = GetComponent<UnitGameLogic_owner>();
         unitGameLogic_owner = unitGameLogic.asOwner;
     }
 
