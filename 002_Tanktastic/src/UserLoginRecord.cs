@@ -31,9 +31,9 @@ public class UserLoginRecord
 
     public static object JsonDeserializer(JsonReader reader)
     {
-        UserLoginRecord mocl = new UserLoginRecord();
+        UserLoginRecord record = new UserLoginRecord();
 
-        return mocl;
+        return record;
     }
 
     /// <summary>
@@ -42,18 +42,18 @@ public class UserLoginRecord
     /// </summary>
     public static void JsonSerializer(JsonWriter writer, object o)
     {
-        UserLoginRecord mocl = (UserLoginRecord)o;
+        UserLoginRecord record = (UserLoginRecord)o;
         writer.WriteObjectStart();
         writer.WritePropertyName("userId_");
-        writer.WriteString(mocl.userId);
+        writer.WriteString(record.userId);
         writer.WritePropertyName("username");
-        writer.WriteString(mocl.username);
+        writer.WriteString(record.username);
         writer.WritePropertyName("silver");
-        writer.WriteNumber(mocl.silver);
+        writer.WriteNumber(record.silver);
         writer.WritePropertyName("gold");
-        writer.WriteNumber(mocl.gold);
+        writer.WriteNumber(record.gold);
         writer.WritePropertyName("rank");
-        writer.WriteNumber(mocl.rank);
+        writer.WriteNumber(record.rank);
         writer.WriteObjectEnd();
     }
 }
