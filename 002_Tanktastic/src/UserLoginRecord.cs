@@ -31,9 +31,7 @@ public class UserLoginRecord
 
     public static object JsonDeserializer(JsonReader reader)
     {
-        UserLoginRecord record = new UserLoginRecord();
-
-        return record;
+        return new UserLoginRecord();
     }
 
     /// <summary>
