@@ -138,7 +138,7 @@ public class WheelChassisController : GroundChassisController
                 }
                 // When rolled more than 26°, grip drops to 0.1, the same as on tracks, and comes
                 // back to the wheel's own grip once upright.
-                if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > 26
+                if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > THRESHOLD_Z_ANGLE
                 ||transform.eulerAngles.z > 180 && transform.eulerAngles.z < 334)
                     sf.stiffness = 0.1f;
                 else
@@ -164,7 +164,7 @@ public class WheelChassisController : GroundChassisController
                 {
                     wheelCollider.motorTorque = accel * forwardTorque * nMotorTorque - xAngle * angleParam;
                 }
-                if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > 26
+                if (transform.eulerAngles.z < 180 && transform.eulerAngles.z > THRESHOLD_Z_ANGLE
                 || transform.eulerAngles.z > 180 && transform.eulerAngles.z < 334)
                     sf.stiffness = 0.1f;
                 else
