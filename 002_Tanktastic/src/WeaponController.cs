@@ -11,8 +11,7 @@ using UnityEngine;
 public class WeaponController : MonoBehaviour
 {
     /// <summary>
-    /// Wraps one of the byte codes below. The switches in the angle helpers match on the same raw
-    /// numbers, so renumbering a constant means updating both switches.
+    /// Wraps one of the byte codes below.
     /// </summary>
     public class AmmoType
     {
@@ -84,25 +83,25 @@ public class WeaponController : MonoBehaviour
         {
             switch(type)
             {
-                case 0:
+                case Default:
                     angle = 0;
                     break;
-                case 1:
+                case AP:
                     angle *= 0.85f;
                     break;
-                case 2:
+                case APDS:
                     angle *= 0.9f;
                     break;
-                case 3:
+                case HE:
                     angle = angle;
                     break;
-                case 4:
+                case HEAT:
                     angle *= 1f;
                     break;
-                case 5:
+                case Rocket:
                     angle = angle;
                     break;
-                case 6:
+                case ATM:
                     angle = 0;
                     break;
                 default:
@@ -121,17 +120,17 @@ public class WeaponController : MonoBehaviour
         {
             switch(type)
             {
-                case 0:
+                case Default:
                     break;
-                case 1:
+                case AP:
                     break;
-                case 2:
+                case APDS:
                     angle -= 5;
                     break;
-                case 3:
-                case 4:
-                case 5:
-                case 6:
+                case HE:
+                case HEAT:
+                case Rocket:
+                case ATM:
                     angle = 0;
                     break;
                 default:
