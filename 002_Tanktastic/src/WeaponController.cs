@@ -542,14 +542,14 @@ public class WeaponController : MonoBehaviour
 
         var handler = new Ammo.OnHit(hitContainers =>
         {
-            foreach(var component in hitContainers.Where(container => container.raycastHit.transform.GetComponent<DamageReceiver>() != null))
+            foreach(var hitContainer in hitContainers.Where(container => container.raycastHit.transform.GetComponent<DamageReceiver>() != null))
             {
-                component.raycastHit.transform.GetComponent<DamageReceiver>().Damage(startRotation * Vector3.forward, 10f);
+                hitContainer.raycastHit.transform.GetComponent<DamageReceiver>().Damage(startRotation * Vector3.forward, 10f);
             }
 
-            foreach(var component in hitContainers.Where(container => HitEvent != null && Ammo.GetHitType(container.raycastHit) == Ammo.Hit.Unit))
+            foreach(var hitContainer in hitContainers.Where(container => HitEvent != null && Ammo.GetHitType(container.raycastHit) == Ammo.Hit.Unit))
             {
-                HitEvent(component, ammoName);
+                HitEvent(hitContainer, ammoName);
             }
         });
 
