@@ -893,7 +893,7 @@ public class UpgradesInfo : ScriptableObject
     public static float GetCEIg(GameData.Vehicles.Species species, List<global::Tanktastic.Unit.Modification> upgrades, Dictionary<EffectType, float> effects)
     {
         UnitDatabase unitDatabase = Resources.Load("UnitDatabase/" + species, typeof(UnitDatabase)) as UnitDatabase; //HACK
-        float primaryDamage = GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(0), effects, 0, 0, 0);
+        float primaryDamage = GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.Default), effects, 0, 0, 0);
         float cd1 = unitDatabase.primaryWeapon.firingRate;
         float cd2 = unitDatabase.primaryWeapon.reloadingTime;
         // One full clip cycle: the remaining shots at cd1 apart plus the reload. With a clip of 1
@@ -905,7 +905,7 @@ public class UpgradesInfo : ScriptableObject
         if (unitDatabase.hasSecondaryWeapon && GetSpecBool(IndependentSpecs.ATMLauncherInstalled, effects))
         {
             // The secondary weapon's base damage is tripled before bonuses apply.
-            float secondaryDamage = GetModificatedDamage(unitDatabase.secondaryWeapon.damage * 3f, new WeaponController.AmmoType(0), effects, 0, 0, 0);
+            float secondaryDamage = GetModificatedDamage(unitDatabase.secondaryWeapon.damage * 3f, new WeaponController.AmmoType(WeaponController.AmmoType.Default), effects, 0, 0, 0);
             float ATMDamage = secondaryDamage / unitDatabase.secondaryWeapon.firingRate;
             // Adding the launcher's DPS costs 20% of the combined total.
             damage = (damage + ATMDamage) * 0.8f;
@@ -1127,26 +1127,26 @@ public class UpgradesInfo : ScriptableObject
             case WeaponController.AmmoName.ShellAP01:
             case WeaponController.AmmoName.ShellAP02:
             case WeaponController.AmmoName.ShellAP03:
-                return new WeaponController.AmmoType(1);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.AP);
             case WeaponController.AmmoName.ShellAPDS01:
             case WeaponController.AmmoName.ShellAPDS02:
             case WeaponController.AmmoName.ShellAPDS03:
-                return new WeaponController.AmmoType(2);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.APDS);
             case WeaponController.AmmoName.ShellHE01:
             case WeaponController.AmmoName.ShellHE02:
             case WeaponController.AmmoName.ShellHE03:
             case WeaponController.AmmoName.ShellHE04:
-                return new WeaponController.AmmoType(3);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.HE);
             case WeaponController.AmmoName.ShellHEAT01:
             case WeaponController.AmmoName.ShellHEAT02:
-                return new WeaponController.AmmoType(4);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.HEAT);
             case WeaponController.AmmoName.RocketHE01:
-                return new WeaponController.AmmoType(5);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.Rocket);
             case WeaponController.AmmoName.GuidedMissileHEAT01:
-                return new WeaponController.AmmoType(6);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.ATM);
             default:
                 Debug.LogError("Not implemented!");
-                return new WeaponController.AmmoType(1);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.AP);
         }
     }
 
