@@ -1281,11 +1281,11 @@ public class UpgradesInfo : ScriptableObject
         public static void Serializer(JsonWriter writer, object dontUse)
         {
             writer.WriteObjectStart();
-            foreach (var kvpSpeciesUpgrades in Instance.speciesUpgrades.Where(con => con.upgrades.Count != 0))
+            foreach (var container in Instance.speciesUpgrades.Where(con => con.upgrades.Count != 0))
             {
-                writer.WritePropertyName(kvpSpeciesUpgrades.species.ToString());
+                writer.WritePropertyName(container.species.ToString());
                 writer.WriteObjectStart();
-                foreach (var upgrade in kvpSpeciesUpgrades.upgrades.Where(upg => upg.upgradeType != UpgradeType.Default && upg.levels.Count != 0))
+                foreach (var upgrade in container.upgrades.Where(upg => upg.upgradeType != UpgradeType.Default && upg.levels.Count != 0))
                 {
                     writer.WritePropertyName(upgrade.upgradeType.ToString());
                     writer.WriteArrayStart();
@@ -1404,9 +1404,9 @@ public class UpgradesInfo : ScriptableObject
             return null;
         }
 
-        private static T GetEnumByString<T>(string speciesName)
+        private static T GetEnumByString<T>(string name)
         {
-            return (T) System.Enum.Parse(typeof (T), speciesName);
+            return (T) System.Enum.Parse(typeof (T), name);
         }
     }
 
