@@ -930,9 +930,7 @@ public class UpgradesInfo : ScriptableObject
         // gives 1.5.
         float profileCoef = 1.5f - (unitDatabase.profileProjection + unitDatabase.frontProjection) / 70f;
 
-        float temp = DEI * (1 + Mathf.Pow(maxSpeed, 0.9f) / 100f) * (1 + Mathf.Pow(turretRS, 0.9f) / 100f) * heightCoefficient * profileCoef;
-
-        return temp/1000;
+        return DEI * (1 + Mathf.Pow(maxSpeed, 0.9f) / 100f) * (1 + Mathf.Pow(turretRS, 0.9f) / 100f) * heightCoefficient * profileCoef / 1000;
     }
 
     /// <summary>
@@ -982,9 +980,7 @@ public class UpgradesInfo : ScriptableObject
                          + reactiveArmorValue;
         }
 
-        float defenceAtPoint = triangleDefence + additional;
-
-        return defenceAtPoint;
+        return triangleDefence + additional;
     }
 
     /// <summary>
@@ -1348,9 +1344,7 @@ public class UpgradesInfo : ScriptableObject
                 reader.ReadObjectStart();
                 while (!reader.TryReadObjectEnd())
                 {
-                    Upgrade currUpg = null;
-
-                    currUpg = new Upgrade();
+                    Upgrade currUpg = new Upgrade();
                     currSpecUpgCont.upgrades.Add(currUpg);
 
                     currUpg.upgradeType = GetEnumByString<UpgradeType>(reader.ReadPropertyName());
