@@ -193,9 +193,9 @@ public class Workshop : MonoBehaviour
 				_dUnitsCEI[unit.species] = species;
 			}
 		}
-		UnitDatabase db2 = ListUnitDatabase.GetUnitDatabase(InventoryManager.currentUnit.species);
-		StartCoroutine(ClearBottomPanelForFilling(db2.speciesRegion));
-		currentRegion = db2.speciesRegion;
+		UnitDatabase currentUnitDb = ListUnitDatabase.GetUnitDatabase(InventoryManager.currentUnit.species);
+		StartCoroutine(ClearBottomPanelForFilling(currentUnitDb.speciesRegion));
+		currentRegion = currentUnitDb.speciesRegion;
 		sprBtnWorkshopNATO.color = currentRegion == RegionType.NATO ? Color.white : Color.gray;
 		sprBtnWorkshopUSSR.color = currentRegion == RegionType.USSR ? Color.white : Color.gray;
 		sprBtnWorkshopOTHER.color = currentRegion == RegionType.OTHER ? Color.white : Color.gray;
