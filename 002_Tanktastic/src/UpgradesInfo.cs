@@ -893,7 +893,7 @@ public class UpgradesInfo : ScriptableObject
     public static float GetCEIg(GameData.Vehicles.Species species, List<global::Tanktastic.Unit.Modification> upgrades, Dictionary<EffectType, float> effects)
     {
         UnitDatabase unitDatabase = Resources.Load("UnitDatabase/" + species, typeof(UnitDatabase)) as UnitDatabase; //HACK
-        float primaryDamage = GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(0), effects, 0, 0, 0);
+        float primaryDamage = GetModificatedDamage(unitDatabase.primaryWeapon.damage, new WeaponController.AmmoType(WeaponController.AmmoType.Default), effects, 0, 0, 0);
         float cd1 = unitDatabase.primaryWeapon.firingRate;
         float cd2 = unitDatabase.primaryWeapon.reloadingTime;
         // One full clip cycle: the remaining shots at cd1 apart plus the reload. With a clip of 1
@@ -905,7 +905,7 @@ public class UpgradesInfo : ScriptableObject
         if (unitDatabase.hasSecondaryWeapon && GetSpecBool(IndependentSpecs.ATMLauncherInstalled, effects))
         {
             // The secondary weapon's base damage is tripled before bonuses apply.
-            float secondaryDamage = GetModificatedDamage(unitDatabase.secondaryWeapon.damage * 3f, new WeaponController.AmmoType(0), effects, 0, 0, 0);
+            float secondaryDamage = GetModificatedDamage(unitDatabase.secondaryWeapon.damage * 3f, new WeaponController.AmmoType(WeaponController.AmmoType.Default), effects, 0, 0, 0);
             float ATMDamage = secondaryDamage / unitDatabase.secondaryWeapon.firingRate;
             // Adding the launcher's DPS costs 20% of the combined total.
             damage = (damage + ATMDamage) * 0.8f;
@@ -930,9 +930,7 @@ public class UpgradesInfo : ScriptableObject
         // gives 1.5.
         float profileCoef = 1.5f - (unitDatabase.profileProjection + unitDatabase.frontProjection) / 70f;
 
-        float temp = DEI * (1 + Mathf.Pow(maxSpeed, 0.9f) / 100f) * (1 + Mathf.Pow(turretRS, 0.9f) / 100f) * heightCoefficient * profileCoef;
-
-        return temp/1000;
+        return DEI * (1 + Mathf.Pow(maxSpeed, 0.9f) / 100f) * (1 + Mathf.Pow(turretRS, 0.9f) / 100f) * heightCoefficient * profileCoef / 1000;
     }
 
     /// <summary>
@@ -982,9 +980,7 @@ public class UpgradesInfo : ScriptableObject
                          + reactiveArmorValue;
         }
 
-        float defenceAtPoint = triangleDefence + additional;
-
-        return defenceAtPoint;
+        return triangleDefence + additional;
     }
 
     /// <summary>
@@ -1127,26 +1123,26 @@ public class UpgradesInfo : ScriptableObject
             case WeaponController.AmmoName.ShellAP01:
             case WeaponController.AmmoName.ShellAP02:
             case WeaponController.AmmoName.ShellAP03:
-                return new WeaponController.AmmoType(1);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.AP);
             case WeaponController.AmmoName.ShellAPDS01:
             case WeaponController.AmmoName.ShellAPDS02:
             case WeaponController.AmmoName.ShellAPDS03:
-                return new WeaponController.AmmoType(2);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.APDS);
             case WeaponController.AmmoName.ShellHE01:
             case WeaponController.AmmoName.ShellHE02:
             case WeaponController.AmmoName.ShellHE03:
             case WeaponController.AmmoName.ShellHE04:
-                return new WeaponController.AmmoType(3);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.HE);
             case WeaponController.AmmoName.ShellHEAT01:
             case WeaponController.AmmoName.ShellHEAT02:
-                return new WeaponController.AmmoType(4);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.HEAT);
             case WeaponController.AmmoName.RocketHE01:
-                return new WeaponController.AmmoType(5);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.Rocket);
             case WeaponController.AmmoName.GuidedMissileHEAT01:
-                return new WeaponController.AmmoType(6);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.ATM);
             default:
                 Debug.LogError("Not implemented!");
-                return new WeaponController.AmmoType(1);
+                return new WeaponController.AmmoType(WeaponController.AmmoType.AP);
         }
     }
 
@@ -1281,11 +1277,11 @@ public class UpgradesInfo : ScriptableObject
         public static void Serializer(JsonWriter writer, object dontUse)
         {
             writer.WriteObjectStart();
-            foreach (var kvpSpeciesUpgrades in Instance.speciesUpgrades.Where(con => con.upgrades.Count != 0))
+            foreach (var container in Instance.speciesUpgrades.Where(con => con.upgrades.Count != 0))
             {
-                writer.WritePropertyName(kvpSpeciesUpgrades.species.ToString());
+                writer.WritePropertyName(container.species.ToString());
                 writer.WriteObjectStart();
-                foreach (var upgrade in kvpSpeciesUpgrades.upgrades.Where(upg => upg.upgradeType != UpgradeType.Default && upg.levels.Count != 0))
+                foreach (var upgrade in container.upgrades.Where(upg => upg.upgradeType != UpgradeType.Default && upg.levels.Count != 0))
                 {
                     writer.WritePropertyName(upgrade.upgradeType.ToString());
                     writer.WriteArrayStart();
@@ -1348,9 +1344,7 @@ public class UpgradesInfo : ScriptableObject
                 reader.ReadObjectStart();
                 while (!reader.TryReadObjectEnd())
                 {
-                    Upgrade currUpg = null;
-
-                    currUpg = new Upgrade();
+                    Upgrade currUpg = new Upgrade();
                     currSpecUpgCont.upgrades.Add(currUpg);
 
                     currUpg.upgradeType = GetEnumByString<UpgradeType>(reader.ReadPropertyName());
@@ -1404,9 +1398,9 @@ public class UpgradesInfo : ScriptableObject
             return null;
         }
 
-        private static T GetEnumByString<T>(string speciesName)
+        private static T GetEnumByString<T>(string name)
         {
-            return (T) System.Enum.Parse(typeof (T), speciesName);
+            return (T) System.Enum.Parse(typeof (T), name);
         }
     }
 
