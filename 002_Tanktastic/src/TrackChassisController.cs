@@ -90,13 +90,13 @@ public class TrackChassisController : GroundChassisController
         brakeMove = ( maxBrake - minBrake ) / maxVelocity;
         brakeMove = Mathf.Clamp(rigidbody.velocity.magnitude * brakeMove, minBrake, maxBrake);
 
-        float a = Math.Abs( accel );
-        float b = Math.Abs( steer );
+        float absAccel = Math.Abs( accel );
+        float absSteer = Math.Abs( steer );
 
         WheelFrictionCurve sf = wheelCollider.sidewaysFriction;
 
         #region rotation code
-        if (a < 0.05f && b < 0.05f)
+        if (absAccel < 0.05f && absSteer < 0.05f)
         {
             // Если нажат тормоз или не нажата педаль газа
             wheelCollider.motorTorque = 0;
@@ -106,18 +106,18 @@ public class TrackChassisController : GroundChassisController
             sf.stiffness = Mathf.Clamp(sf.stiffness + stiffnessRotateP, minOnMoveStiffness, 1);
         }
         else
-            if (a < MOVEMENT_DEADZONE) // Поворот на месте
+            if (absAccel < MOVEMENT_DEADZONE) // Поворот на месте
             {
                 // When turning in place, the full stick length becomes the steer value. With steer
                 // 0.3 and accel 0.2 that gives about 0.36. The tracks then get opposite torque.
                 steer = Mathf.Sqrt(steer * steer + accel * accel) * Mathf.Sign(steer);
-                b = 1;
+                absSteer = 1;
                 wheelCollider.brakeTorque = rotateOnStandBrakeTorque;
                 wheelCollider.motorTorque = steer * side * rotateOnStandTorque;
                 float stayFactor = 0.95f + 0.046f * (1 - rigidbody.velocity.magnitude / maxVelocity);
                 // Less side grip when slow eases pivoting. At rest this gives 1 +
                 // minOnStayStiffness - 0.996.
-                sf.stiffness = 1 + minOnStayStiffness - Mathf.Clamp(b * stayFactor, 0, 1);
+                sf.stiffness = 1 + minOnStayStiffness - Mathf.Clamp(absSteer * stayFactor, 0, 1);
             }
             else
             {
@@ -133,7 +133,7 @@ public class TrackChassisController : GroundChassisController
                     wheelCollider.motorTorque = 0;
                 }
                 else
-                    if (b < ROTATION_DEADZONE)
+                    if (absSteer < ROTATION_DEADZONE)
                     {
                         wheelCollider.motorTorque = accel * forwardTorque * nMotorTorque - xAngle * angleParam;
                         sf.stiffness = Mathf.Clamp(sf.stiffness + stiffnessRotateP, minOnMoveStiffness, sideWayFR);
