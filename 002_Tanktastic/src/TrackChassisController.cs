@@ -169,7 +169,7 @@ public class TrackChassisController : GroundChassisController
 
             // When rolled more than 26° either way, grip drops to 0.1 so the vehicle slides
             // instead of climbing sideways.
-            if(transform.eulerAngles.z < 180 && transform.eulerAngles.z > 26 
+            if(transform.eulerAngles.z < 180 && transform.eulerAngles.z > THRESHOLD_Z_ANGLE 
                 ||transform.eulerAngles.z > 180 && transform.eulerAngles.z < 334)
                 sf.stiffness = 0.1f;
         #endregion
