@@ -33,8 +33,7 @@ public class Trajectory {
     {
             // Assumes launch and landing at the same height. A speed of 10 at 45 degrees gives 100
             // / 9.8, about 10.2.
-            float t = velocity*velocity*Mathf.Sin (2.0f*angle*Mathf.PI/180.0f)/gravity;
-            return t;
+            return velocity*velocity*Mathf.Sin (2.0f*angle*Mathf.PI/180.0f)/gravity;
     }
 
         //Total flight time is
