@@ -18,9 +18,7 @@ public class TapJoyRecord
 
     public static object JsonDeserializer(JsonReader reader)
     {
-        TapJoyRecord mocl = new TapJoyRecord();
-
-        return mocl;
+        return new TapJoyRecord();
     }
 
     /// <summary>
@@ -28,12 +26,12 @@ public class TapJoyRecord
     /// </summary>
     public static void JsonSerializer(global::Jboy.JsonWriter writer, object o)
     {
-        TapJoyRecord mocl = (TapJoyRecord)o;
+        TapJoyRecord tapJoyRecord = (TapJoyRecord)o;
         writer.WriteObjectStart();
         writer.WritePropertyName("coins");
-        writer.WriteNumber(mocl.coins);
+        writer.WriteNumber(tapJoyRecord.coins);
         writer.WritePropertyName("userId");
-        writer.WriteString(mocl.userId);
+        writer.WriteString(tapJoyRecord.userId);
         writer.WriteObjectEnd();
     }
 }
