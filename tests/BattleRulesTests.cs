@@ -24,12 +24,12 @@ public class BattleRulesTests
 		Assert.Equal(Ammo.Hit.None, hit);
 
 		float range = Trajectory.Range(80, 30);
-		Assert.Equal(30, Trajectory.rv104(range, 80), 2);
-		Assert.Equal(60, Trajectory.rv105(range, 80), 2);
-		Assert.Equal(80, Trajectory.rv103(range, 30), 2);
+		Assert.Equal(30, Trajectory.LaunchAngle(range, 80), 2);
+		Assert.Equal(60, Trajectory.HighLaunchAngle(range, 80), 2);
+		Assert.Equal(80, Trajectory.LaunchVelocity(range, 30), 2);
 		Assert.Equal(Trajectory.peak(80, 30), Trajectory.yt(80, 30, Trajectory.FlightTime(80, 30) / 2), 2);
-		Assert.Equal(-1, Trajectory.rv104(Trajectory.Range(80, 45) + 1, 80));
-		Assert.Equal(91, Trajectory.rv105(Trajectory.Range(80, 45) + 1, 80));
+		Assert.Equal(-1, Trajectory.LaunchAngle(Trajectory.Range(80, 45) + 1, 80));
+		Assert.Equal(91, Trajectory.HighLaunchAngle(Trajectory.Range(80, 45) + 1, 80));
 	}
 
 	[Fact]

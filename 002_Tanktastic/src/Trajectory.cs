@@ -49,7 +49,7 @@ public class Trajectory {
     }
 
         //this function will return the launch velocity required given range and launch angle
-    public static float rv103(float range, float angle)
+    public static float LaunchVelocity(float range, float angle)
     {
             // The angle must lie strictly between 0 and 90 so the sine of the doubled angle is
             // positive.
@@ -57,7 +57,7 @@ public class Trajectory {
     }
 
         //this function will return the launch angle required given the launch velocity and how far you want to throw it
-    public static float rv104 (float range, float velocity)
+    public static float LaunchAngle (float range, float velocity)
     {
             float tempValue;
             tempValue = gravity*range;
@@ -74,10 +74,10 @@ public class Trajectory {
     }
 
         //this function will return the launch angle required given the launch velocity and how far you want to throw it
-    public static float rv105 (float range, float velocity)
+    public static float HighLaunchAngle (float range, float velocity)
     {
-            // The complementary angle covers the same range on a higher arc. A -1 from rv104
+            // The complementary angle covers the same range on a higher arc. A -1 from LaunchAngle
             // becomes 91.
-            return (90.0f-rv104 (range, velocity));
+            return (90.0f-LaunchAngle (range, velocity));
     }
 }
