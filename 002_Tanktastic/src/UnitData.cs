@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CodeStage.AntiCheat.ObscuredTypes;
 using static GameData.Vehicles;
 using UnityEngine;
 
@@ -112,9 +111,9 @@ public class UnitData : MonoBehaviour
 		PrimaryWeapon.automatic = unitDatabase.primaryWeapon.automatic;
 		PrimaryWeapon.recoilingForce = unitDatabase.primaryWeapon.recoilForceFactor;
 		PrimaryWeapon.calibre = unitDatabase.primaryWeapon.calibre;
-		PrimaryWeapon.clipSize = (ObscuredInt)unitDatabase.primaryWeapon.clipSize;
+		PrimaryWeapon.clipSize = unitDatabase.primaryWeapon.clipSize;
 		// The clip starts empty; charges are expected to be loaded later.
-		PrimaryWeapon.chargesInClip = (ObscuredInt)0;
+		PrimaryWeapon.chargesInClip = 0;
 		PrimaryWeapon.firingRate = unitDatabase.primaryWeapon.firingRate;
 		PrimaryWeapon.reloadingTime = unitDatabase.primaryWeapon.reloadingTime;
 		PrimaryWeapon.barrelLength = unitDatabase.primaryWeapon.barrelLength;
@@ -128,8 +127,8 @@ public class UnitData : MonoBehaviour
 		SecondaryWeapon.automatic = unitDatabase.secondaryWeapon.automatic;
 		SecondaryWeapon.recoilingForce = unitDatabase.secondaryWeapon.recoilForceFactor;
 		SecondaryWeapon.calibre = unitDatabase.secondaryWeapon.calibre;
-		SecondaryWeapon.clipSize = (ObscuredInt)unitDatabase.secondaryWeapon.clipSize;
-		SecondaryWeapon.chargesInClip = (ObscuredInt)0;
+		SecondaryWeapon.clipSize = unitDatabase.secondaryWeapon.clipSize;
+		SecondaryWeapon.chargesInClip = 0;
 		SecondaryWeapon.firingRate = unitDatabase.secondaryWeapon.firingRate;
 		SecondaryWeapon.reloadingTime = unitDatabase.secondaryWeapon.reloadingTime;
 		SecondaryWeapon.barrelLength = unitDatabase.secondaryWeapon.barrelLength;
