@@ -117,27 +117,27 @@ public class UnitGameLogic_proxy : UnitGameLogic
         // The read order must match the sender exactly: position, two packed ints, then the state
         // byte.
         this.requiredChassisPosition = stream.ReadVector3();
-        int num  = stream.ReadInt32();
-        int num2 = stream.ReadInt32();
+        int packRotation = stream.ReadInt32();
+        int packGuns = stream.ReadInt32();
         byte unitState = stream.ReadByte();
         // State is applied before the targets are used so that Update and the minimap check below
         // see the new state.
         ChangeState(unitState);
-        // Bits 16 to 31 of num2 carry turret yaw as a 16-bit fraction of a full turn, so 32768
+        // Bits 16 to 31 of packGuns carry turret yaw as a 16-bit fraction of a full turn, so 32768
         // gives about 180 degrees.
-        this.requiredTurretRotation = Quaternion.Euler(0f, (ushort)(num2 >> 16) * 360 / 65535f, 0f);
+        this.requiredTurretRotation = Quaternion.Euler(0f, (ushort)(packGuns >> 16) * 360 / 65535f, 0f);
         GroundChassisController groundChassisController = this.ChassisController as GroundChassisController;
         if (groundChassisController != null)
         {
             // Each track rpm is a 4-bit nibble offset by 7, so nibble 0 gives -896, 7 gives 0 and
             // 15 gives 1024.
-            groundChassisController.rpmL = (float)((((num2 >> 12) & 15) - 7) * 128);
-            groundChassisController.rpmR = (float)((((num2 >> 8) & 15) - 7) * 128);
+            groundChassisController.rpmL = (float)((((packGuns >> 12) & 15) - 7) * 128);
+            groundChassisController.rpmR = (float)((((packGuns >> 8) & 15) - 7) * 128);
         }
 
-        // The low byte of num2 is gun pitch offset by 128 and scaled by 1.4, so byte 100 gives
+        // The low byte of packGuns is gun pitch offset by 128 and scaled by 1.4, so byte 100 gives
         // -20, which becomes an Euler x of 20.
-        float gunAngle = (float)(((byte)(num2 & 255)) - 128) / 1.4f;
+        float gunAngle = (float)(((byte)(packGuns & 255)) - 128) / 1.4f;
         // A negative value maps to a positive Euler x angle and a positive value wraps to 360
         // minus it, so the sign is flipped to match the sender's pitch convention.
         if (gunAngle < 0)
@@ -146,9 +146,9 @@ public class UnitGameLogic_proxy : UnitGameLogic
             gunAngle = 360 - gunAngle;
         this.requiredGunRotation = Quaternion.Euler(gunAngle, 0f, 0f);
 
-        // num packs chassis Euler angles as three fields: bits 21 to 31 for x, bits 10 to 20 for
+        // packRotation packs chassis Euler angles as three fields: bits 21 to 31 for x, bits 10 to 20 for
         // y, bits 0 to 9 for z.
-        Vector3 vector = new Vector3((float)((num & 4292870144L) >> 21), (float)((num & 2096128) >> 10), (float)(num & 1023));
+        Vector3 vector = new Vector3((float)((packRotation & 4292870144L) >> 21), (float)((packRotation & 2096128) >> 10), (float)(packRotation & 1023));
         // Every field is scaled as a fraction of 1024 of a full turn, then x and y are halved, so
         // an x field of 1024 gives 180 degrees.
         vector = Vector3.Scale(vector / 1024f * 360, new Vector3(0.5f, 0.5f, 1f));
