@@ -131,13 +131,13 @@ public class UnitGameLogic_proxy : UnitGameLogic
         {
             // Each track rpm is a 4-bit nibble offset by 7, so nibble 0 gives -896, 7 gives 0 and
             // 15 gives 1024.
-            groundChassisController.rpmL = (float)((((packGuns >> 12) & 15) - 7) * 128);
-            groundChassisController.rpmR = (float)((((packGuns >> 8) & 15) - 7) * 128);
+            groundChassisController.rpmL = (((packGuns >> 12) & 15) - 7) * 128;
+            groundChassisController.rpmR = (((packGuns >> 8) & 15) - 7) * 128;
         }
 
         // The low byte of packGuns is gun pitch offset by 128 and scaled by 1.4, so byte 100 gives
         // -20, which becomes an Euler x of 20.
-        float gunAngle = (float)(((byte)(packGuns & 255)) - 128) / 1.4f;
+        float gunAngle = ((packGuns & 255) - 128) / 1.4f;
         // A negative value maps to a positive Euler x angle and a positive value wraps to 360
         // minus it, so the sign is flipped to match the sender's pitch convention.
         if (gunAngle < 0)
@@ -148,7 +148,7 @@ public class UnitGameLogic_proxy : UnitGameLogic
 
         // packRotation packs chassis Euler angles as three fields: bits 21 to 31 for x, bits 10 to 20 for
         // y, bits 0 to 9 for z.
-        Vector3 vector = new Vector3((float)((packRotation & 4292870144L) >> 21), (float)((packRotation & 2096128) >> 10), (float)(packRotation & 1023));
+        Vector3 vector = new Vector3((packRotation & 4292870144L) >> 21, (packRotation & 2096128) >> 10, packRotation & 1023);
         // Every field is scaled as a fraction of 1024 of a full turn, then x and y are halved, so
         // an x field of 1024 gives 180 degrees.
         vector = Vector3.Scale(vector / 1024f * 360, new Vector3(0.5f, 0.5f, 1f));
