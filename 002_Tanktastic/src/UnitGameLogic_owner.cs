@@ -140,7 +140,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
     {
         if (collision.transform.tag.Equals("Unit"))
         {
-            UnitGameLogic_proxy hitUnitGameLogic = collision.transform.root.GetComponent<UnitGameLogic_proxy>() as UnitGameLogic_proxy;
+            UnitGameLogic_proxy hitUnitGameLogic = collision.transform.root.GetComponent<UnitGameLogic_proxy>();
             if (hitUnitGameLogic == null)
                 return;
 
@@ -180,7 +180,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
 
     private void WeaponOnHitEvent(Ammo.HitContainer hitContainer, WeaponController.AmmoName ammo)
     {
-        UnitGameLogic_proxy unitGameLogic = hitContainer.raycastHit.transform.root.gameObject.GetComponent<UnitGameLogic_proxy>() as UnitGameLogic_proxy;
+        UnitGameLogic_proxy unitGameLogic = hitContainer.raycastHit.transform.root.gameObject.GetComponent<UnitGameLogic_proxy>();
         if (unitGameLogic != null)
         {
             // Hits on units that are not Alive (dead, invisible or in break) are not reported.
@@ -192,7 +192,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
             int hittedPlayerId = unitGameLogic.player.online.networkPlayer.id;
             bool isTurret = hitContainer.raycastHit.transform.gameObject.name == "Turret";
 
-            Mesh mesh = hitContainer.raycastHit.collider.GetComponent<MeshCollider>().sharedMesh as Mesh;
+            Mesh mesh = hitContainer.raycastHit.collider.GetComponent<MeshCollider>().sharedMesh;
 
             // Sends the centroid of the struck mesh triangle in mesh-local space instead of the
             // exact hit point. This needs a MeshCollider on the hit collider;
