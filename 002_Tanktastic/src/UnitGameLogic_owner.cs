@@ -329,10 +329,10 @@ public class UnitGameLogic_owner : UnitGameLogic {
         if (chassis != null)
         {
             chassis.maxSpeed = UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.MaxSpeed, chassis.maxSpeed, effects);
-            float tempFloat = chassis.maxRearSpeed;
+            float baseRearSpeed = chassis.maxRearSpeed;
             // Rear speed is upgraded like max speed, then clamped to at least its original value,
             // or at least 20 when it started above 20, and at most 1000.
-            chassis.maxRearSpeed = Mathf.Clamp(UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.MaxSpeed, tempFloat, effects), tempFloat < 21 ? tempFloat:20, 1000);
+            chassis.maxRearSpeed = Mathf.Clamp(UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.MaxSpeed, baseRearSpeed, effects), baseRearSpeed < 21 ? baseRearSpeed:20, 1000);
             chassis.gearbox = UpgradesInfo.ModificateSpecFloatArray(UpgradesInfo.DependentSpecs.Gearbox, chassis.gearbox, effects);
         }
 
@@ -472,25 +472,25 @@ public class UnitGameLogic_owner : UnitGameLogic {
         {
             int playerID = stream.ReadInt32();
 
-            Player hittingPlayer = Player.Get(playerID) ?? new Player();
+            Player listedPlayer = Player.Get(playerID) ?? new Player();
 
-            hittingPlayer.online.currentTeam = stream.ReadByte();
-            hittingPlayer.frags[0] = stream.ReadInt32();
-            hittingPlayer.frags[1] = stream.ReadInt32();
-            hittingPlayer.frags[2] = stream.ReadInt32();
-            hittingPlayer.deaths[0] = stream.ReadInt32();
-            hittingPlayer.deaths[1] = stream.ReadInt32();
-            hittingPlayer.deaths[2] = stream.ReadInt32();
+            listedPlayer.online.currentTeam = stream.ReadByte();
+            listedPlayer.frags[0] = stream.ReadInt32();
+            listedPlayer.frags[1] = stream.ReadInt32();
+            listedPlayer.frags[2] = stream.ReadInt32();
+            listedPlayer.deaths[0] = stream.ReadInt32();
+            listedPlayer.deaths[1] = stream.ReadInt32();
+            listedPlayer.deaths[2] = stream.ReadInt32();
         }
     }
 
     public void Fire(BitStream stream)
     {
-        ChassisAnimator ChassisAnimator = GetComponent<ChassisAnimator>();
-        if (ChassisAnimator == null) return;
+        ChassisAnimator chassisAnimator = GetComponent<ChassisAnimator>();
+        if (chassisAnimator == null) return;
 
         byte moduleType = stream.ReadByte();
-        ChassisAnimator.FireUp(moduleType);
+        chassisAnimator.FireUp(moduleType);
         Game.Instance.ShowHUDText(player.online.networkPlayer.id, "damage-fire");
         Game.Instance.DamageFire(moduleType);
     }
@@ -961,10 +961,10 @@ public class UnitGameLogic_owner : UnitGameLogic {
             string username = stream.ReadString();
 
             uint rank = stream.ReadByte();
-            byte teamWin = 0;
+            byte playerTeam = 0;
             if (OnlineClient.serverInstance.gameModeIsNotDM)
             {
-                teamWin = stream.ReadByte();
+                playerTeam = stream.ReadByte();
             }
             
           
@@ -975,7 +975,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
                 username = username,
                 award = award,
                 rank = rank,
-                team = teamWin
+                team = playerTeam
             });
         }
        
@@ -1123,13 +1123,13 @@ public class UnitGameLogic_owner : UnitGameLogic {
             // Approximates the distance from the box center to its surface toward the bonus by
             // weighting each extent by the direction's components. Contact needs the bonus within
             // 2 units plus that radius.
-            var bounds = new Vector3(
+            var radius = new Vector3(
                 Mathf.Sin(angleHorizontal) * angleVertical * unitData.bonusClollisionBounds.extents.x,
                 Mathf.Cos(angleUpToDelta) * unitData.bonusClollisionBounds.extents.y,
                 Mathf.Cos(angleHorizontal) * angleVertical * unitData.bonusClollisionBounds.extents.z
                 ).magnitude;
 
-            if (Vector3.Distance(bonusTransform.position, transform.position) < 2f + bounds)
+            if (Vector3.Distance(bonusTransform.position, transform.position) < 2f + radius)
                 ContactBonus(bonusID);
         }
     }
