@@ -292,8 +292,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
         Player.Add(player);
         UnitMechanicsLogic.InitializeUnitMechanics(this);
 
-        ushort maxTime = initialData.ReadUInt16();
-        Game.Instance.timeLimit = maxTime;
+        Game.Instance.timeLimit = initialData.ReadUInt16();
 
         ushort endTime = initialData.ReadUInt16();
         float timeTimer = initialData.ReadSingle();
@@ -796,8 +795,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
 
     public void SetTotalHealth(BitStream stream)
     {
-        float totalHealth = stream.ReadSingle();
-        this.totalHealth = totalHealth;
+        totalHealth = stream.ReadSingle();
     }
 
     public void SelectTeam(BitStream stream)
@@ -821,8 +819,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
 
     public void UpdateFrags(BitStream stream)
     {
-        ushort[] teamsFrags = stream.Read<ushort[]>();
-        Game.Instance.teamsFrags = teamsFrags;
+        Game.Instance.teamsFrags = stream.Read<ushort[]>();
 
         // Frag-count-only updates end here. Kill messages append the killer and victim ids after
         // the counts.
@@ -844,8 +841,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
 
     public void UpdateFlags(BitStream stream)
     {
-        ushort[] teamsFlags = stream.Read<ushort[]>();
-        Game.Instance.teamsFlags = teamsFlags;
+        Game.Instance.teamsFlags = stream.Read<ushort[]>();
     }
 
     public void UpdateExp(BitStream stream)
