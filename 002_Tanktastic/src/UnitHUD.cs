@@ -84,7 +84,7 @@ public class UnitHUD : MonoBehaviour
 
     public float DeviationSize = 20f;
     public float Camera_xpos = 12f;
-    private float YY = 4.5f;
+    private float cameraHeight = 4.5f;
     private float sensivityZoom = 1f;
 
     public void _weaponController_FireEvent()
@@ -313,26 +313,26 @@ public class UnitHUD : MonoBehaviour
 		bool contactsContainLockedTarget = false;
 
 		foreach (var c in contacts) {
-			var parent = c.transform;
-			if (parent == null || !parent.CompareTag("Unit")) continue;
+			var hitTransform = c.transform;
+			if (hitTransform == null || !hitTransform.CompareTag("Unit")) continue;
 
-            var ugl = parent.root.GetComponent<UnitGameLogic>();
-            if (ugl == null || ugl.player == null || this.ugl == null || this.ugl.player == null || Player.CompareTeams(ugl.player.online.currentTeam,this.ugl.player.online.currentTeam)) continue;
+            var unitGameLogic = hitTransform.root.GetComponent<UnitGameLogic>();
+            if (unitGameLogic == null || unitGameLogic.player == null || ugl == null || ugl.player == null || Player.CompareTeams(unitGameLogic.player.online.currentTeam,ugl.player.online.currentTeam)) continue;
             
 			// Line of sight is tried three times: at the unit's centre, then 2 m to the camera's
 			// right, then 2 m to its left; the first ray that hits the unit itself counts.
-			bool isHit = Physics.Raycast(_mainCameraTransform.position, parent.position - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
-			if (!isHit || hit.transform != parent) isHit = Physics.Raycast(_mainCameraTransform.position, parent.position + _mainCameraTransform.right * 2f - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
-            if (!isHit || hit.transform != parent) isHit = Physics.Raycast(_mainCameraTransform.position, parent.position - _mainCameraTransform.right * 2f - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
+			bool isHit = Physics.Raycast(_mainCameraTransform.position, hitTransform.position - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
+			if (!isHit || hit.transform != hitTransform) isHit = Physics.Raycast(_mainCameraTransform.position, hitTransform.position + _mainCameraTransform.right * 2f - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
+            if (!isHit || hit.transform != hitTransform) isHit = Physics.Raycast(_mainCameraTransform.position, hitTransform.position - _mainCameraTransform.right * 2f - _mainCameraTransform.position, out hit, 400, Preferences.raycastMaskWithoutLocalBonusWalls);
 			// A unit that is inside the sphere but hidden behind cover is never added, so it can't
 			// be locked.
-			if (!isHit || hit.transform != parent) continue;
+			if (!isHit || hit.transform != hitTransform) continue;
 
 			unitHits.Add(c);
 
 			// Locked and locking targets are compared by Transform, so the lock holds only while
 			// the same unit object stays visible on a later scan.
-			if ((lockingTarget != null && parent == lockingTarget) || (lockedTarget != null && parent == lockedTarget)) {
+			if ((lockingTarget != null && hitTransform == lockingTarget) || (lockedTarget != null && hitTransform == lockedTarget)) {
 				contactsContainLockedTarget = true;
 			}
 		}
@@ -386,8 +386,8 @@ public class UnitHUD : MonoBehaviour
     {
 	    // Maps field of view to dial rotation: 52.5° of FOV span gives 90° of turn. At 60° FOV the
 	    // dial is at 90 + 52.5 × 1.714 = 180°, and at 7.5° it is at 90°.
-	    var pos = 90 / 52.5f;
-        GradPanel.localEulerAngles = new Vector3(0f, 0f, 90 + (_mainCamera.fieldOfView - 7.5f) * pos);
+	    var dialDegreesPerFov = 90 / 52.5f;
+        GradPanel.localEulerAngles = new Vector3(0f, 0f, 90 + (_mainCamera.fieldOfView - 7.5f) * dialDegreesPerFov);
     }
 
     public void SwitchHUDState()
@@ -513,24 +513,24 @@ public class UnitHUD : MonoBehaviour
         {
             if (hit.transform.CompareTag("Unit"))
             {
-                Transform t1 = hit.transform.transform.root;
-                UnitGameLogic_proxy obj = t1.GetComponent<UnitGameLogic_proxy>();
-                if (obj != null)
+                Transform unitRoot = hit.transform.transform.root;
+                UnitGameLogic_proxy proxy = unitRoot.GetComponent<UnitGameLogic_proxy>();
+                if (proxy != null)
                 {
-                    if (target == null && obj.state == UnitGameLogic.UnitState.Alive)
+                    if (target == null && proxy.state == UnitGameLogic.UnitState.Alive)
                     {
-                        HighlightTarget(t1, true);
+                        HighlightTarget(unitRoot, true);
                         return;
                     }
-                    if (target != null && target != t1 && obj.state == UnitGameLogic.UnitState.Alive)
+                    if (target != null && target != unitRoot && proxy.state == UnitGameLogic.UnitState.Alive)
                     {
                         HighlightTarget(null, false);
-                        HighlightTarget(t1, true);
+                        HighlightTarget(unitRoot, true);
                         return;
                     }
                     // A dead unit under the crosshair clears the highlight only when it is the
                     // current target; other dead units leave the current one alone.
-                    if (target == t1 && obj.state != UnitGameLogic.UnitState.Alive)
+                    if (target == unitRoot && proxy.state != UnitGameLogic.UnitState.Alive)
                     {
                         HighlightTarget(null, false);
                     }
@@ -538,21 +538,21 @@ public class UnitHUD : MonoBehaviour
                 }
 
 
-                NPC obj1 = t1.GetComponent<NPC>();
-                if (obj1 != null)
+                NPC npc = unitRoot.GetComponent<NPC>();
+                if (npc != null)
                 {
-                    if (target == null && obj1.health > 0)
+                    if (target == null && npc.health > 0)
                     {
-                        HighlightTarget(t1, true);
+                        HighlightTarget(unitRoot, true);
                         return;
                     }
-                    if (target != null && target != t1 && obj1.health > 0)
+                    if (target != null && target != unitRoot && npc.health > 0)
                     {
                         HighlightTarget(null, false);
-                        HighlightTarget(t1, true);
+                        HighlightTarget(unitRoot, true);
                         return;
                     }
-                    if (target == t1 && obj1.health <= 0)
+                    if (target == unitRoot && npc.health <= 0)
                     {
                         HighlightTarget(null, false);
                         return;
@@ -574,11 +574,11 @@ public class UnitHUD : MonoBehaviour
             }
     }
     // Highlight or fade an target
-    private void HighlightTarget(Transform player, bool doHighligh)
+    private void HighlightTarget(Transform newTarget, bool doHighligh)
     {
         if (doHighligh)
         {
-            target = player;
+            target = newTarget;
         }
 
         if (target == null)
@@ -865,37 +865,37 @@ public class UnitHUD : MonoBehaviour
     // Forming weapon inventory based on unit upgrade inventory
     public void LoadUnitWeapons(Dictionary<UpgradesInfo.EffectType, float> _dEffects)
     {
-        int num = 0;
+        int itemCount = 0;
         bool selected = false;
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.APUnlocked, _dEffects))
         {
             Debug.Log("APUnlocked");
-			AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.APUnlocked, ref selected, ref num);
+			AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.APUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.APDSUnlocked, _dEffects))
         {
             Debug.Log("APDSUnlocked");
-            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.APDSUnlocked, ref selected, ref num);
+            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.APDSUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.HEATUnlocked, _dEffects))
         {
             Debug.Log("HEATUnlocked");
-            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.HEATUnlocked, ref selected, ref num);
+            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.HEATUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.HEUnlocked, _dEffects))
         {
             Debug.Log("HEUnlocked");
-            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.HEUnlocked, ref selected, ref num);
+            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.HEUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.RocketUnlocked, _dEffects))
         {
             Debug.Log("RocketUnlocked");
-            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.RocketUnlocked, ref selected, ref num);
+            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.RocketUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.ATMUnlocked, _dEffects))
         {
             Debug.Log("ATMUnlocked");
-            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.ATMUnlocked, ref selected, ref num);
+            AddPrimaryWeaponItem(UpgradesInfo.IndependentSpecs.ATMUnlocked, ref selected, ref itemCount);
         }
         if (UpgradesInfo.GetSpecBool(UpgradesInfo.IndependentSpecs.ATMLauncherInstalled, _dEffects))
         {
@@ -1247,9 +1247,9 @@ public class UnitHUD : MonoBehaviour
                 var directionVector = _weaponController.targetPosition - _weaponController.transform.position;
                 // Takes the spread sideways, perpendicular to the shot and world up, so it is
                 // measured across the line of fire.
-                var vectrctor = Vector3.Cross(directionVector, Vector3.up).normalized * -xDeviatio;
-                vectrctor = vectrctor + _weaponController.targetPosition;
-                var point = _mainCamera.WorldToScreenPoint(vectrctor);
+                var spreadPoint = Vector3.Cross(directionVector, Vector3.up).normalized * -xDeviatio;
+                spreadPoint = spreadPoint + _weaponController.targetPosition;
+                var point = _mainCamera.WorldToScreenPoint(spreadPoint);
                 var point1 = new Vector2((point.x - _screenWidth / 2) * _crosshairAdjustment, (point.y - _screenHeight / 2) * _crosshairAdjustment);
                 var distan = Vector2.Distance(new Vector2(crosshairPanel.localPosition.x, crosshairPanel.localPosition.y), point1);
                 
@@ -1325,9 +1325,9 @@ public class UnitHUD : MonoBehaviour
                 crosshairPanel.localPosition = new Vector3(0, 0, 0);
                 var xDeviatio1 = Mathf.Tan(_weaponController.deviationVector.magnitude * Mathf.Deg2Rad) * Vector3.Distance(_weaponController.targetPosition, _weaponController.transform.position);
                 var directionVector1 = _weaponController.targetPosition - _weaponController.transform.position;
-                var vectrctor1 = Vector3.Cross(directionVector1, Vector3.up).normalized * -xDeviatio1;
-                vectrctor1 = vectrctor1 + _weaponController.targetPosition;
-                var fsPoint = _mainCamera.WorldToScreenPoint(vectrctor1);
+                var spreadPoint1 = Vector3.Cross(directionVector1, Vector3.up).normalized * -xDeviatio1;
+                spreadPoint1 = spreadPoint1 + _weaponController.targetPosition;
+                var fsPoint = _mainCamera.WorldToScreenPoint(spreadPoint1);
                 var point2 = new Vector2((fsPoint.x - _screenWidth / 2) * _crosshairAdjustment, (fsPoint.y - _screenHeight / 2) * _crosshairAdjustment);
                 var distan1 = Vector2.Distance(new Vector2(crosshairPanel.localPosition.x, crosshairPanel.localPosition.y), point2);
 
@@ -1437,10 +1437,10 @@ public class UnitHUD : MonoBehaviour
                 var tempCameraMountPosition1 = _cameraMount.TransformPoint(0, 0, -Camera_xpos - Mathf.Abs(_turret.rotation.x) * 14);
 
 				if (Preferences.ControlTurret == 0) { // Y-Axis interpolation disabled in touch mode
-					// YY smooths toward the vertical input, clamped to −1.5–8 m above the turret,
+					// cameraHeight smooths toward the vertical input, clamped to −1.5–8 m above the turret,
 					// and only when ControlTurret is 0.
-					YY = Mathf.Lerp(YY, Mathf.Clamp(YY + 5f * NormalizeTurretSpeed(InputManager.GetAxis(Preferences.rightVerticalAxis) * Preferences.InvertRightVertical) * 0.125f, -1.5f, 8), Time.deltaTime * 15);
-					tempCameraMountPosition1.y = _turret.position.y + YY + Math.Abs(_turret.rotation.x) * 4.5f;
+					cameraHeight = Mathf.Lerp(cameraHeight, Mathf.Clamp(cameraHeight + 5f * NormalizeTurretSpeed(InputManager.GetAxis(Preferences.rightVerticalAxis) * Preferences.InvertRightVertical) * 0.125f, -1.5f, 8), Time.deltaTime * 15);
+					tempCameraMountPosition1.y = _turret.position.y + cameraHeight + Math.Abs(_turret.rotation.x) * 4.5f;
 				} else {
 					tempCameraMountPosition1.y = _turret.position.y + 4f + Math.Abs(_turret.rotation.x) * 4.5f;
 				}
