@@ -608,10 +608,10 @@ public class UnitHUD : MonoBehaviour
     private GameObject _panelBlood;
     public UISprite[] brokenGlassSprites = new UISprite[4];
     private readonly bool[] _brokenGlassSpritesFlags = new bool[4];
-    private byte _currentBrokenGlass = (byte)0;
+    private byte _currentBrokenGlass = 0;
     public UISprite[] bloodSprites = new UISprite[4];
     private readonly bool[] _bloodSpritesFlags = new bool[4];
-    private byte _currentBlood = (byte)0;
+    private byte _currentBlood = 0;
     private float _lastAngleCamera = 00.0f;
     public Transform fpsFrame;
     ///////Broken glass, blood effect///////////
@@ -690,7 +690,7 @@ public class UnitHUD : MonoBehaviour
 
         // Alpha drops by 5 each frame, and 255 is a multiple of 5, so the byte reaches exactly 0
         // after 51 frames without wrapping.
-        while (color > (byte)0)
+        while (color > 0)
         {
             color -= 5;
             blood.color = new Color32(255, 255, 255, color);
@@ -708,7 +708,7 @@ public class UnitHUD : MonoBehaviour
         brokenglass.color = new Color32(255, 255, 255, 255);
         byte color = 255;
 
-        while (color > (byte)0)
+        while (color > 0)
         {
             color -= 5;
             brokenglass.color = new Color32(255, 255, 255, color);
@@ -839,7 +839,7 @@ public class UnitHUD : MonoBehaviour
 
     private void RotatePanelBlood()
     {
-        for (byte i = (byte)0; i < 4; i++)if (_bloodSpritesFlags[i])this.RotateBloodSprite(i);
+        for (byte i = 0; i < 4; i++)if (_bloodSpritesFlags[i])this.RotateBloodSprite(i);
         _lastAngleCamera = Camera.main.transform.eulerAngles.y;
     }
 
