@@ -654,9 +654,8 @@ public class UnitHUD : MonoBehaviour
     // Calculate the angle between user target and the camera.
     public float GetBloodSide(Vector3 shooterTurretForward)
     {
-        Vector3 borion = shooterTurretForward;
         Vector3 v3CameraForward = Camera.main.transform.forward;
-        Vector2 v2ShootForward = new Vector2(borion.x, borion.z);
+        Vector2 v2ShootForward = new Vector2(shooterTurretForward.x, shooterTurretForward.z);
         Vector2 v2CameraForward = new Vector2(v3CameraForward.x, v3CameraForward.z);
 
         float alpha = Mathf.Acos(Vector2.Dot(v2CameraForward, v2ShootForward)); //alfa (rad) between forwardASH and forwardShooter
@@ -1387,9 +1386,7 @@ public class UnitHUD : MonoBehaviour
 				for (var i = 0; i < artPoints.Length - 1; i++) {
 		            distanceOfPoints += Vector3.Distance(artPoints[i], artPoints[i + 1]);
 		        }
-				var deviatio = Mathf.Tan (_weaponController.deviationVector.magnitude * Mathf.Deg2Rad) * distanceOfPoints;
-
-				var yDeviatio = deviatio;
+				var yDeviatio = Mathf.Tan (_weaponController.deviationVector.magnitude * Mathf.Deg2Rad) * distanceOfPoints;
 
 		        var mlt = 2 * coeff;
 		        DeviationPanel.height = Mathf.RoundToInt(yDeviatio * mlt);
