@@ -156,7 +156,7 @@ public class UnitHUD : MonoBehaviour
         aimingSensivity = 1f * Mathf.Clamp(PlayerPrefs.GetFloat("aiming-sensivity", 0.15f), 0.01f, 0.5f);
         // Holds PLUNGING_ACCURACY (5) trajectory samples; Update writes every index, so the length
         // must match that constant.
-        artPoints = new Vector3[5];
+        artPoints = new Vector3[PLUNGING_ACCURACY];
     }
 
     protected void Start ()
