@@ -27,25 +27,25 @@ public class Tutorial : MonoBehaviour
 	/// <summary>
 	/// Shows or hides the tour and its panels together; clans and its button are not changed here.
 	/// </summary>
-	public void InitializeSizeElements(bool b) 
+	public void InitializeSizeElements(bool active) 
 	{
-		gameObject.SetActive(b);
+		gameObject.SetActive(active);
 
-		research.SetActive(b);
-		workshop.SetActive(b);
-		lobby.SetActive(b);
-		randomMatch.SetActive(b);
-		coins.SetActive(b);
-		friends.SetActive(b);
-		chat.SetActive(b);
+		research.SetActive(active);
+		workshop.SetActive(active);
+		lobby.SetActive(active);
+		randomMatch.SetActive(active);
+		coins.SetActive(active);
+		friends.SetActive(active);
+		chat.SetActive(active);
 
-		btnResearch.SetActive(b);
-		btnWorkshop.SetActive(b);
-		btnLobby.SetActive(b);
-		btnRandomMatch.SetActive(b);
-		btnCoins.SetActive(b);
-		btnFriends.SetActive(b);
-		btnChat.SetActive(b);
+		btnResearch.SetActive(active);
+		btnWorkshop.SetActive(active);
+		btnLobby.SetActive(active);
+		btnRandomMatch.SetActive(active);
+		btnCoins.SetActive(active);
+		btnFriends.SetActive(active);
+		btnChat.SetActive(active);
 	}
 
 	public void OnResearchCloseClick() 
