@@ -163,11 +163,11 @@ public class UnitGameLogic_proxy : UnitGameLogic
     // This is response of player who has shot
     public void Fire(uLink.BitStream stream)
     {
-        ChassisAnimator cha = GetComponent<ChassisAnimator>();
+        ChassisAnimator chassisAnimator = GetComponent<ChassisAnimator>();
 
-        if (cha == null) return;
+        if (chassisAnimator == null) return;
 
-        cha.FireUp(stream.ReadByte());
+        chassisAnimator.FireUp(stream.ReadByte());
 
         Game.Instance.ShowHUDText(player.online.networkPlayer.id, "damage-fire");
     }
