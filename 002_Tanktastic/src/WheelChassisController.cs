@@ -80,8 +80,8 @@ public class WheelChassisController : GroundChassisController
         brakeMove = (maxBrake - minBrake) / maxVelocity;
         brakeMove = Mathf.Clamp(rigidbody.velocity.magnitude * brakeMove, minBrake, maxBrake);
 
-        float a = Math.Abs( accel );
-        float b = Math.Abs( steer );
+        float absAccel = Math.Abs( accel );
+        float absSteer = Math.Abs( steer );
         foreach (WheelCollider wheelCollider in leftPhysicalWheels)
         {
             // The rate is divided by the remaining angle, so the wheel turns about steer_speed
@@ -90,7 +90,7 @@ public class WheelChassisController : GroundChassisController
                     Mathf.Lerp(wheelCollider.steerAngle, steer * maxSteer,
                     Time.deltaTime * steer_speed / Mathf.Abs(wheelCollider.steerAngle - steer * maxSteer));
         }
-        if (a < 0.05f && b < 0.05f)
+        if (absAccel < 0.05f && absSteer < 0.05f)
         {
             // Если нажат тормоз или не нажата педаль газа
             foreach (WheelCollider wheelCollider in leftPhysicalWheels)
@@ -107,20 +107,20 @@ public class WheelChassisController : GroundChassisController
         }
         else
         {
-            // Mostly forward: steering takes away speed. At a = 0.8 and b = 0.3 the drive is 0.5.
-            if (a > 0.5f && b < 0.5f)
+            // Mostly forward: steering takes away speed. At absAccel = 0.8 and absSteer = 0.3 the drive is 0.5.
+            if (absAccel > 0.5f && absSteer < 0.5f)
             {
                 if (accel > 0)
-                    accel = a - b;
+                    accel = absAccel - absSteer;
                 else
-                    accel = -1f * (a - b);
+                    accel = -1f * (absAccel - absSteer);
             }
-            else if (a < 0.5f && b > 0.5f)
+            else if (absAccel < 0.5f && absSteer > 0.5f)
                 {
                     if (accel >= 0)
-                        accel = b;
+                        accel = absSteer;
                     else
-                        accel = -1f * b;
+                        accel = -1f * absSteer;
                 }
 
             WheelFrictionCurve sf;
