@@ -288,7 +288,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
         player.profile.silver = initialData.ReadUInt32();
         player.profile.gold = initialData.ReadUInt32();
         health = initialData.ReadInt32();
-        player.profile.country = Utils.GetCounty(info.networkView.owner.externalIP).getCode();
+        player.profile.country = Utils.GetCountry(info.networkView.owner.externalIP).getCode();
         Player.Add(player);
         UnitMechanicsLogic.InitializeUnitMechanics(this);
 
@@ -335,7 +335,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
             chassis.gearbox = UpgradesInfo.ModificateSpecFloatArray(UpgradesInfo.DependentSpecs.Gearbox, chassis.gearbox, effects);
         }
 
-        PrimaryWeapon.accuracy = UpgradesInfo.GetSpecFoat(UpgradesInfo.IndependentSpecs.Accuracy, effects);
+        PrimaryWeapon.accuracy = UpgradesInfo.GetSpecFloat(UpgradesInfo.IndependentSpecs.Accuracy, effects);
 
         PrimaryWeapon.firingRate = UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.FiringRate, PrimaryWeapon.firingRate, effects);
         PrimaryWeapon.reloadingTime = UpgradesInfo.ModificateSpecFloat(UpgradesInfo.DependentSpecs.FiringRate, PrimaryWeapon.reloadingTime, effects);
@@ -349,7 +349,7 @@ public class UnitGameLogic_owner : UnitGameLogic {
         }
 
 
-        radarUpgrade = UpgradesInfo.GetSpecFoat(UpgradesInfo.IndependentSpecs.RadarRadius, effects);
+        radarUpgrade = UpgradesInfo.GetSpecFloat(UpgradesInfo.IndependentSpecs.RadarRadius, effects);
 
         // A negative timer means the round is between rounds. Its magnitude is the time left to
         // wait before the next round.

@@ -106,7 +106,7 @@ public class UnitGameLogic_proxy : UnitGameLogic
         player.deaths[1] = data.ReadInt32();
         player.deaths[2] = data.ReadInt32();
         StartCoroutine(SetCamouflage(data.ReadByte()));
-        player.profile.country = Utils.GetCounty(info.networkView.owner.externalIP).getCode();
+        player.profile.country = Utils.GetCountry(info.networkView.owner.externalIP).getCode();
 
         Player.Add(player);
         UnitMechanicsLogic.InitializeUnitMechanics(this);

@@ -550,7 +550,7 @@ public class UpgradesInfo : ScriptableObject
         return upgradeTypeDBCode.First(kvp => kvp.Value == dbCode).Key;
     }
 
-    public static string GetDBCodeFByUpgradeType(UpgradeType upgradeType)
+    public static string GetDBCodeByUpgradeType(UpgradeType upgradeType)
     {
         // Throws for a type missing from the code table.
         return upgradeTypeDBCode[upgradeType];
@@ -709,7 +709,7 @@ public class UpgradesInfo : ScriptableObject
         }
     }
 
-    public static float GetSpecFoat(IndependentSpecs spec, Dictionary<EffectType, float> effects)
+    public static float GetSpecFloat(IndependentSpecs spec, Dictionary<EffectType, float> effects)
     {
         switch (spec)
         {

@@ -59,7 +59,7 @@ public static class Utils
 	}
 
 	// No address database is shipped, so every address is of unknown country ("--", as a new Profile has).
-	public static Country GetCounty(string ip)
+	public static Country GetCountry(string ip)
 	{
 		return new Country("--", "Unknown");
 	}

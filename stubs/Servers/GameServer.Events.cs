@@ -95,9 +95,9 @@ namespace Servers
 		{
 			UnitDatabase data = ListUnitDatabase.GetUnitDatabase(target.unit.species);
 			Dictionary<UpgradesInfo.EffectType, float> effects = UpgradesInfo.GetEffectsSummary(target.unit.species, target.unit.installedModifications);
-			if ((ammo.isATM || ammo.isRocket) && random.NextDouble() < UpgradesInfo.GetSpecFoat(UpgradesInfo.IndependentSpecs.ActiveProtectionSystemChance, effects))
+			if ((ammo.isATM || ammo.isRocket) && random.NextDouble() < UpgradesInfo.GetSpecFloat(UpgradesInfo.IndependentSpecs.ActiveProtectionSystemChance, effects))
 				return -100001;
-			if ((ammo.isHEAT || ammo.isATM) && random.NextDouble() < UpgradesInfo.GetSpecFoat(UpgradesInfo.IndependentSpecs.SpacedArmor, effects))
+			if ((ammo.isHEAT || ammo.isATM) && random.NextDouble() < UpgradesInfo.GetSpecFloat(UpgradesInfo.IndependentSpecs.SpacedArmor, effects))
 				return -100002;
 			if (ammo.isKinematic && ammo.GetRicochetAngle(angle) < ricochetAngle)
 				return -100000;
