@@ -347,12 +347,12 @@ public class TankParameters : MonoBehaviour
 		lblTurretRotation.text 	= modTurretRotation.ToString("0.#");
 
 		// в какую сторону двигается слайдер
-		bool fHealth 	    = lastHealth < newHealth ? true : false;
-		bool fArmor 	    = lastArmor < newArmor ? true : false;
-		bool fDamage 	    = lastDamage < newDamage ? true : false;
-		bool fSpeed 	    = lastSpeed < newSpeed ? true : false;
-		bool fReloading     = lastReloading < newReloading ? true : false;
-		bool fTurretRotation = lastTurretRotation < newTurretRotation ? true : false;
+		bool fHealth 	    = lastHealth < newHealth;
+		bool fArmor 	    = lastArmor < newArmor;
+		bool fDamage 	    = lastDamage < newDamage;
+		bool fSpeed 	    = lastSpeed < newSpeed;
+		bool fReloading     = lastReloading < newReloading;
+		bool fTurretRotation = lastTurretRotation < newTurretRotation;
 
 		// проверка изменения слайдера
 		bool healthDone         = false;
