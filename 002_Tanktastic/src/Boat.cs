@@ -1,4 +1,4 @@
-// The game's swimming part of amphibious vehicles: inside the water it lifts the hull back to the surface.
+// Swimming part of amphibious vehicles: inside the water it lifts the hull back to the surface.
 using UnityEngine;
 
 public class Boat : MonoBehaviour {

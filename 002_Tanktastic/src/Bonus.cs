@@ -1,4 +1,4 @@
-// The game's bonus crate on the battlefield: its kind names the prefab in pool "Crate", its id is the server's.
+// Bonus crate on the battlefield: its kind names the prefab in pool "Crate", its id is the server's.
 using UnityEngine;
 
 public class Bonus : MonoBehaviour {

@@ -1,4 +1,4 @@
-// The game's base of map objects that take hits (trees, destructibles); DestructionManager syncs them by index.
+// Base of map objects that take hits (trees, destructibles); DestructionManager syncs them by index.
 using UnityEngine;
 
 public abstract class DamageReceiver : MonoBehaviour {

@@ -1,4 +1,4 @@
-// The game's capture-the-flag flag: one per team at its base; the server moves it between base, carrier and ground.
+// Capture-the-flag flag: one per team at its base; the server moves it between base, carrier and ground.
 using System.Collections.Generic;
 using UnityEngine;
 

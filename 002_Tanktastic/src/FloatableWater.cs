@@ -1,4 +1,4 @@
-// The game's water body (the object tagged "Water"): the volume in which vehicles swim or sink; its top is the surface.
+// Water body (the object tagged "Water"): the volume in which vehicles swim or sink; its top is the surface.
 using UnityEngine;
 
 public class FloatableWater : MonoBehaviour {

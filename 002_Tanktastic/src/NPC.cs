@@ -1,4 +1,4 @@
-// The game's AI unit (bot): its health, team and the guns its behaviour tree fires.
+// AI unit (bot): its health, team and the guns its behaviour tree fires.
 using UnityEngine;
 
 public class NPC : MonoBehaviour {

@@ -1,4 +1,4 @@
-// The game's track marks behind a vehicle: a ring of mark points joined into strips. Drawing them is the engine's part and is left out.
+// Track marks behind a vehicle: a ring of mark points joined into strips. Drawing them is the engine's part and is left out.
 using UnityEngine;
 
 public class Skidmark : MonoBehaviour {

@@ -1,4 +1,4 @@
-// The game's sight zoom in the first-person view: a two-finger pinch (or the mouse wheel) narrows or widens the main camera's field of view.
+// Sight zoom in the first-person view: a two-finger pinch (or the mouse wheel) narrows or widens the main camera's field of view.
 using UnityEngine;
 
 public class Zoom : MonoBehaviour {
